@@ -1,0 +1,15 @@
+using ValnoDor.Models.Chart.Enums;
+
+namespace ValnoDor.ViewModels.Shared.Controls.Menu.Chart
+{
+    /// <summary>
+    /// Menu node labelled with the enum description; ItemType holds the enum value.
+    /// </summary>
+    public class CenterOfPressure : MenuItemViewModel
+    {
+        public CenterOfPressure(Models.Chart.Enums.CenterOfPressure centerOfPressure) : base(centerOfPressure.GetDescription())
+        {
+            ItemType = centerOfPressure;
+        }
+    }
+}

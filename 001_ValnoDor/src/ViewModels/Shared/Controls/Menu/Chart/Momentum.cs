@@ -1,0 +1,15 @@
+using ValnoDor.Models.Chart.Enums;
+
+namespace ValnoDor.ViewModels.Shared.Controls.Menu.Chart
+{
+    /// <summary>
+    /// Menu node labelled with the enum description; ItemType holds the enum value.
+    /// </summary>
+    public class Momentum:MenuItemViewModel
+    {
+        public Momentum(Models.Chart.Enums.Momentum momentum) : base(momentum.GetDescription())
+        {            
+            ItemType = momentum;
+        }
+    }
+}

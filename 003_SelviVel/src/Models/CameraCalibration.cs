@@ -1,0 +1,9 @@
+namespace SelviVel.Models
+{
+    public class CameraCalibration
+    {
+        public CameraParameters Parameters { get; set; }
+
+        public string Model { get; set; }
+    }
+}

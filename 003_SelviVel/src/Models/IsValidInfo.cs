@@ -1,0 +1,7 @@
+namespace SelviVel.Models
+{
+    public class IsValidInfo
+    {
+        public bool Valid { get; set; }
+    }
+}

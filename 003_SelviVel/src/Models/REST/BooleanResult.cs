@@ -1,0 +1,8 @@
+namespace SelviVel.Models.REST
+{
+    internal class BooleanResult
+    {
+        public bool Success { get; set; }
+    }
+
+}

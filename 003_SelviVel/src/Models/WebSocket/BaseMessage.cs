@@ -1,0 +1,13 @@
+namespace SelviVel.Models.WebSocket
+{
+    internal class BaseMessage
+    {
+        public string Type { get; set; }
+
+        public string SubType { get; set; }
+
+        public object Payload { get; set; }
+
+        public string Id { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using SelviVel.InternalLogic.Attributes;
+
+namespace SelviVel.Models.WebSocket
+{
+    [Handles("SessionOpened")]
+    internal class SessionOpened : SessionToggled
+    {
+
+    }
+}
