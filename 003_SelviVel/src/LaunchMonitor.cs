@@ -598,10 +598,10 @@ namespace SelviVel
                     Logger.Log(e?.Exception?.InnerException, EventLogEntryType.Error);
                 };
 
-                ws.CustomHeaders = new Dictionary<string, string> { { "Session-Id", SessionId } };
+                ws.SetCookie(new WebSocketSharp.Net.Cookie("Session-Id", SessionId));
 
                 ws.Connect();
-                ws.Send(SimpleJson.SimpleJson.SerializeObject(new Subscribe()));
+                ws.Send(RestSharp.SimpleJson.SerializeObject(new Subscribe()));
 
                 await Task.Delay(-1, cts.Token);
             }

@@ -71,7 +71,7 @@ namespace SelviVel.Models.REST
 {
                 toReturn.OriginalResponse = response?.Content;
             }
-            if (!response.IsSuccessful && response.StatusCode != HttpStatusCode.OK)
+            if ((int)response.StatusCode / 100 != 2 && response.StatusCode != HttpStatusCode.OK)
             {
                 return toReturn;
             }
@@ -105,7 +105,7 @@ namespace SelviVel.Models.REST
             {
                 toReturn.OriginalResponse = response.Content;
             }
-            if (!response.IsSuccessful && response.StatusCode != HttpStatusCode.OK)
+            if ((int)response.StatusCode / 100 != 2 && response.StatusCode != HttpStatusCode.OK)
             {
                 return toReturn;
             }

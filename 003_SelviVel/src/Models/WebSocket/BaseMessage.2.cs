@@ -1,6 +1,6 @@
 namespace SelviVel.Models.WebSocket
 {
-    internal class BaseMessage<T> : BaseMessage
+    internal partial class BaseMessage<T> : BaseMessage
     {
         public new T Payload { get; set; }
     }

@@ -1,6 +1,6 @@
 namespace SelviVel.Models.WebSocket
 {
-    internal class BaseMessage
+    internal partial class BaseMessage
     {
         public string Type { get; set; }
 

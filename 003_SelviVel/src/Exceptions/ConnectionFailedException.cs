@@ -1,0 +1,8 @@
+using System;
+
+namespace SelviVel.Exceptions
+{
+    public class ConnectionFailedException : Exception
+    {
+    }
+}
