@@ -53,14 +53,14 @@ namespace SelviVel
         public async Task<bool> SetClub(ClubType clubType)
         {
             JsonHelpers.TryGetEnumValue(clubType, out string value);
-            var toUpdate = new { Settings = new { ClubType = value } };
+            var toUpdate = new { Conditions = new { ClubType = value } };
             return await _changeSetup(toUpdate);
         }
 
         public async Task<bool> SetBall(BallType ballType)
         {
             JsonHelpers.TryGetEnumValue(ballType, out string value);
-            var toUpdate = new { Settings = new { BallType = value } };
+            var toUpdate = new { Conditions = new { BallType = value } };
             return await _changeSetup(toUpdate);
         }
 
@@ -69,7 +69,7 @@ namespace SelviVel
             if (string.IsNullOrWhiteSpace(playerName))
                 throw new ArgumentException("Cannot set empty player name", nameof(playerName));
 
-            var toUpdate = new { Settings = new { PlayerName = playerName } };
+            var toUpdate = new { Conditions = new { PlayerName = playerName } };
             return await _changeSetup(toUpdate);
         }
 
@@ -127,8 +127,8 @@ namespace SelviVel
                 toUpdate.WindVelocity = windVelocity;
 
             var request = new {
-                Settings = new {
-                    WeatherConditions = toUpdate
+                Conditions = new {
+                    Weather = toUpdate
                 }
             };
 
@@ -137,13 +137,13 @@ namespace SelviVel
 
         public async Task<bool> EnableMeasuring()
         {
-            var toUpdate = new {IsMeasuringEnabled = true};
+            var toUpdate = new {IsMeasuring = true};
             return await _changeSetup(toUpdate);
         }
 
         public async Task<bool> DisableMeasuring()
         {
-            var toUpdate = new {IsMeasuringEnabled = false};
+            var toUpdate = new {IsMeasuring = false};
             return await _changeSetup(toUpdate);
         }
         #endregion
@@ -218,7 +218,7 @@ namespace SelviVel
             AssertLoggedIn();
             var request = new SetupRequestPost(SessionId, ApiBaseUrl, _serializer) { PropertiesToUpdate = toUpdate };
             var result = await Task.Run(() => request.Execute());
-            return result.Success;
+            return result?.Success == true;
         }
         #endregion
 
@@ -240,15 +240,16 @@ namespace SelviVel
                 if (!IsDeviceDiscovered) await DiscoverAsync();
                 discoverored = _loadInfo();
 
-                if (discoverored) _initStatus();
-
                 IsConnected = discoverored;
+
+                if (discoverored) _initStatus();
                 return discoverored;
             }
             catch (NotSupportedException)
             {
                 if (ignoreApiVersion)
                 {
+                    IsConnected = true;
                     _initStatus();
                     return true;
                 }
@@ -333,6 +334,7 @@ namespace SelviVel
                 IsLoggedIn = false;
                 _status.Stop();
                 _status = null;
+                _sessionStatus.Stop();
                 _sessionStatus = null;
                 _setupStatus = null;
                 _systemInfo = null;
@@ -344,14 +346,20 @@ namespace SelviVel
         }
         #endregion
 
+        /// <summary>Where the SSDP search is sent: the multicast group by default.</summary>
+        public static IPEndPoint DiscoveryEndPoint { get; set; } = new IPEndPoint(IPAddress.Parse("239.255.255.250"), 1900);
+
+        /// <summary>Host whose addresses the search is sent from: this computer by default.</summary>
+        public static string LocalHostName { get; set; } = Environment.GetEnvironmentVariable("COMPUTERNAME");
+
         public async Task DiscoverAsync()
         {
-            var hostIp = Dns.GetHostAddresses(Environment.GetEnvironmentVariable("COMPUTERNAME"))
+            var hostIp = Dns.GetHostAddresses(LocalHostName)
                 .Where(ia => ia.AddressFamily == AddressFamily.InterNetwork);
 
             foreach (var ip in hostIp)
             {
-                var ep = new IPEndPoint(IPAddress.Parse("239.255.255.250"), 1900);
+                var ep = DiscoveryEndPoint;
 
                 var ip_ep = new IPEndPoint(ip, 60000);
                 var UdpSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
