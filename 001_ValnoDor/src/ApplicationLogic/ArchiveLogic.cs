@@ -10,7 +10,6 @@ using ValnoDor.ApplicationLogic.Interfaces;
 using ValnoDor.DAL;
 using ValnoDor.Models;
 using ValnoDor.Models.Archive;
-using ValnoDor.Models.Data;
 using ValnoDor.Models.Entities;
 using BsonMapper = ValnoDor.ApplicationLogic.Mapping.ExtendedMapper;
 
@@ -86,7 +85,7 @@ namespace ValnoDor.ApplicationLogic
 
             // DbPath reads this AppSetting rather than the registry, so the stored folder must be
             // copied here before any database access; the constructor does this first.
-            System.Configuration.ConfigurationManager.AppSettings[KeyName] = GetArchiveStorageFolder();
+            Helpers.Extensions.SetAppSetting(KeyName, GetArchiveStorageFolder());
         }
 
         public void SetArchiveStorageFolder(string newStorageDirectory, bool @override = false)
@@ -131,7 +130,7 @@ namespace ValnoDor.ApplicationLogic
             // Both stores are updated only after MoveArchive returns, so DbPath still names the
             // old archive while it runs.
             GetRegistryKey().SetValue(KeyName, dirPath);
-            System.Configuration.ConfigurationManager.AppSettings.Set(KeyName, dirPath);
+            Helpers.Extensions.SetAppSetting(KeyName, dirPath);
         }
 
         public string GetArchiveStorageFolder()
@@ -212,7 +211,7 @@ namespace ValnoDor.ApplicationLogic
                 // Read first because its file paths are still needed after the record is deleted.
                 var cap = capColl.FindById(archivedCaptureId);
 
-                usrColl.Delete(x => x.CaptureId == archivedCaptureId);
+                usrColl.DeleteMany(x => x.CaptureId == archivedCaptureId);
                 capColl.Delete(archivedCaptureId);
 
                 // Files are removed after the records, so a failing delete leaves no record
@@ -284,22 +283,31 @@ namespace ValnoDor.ApplicationLogic
 
         public void RestoreCapture(int archivedCaptureId, bool deleteArchived = true)
         {
-            using (var db = new LiteDatabase(DbPath))
+            var x = GetCapture(archivedCaptureId);
+
+            // The restored capture belongs to the signed-in user, not the archived player.
+            var newCapture = CaptureHandler.Import(x.ReplayPath, CurrentUser.Current.Id, CurrentUser.Current.Id);
+
+            _captureLogic.UpdateComment(newCapture.Id, x.Description);
+
+            // The archive entry is removed only after import and comment update succeed.
+            if (deleteArchived)
             {
-                var col = db.GetCollection<ArchivedCapture>();
-                var x = col.FindById(archivedCaptureId);
-
-                // The restored capture belongs to the signed-in user, not the archived player.
-                var newCapture = CaptureHandler.Import(x.ReplayPath, CurrentUser.Current.Id, 1);
-
-                _captureLogic.UpdateComment(newCapture.Id, x.Description);
-
-                // The archive entry is removed only after import and comment update succeed.
-                if (deleteArchived)
-                {
-                    DeleteArchivedCapture(archivedCaptureId);                    
-                }
+                DeleteArchivedCapture(archivedCaptureId);                    
             }
+        }
+
+        /// <summary>
+        /// Moves the archive database into dirPath. An archive already there is kept unless
+        /// @override is set; the same file is left where it is.
+        /// </summary>
+        private void MoveArchive(string dirPath, bool @override)
+        {
+            var target = Path.Combine(dirPath, ArchiveName);
+            if (string.Equals(Path.GetFullPath(target), Path.GetFullPath(DbPath), StringComparison.OrdinalIgnoreCase) || !File.Exists(DbPath) || (File.Exists(target) && !@override))
+                return;
+            File.Delete(target);
+            File.Move(DbPath, target);
         }
 
         private static void AssertWritableDirectory(string dirPath)

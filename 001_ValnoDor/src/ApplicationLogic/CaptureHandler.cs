@@ -11,7 +11,6 @@ using System.Configuration;
 using System.IO.Compression;
 using System.Windows.Media.Imaging;
 using System.Runtime.CompilerServices;
-using ValnoDor.ApplicationLogic.Classifications;
 using ValnoDor.DataProvider;
 using ValnoDor.DAL;
 
@@ -170,7 +169,7 @@ namespace ValnoDor.ApplicationLogic
 
                         var readouts = new JavaScriptSerializer().Deserialize<ReadoutsEntity>(readoutsJson);
                         Video video = null;
-                        video = (new Video() { Height = 800, Width = 400, LocalPath = localPath + ".vid", CameraSerialNumber = null });
+                        video = (new Video() { Height = 400, Width = 800, LocalPath = localPath + ".vid", CameraSerialNumber = null });
                         result = (new Capture()
                         {
                             UserId = userId,
@@ -285,7 +284,7 @@ namespace ValnoDor.ApplicationLogic
         {
             // The match is exact on float. An absent stamp gives -1 and the lookup throws. The
             // per-sample array must already be built, via GetListOfSingulars or CountOfSingulars.
-            var i = Readouts.TimeStamp.IndexOf(timeStamp);
+            var i = Array.IndexOf(Readouts.TimeStamp, timeStamp);
             return GetSingularByIndex(i);
         }
         
@@ -357,7 +356,7 @@ namespace ValnoDor.ApplicationLogic
             var result = new System.Text.StringBuilder();
             var directory = Path.GetDirectoryName(fileName);
             var filenameNoExtension = Path.GetFileNameWithoutExtension(fileName);
-            var propinfo = typeof(SingleScanReadouts).GetProperties();
+            var propinfo = typeof(SingleScanReadouts).GetProperties().Where(p => !Attribute.IsDefined(p, typeof(ScriptIgnoreAttribute))).ToArray();
 
             foreach (PropertyInfo p in propinfo)
             {

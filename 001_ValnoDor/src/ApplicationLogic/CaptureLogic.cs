@@ -181,7 +181,7 @@ namespace ValnoDor.ApplicationLogic
             // The sort is ascending by creation date, so taking N and keeping the last one gives
             // the Nth-oldest capture of the user. For example, captureNumber 3 with five captures
             // gives the third-oldest date. An empty result gives null.
-            return _repository.Get<Capture, DateTime>(filter: x => x.UserId == userId, order: x => x.CreationDate, isAscending: true, take: captureNumber)
+            return _repository.Get<Capture, DateTime>(filter: x => x.UserId == userId, orderBy: x => x.CreationDate, desc: false, take: captureNumber)
                 .LastOrDefault()?
                 .CreationDate;
         }

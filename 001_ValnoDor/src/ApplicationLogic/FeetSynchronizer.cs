@@ -35,10 +35,11 @@ namespace ValnoDor.ApplicationLogic
             var lSortedlCoP = filteredLeftCoP.OrderBy(x => x.Y);
             var rSortedlCoP = filteredRightCoP.OrderBy(x => x.Y);
 
-            // The split size comes from the left count and is reused for the right foot. With 10
-            // points, front is the 5 highest Y and back the 5 lowest. With fewer than two points
-            // the halves are empty and Average throws.
+            // Each foot is split at half its own count. With 10 points, front is the 5 highest Y
+            // and back the 5 lowest. With fewer than two points the halves are empty and Average
+            // throws.
             var minCountItems = lSortedlCoP.Count()/2;
+            var minCountItemsRight = rSortedlCoP.Count()/2;
 
             var leftFrontAx = lSortedlCoP.Reverse().Take(minCountItems).Average(x => x.X);
             var leftBackAx = lSortedlCoP.Take(minCountItems).Average(x => x.X);
@@ -46,11 +47,11 @@ namespace ValnoDor.ApplicationLogic
             var leftFrontAy = lSortedlCoP.Reverse().Take(minCountItems).Average(x => x.Y);
             var leftBackAy = lSortedlCoP.Take(minCountItems).Average(x => x.Y);
 
-            var rightFrontAx = rSortedlCoP.Reverse().Take(minCountItems).Average(x => x.X);
-            var rightBackAx = rSortedlCoP.Take(minCountItems).Average(x => x.X);
+            var rightFrontAx = rSortedlCoP.Reverse().Take(minCountItemsRight).Average(x => x.X);
+            var rightBackAx = rSortedlCoP.Take(minCountItemsRight).Average(x => x.X);
 
-            var rightFrontAy = rSortedlCoP.Reverse().Take(minCountItems).Average(x => x.Y);
-            var rightBackAy = rSortedlCoP.Take(minCountItems).Average(x => x.Y);
+            var rightFrontAy = rSortedlCoP.Reverse().Take(minCountItemsRight).Average(x => x.Y);
+            var rightBackAy = rSortedlCoP.Take(minCountItemsRight).Average(x => x.Y);
 
             var lb = leftFrontAx - leftBackAx;
             var la = leftFrontAy - leftBackAy;

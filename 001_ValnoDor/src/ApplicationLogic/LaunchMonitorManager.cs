@@ -58,9 +58,9 @@ namespace ValnoDor.ApplicationLogic
 			};
 			this._launchMonitor.BatteryLevelNotification += (_, batteryInfo) =>
 			{
-				// Any CHARGING report gives the fully-charged message whatever the percentage;
+				// A Charged report gives the fully-charged message whatever the percentage;
 				// otherwise above 10% is a Warning and 10% or less Critical.
-				if (batteryInfo.PowerState != BatteryPowerState.CHARGING)
+				if (batteryInfo.PowerState != BatteryPowerState.Charged)
 					this._notifier.Notify("SyvaTro Launch Monitor Alert", $"SyvaTro's battery is at {batteryInfo.RemainingCapacityPercent}%. Please plug in charger.", batteryInfo.RemainingCapacityPercent > 10 ? NotificationLevel.Warning : NotificationLevel.Critical);
 				else
 					this._notifier.Notify("SyvaTro Launch Monitor Alert", "SyvaTro's battery is fully charged. You may unplug charger.", NotificationLevel.Message);
@@ -94,7 +94,7 @@ namespace ValnoDor.ApplicationLogic
 			// Stored before CheckStrikeStarted, which reads this entry.
 			MeasurementStates[measurementId] = trackerState;
 			CheckStrikeStarted(measurementId);
-			if (trackerState == TrackerState.Complete)
+			if (trackerState == TrackerState.TrackComplete)
 			{
 				// Nothing here or in Clear resets it, so it stays true after the first complete
 				// track.
@@ -103,24 +103,24 @@ namespace ValnoDor.ApplicationLogic
 			}
 			else if (trackerState == TrackerState.Idle)
 				TrackIdle?.Invoke(this, measurementId);
-			else if (trackerState == TrackerState.Lost)
+			else if (trackerState == TrackerState.TrackLost)
 				TrackLost?.Invoke(this, measurementId);
-			else if (trackerState == TrackerState.Aborted)
+			else if (trackerState == TrackerState.TrackAborted)
 				TrackAborted?.Invoke(this, measurementId);
 
 			TrackerStateUpdated?.Invoke(this, measurementId);
 		}
 		/// <summary>
 		/// Raises TrackStarted at most once per shot, the first time its state is other than Idle,
-		/// Aborted or None. Needs a stored state for the id, as the indexer throws
+		/// TrackAborted or Undefined. Needs a stored state for the id, as the indexer throws
 		/// KeyNotFoundException otherwise.
 		/// </summary>
 		protected void CheckStrikeStarted(Guid measurementId)
 		{
 			if (StartedStrikes.Contains(measurementId)) return;
 			if (MeasurementStates[measurementId] == TrackerState.Idle ||
-				MeasurementStates[measurementId] == TrackerState.Aborted ||
-				MeasurementStates[measurementId] == TrackerState.None
+				MeasurementStates[measurementId] == TrackerState.TrackAborted ||
+				MeasurementStates[measurementId] == TrackerState.Undefined
 			)
 				return;
 			StartedStrikes.Add(measurementId);
@@ -156,14 +156,14 @@ namespace ValnoDor.ApplicationLogic
 		public bool IsComplete(Guid measurementId)
 		{
 			// True only when data exists and the last reported state is Complete.
-			return Measurements.ContainsKey(measurementId) && MeasurementStates.TryGetValue(measurementId, out var state) && state == TrackerState.Complete;
+			return Measurements.ContainsKey(measurementId) && MeasurementStates.TryGetValue(measurementId, out var state) && state == TrackerState.TrackComplete;
 		}
 
 		public LaunchData GetLatestMeasurement()
 		{
 			// Newest Complete shot by last state change, or null when none is Complete.
 			return MeasurementStates
-				.Where(state => state.Value == TrackerState.Complete)
+				.Where(state => state.Value == TrackerState.TrackComplete)
 				.OrderByDescending(state => MeasurementTimestamps[state.Key])
 				.Select(state => Measurements[state.Key])
 				.FirstOrDefault();

@@ -4,7 +4,6 @@ using ValnoDor.Models.Entities;
 using System.Linq;
 using System.ComponentModel.Composition;
 using System.Collections.Generic;
-using ValnoDor.Infrastructure;
 using System;
 
 namespace ValnoDor.ApplicationLogic

@@ -128,5 +128,28 @@ namespace ValnoDor.ApplicationLogic
             // InvalidOperationException is thrown when none matches.
             return _children.First(x => x.Name.Equals(name));
         }
+        ///<inheritdoc cref="IMenuItem"/>
+        public IEnumerable<IMenuItem> SubMenus => _children.Where(x => x.HasChildren);
+        ///<inheritdoc cref="IMenuItem"/>
+        public virtual void ToggleVisible(bool hideOnly)
+        {
+        }
+        ///<inheritdoc cref="IMenuItem"/>
+        public virtual void ToggleChildrenVisible(bool hideOnly)
+        {
+            _children.ForEach(x => x.ToggleVisible(hideOnly));
+        }
+        ///<inheritdoc cref="IMenuItem"/>
+        public virtual void ToggleSelected(bool hideOnly)
+        {
+            // hideOnly only clears the selection; an item without selection state stays null.
+            if (IsSelected != null)
+                IsSelected = !hideOnly && !IsSelected.Value;
+        }
+        ///<inheritdoc cref="IMenuItem"/>
+        public virtual void ToggleChildrenSelected(bool hideOnly)
+        {
+            _children.ForEach(x => x.ToggleSelected(hideOnly));
+        }
     }
 }

@@ -1,4 +1,3 @@
-using ValnoDor.ApplicationLogic.Classifications;
 using ValnoDor.ApplicationLogic.Interfaces;
 using System;
 using System.ComponentModel.Composition;

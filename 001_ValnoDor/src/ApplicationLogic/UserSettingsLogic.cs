@@ -3,14 +3,12 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
-using ValnoDor.ApplicationLogic.Serialization;
 using ValnoDor.ApplicationLogic.Interfaces;
 using ValnoDor.DAL;
 using System.IO;
 using ValnoDor.Models;
 using SelviVel.Dictionaries;
-using ValnoDor.ApplicationLogic.SelviVel;
-using ValnoDor.Models.ForcePlateSettings;
+using static ValnoDor.Models.ForcePlateSettings;
 using Caliburn.Micro;
 
 namespace ValnoDor.ApplicationLogic
@@ -33,10 +31,10 @@ namespace ValnoDor.ApplicationLogic
         public void UpdateLastSelectedClub(int id, string club)
         {
             // The club's type is derived from its name and stored with it.
-            var ct = club.GetClubByName();
+            var ct = ClubTypeExt.GetClubByName(club);
             _repository.Update<LocalSettings>(new {
                 LastSelectedClub = club,
-                LastSelectedClubType = ct
+                ClubType = ct
         }, x => x.Id == id);
         }
 
@@ -45,7 +43,7 @@ namespace ValnoDor.ApplicationLogic
             // Aggregate throws on an empty sequence, so an empty array is stored as an empty
             // string. For example, ["A","B","C"] is stored as "A;B;C".
             _repository.Update<LocalSettings>(new {
-                OrderedActiveData = orderedActiveData.Any() ? orderedActiveData.Aggregate((x,y)=>x+";"+y) : string.Empty
+                ActiveMeasurementData = orderedActiveData.Any() ? orderedActiveData.Aggregate((x,y)=>x+";"+y) : string.Empty
         }, x => x.Id == id);
         }
 
@@ -134,7 +132,7 @@ namespace ValnoDor.ApplicationLogic
                 AllowSoftwarePlatesReversal = allowSoftwarePlatesReversal,
                 AutoSoftwarePlatesReversal = autoSoftwarePlatesReversal,
                 DefaultLaterality = defaultLaterality,
-                OverrideProfileSettings = overrideProfileSettings
+                OverrideProfileLaterality = overrideProfileSettings
         };
             _repository.Update<LocalSettings>(settings, x => x.Id == id);
         }
@@ -143,7 +141,7 @@ namespace ValnoDor.ApplicationLogic
         {
             _repository.Update<LocalSettings>(new
             {
-                CoPCursorColor = color
+                CursorColor = color
             }, x => x.Id == id);
         }
 
@@ -190,9 +188,9 @@ namespace ValnoDor.ApplicationLogic
                     _repository.Delete<Chart>(x.Id);
                 }
 
-                _repository.Delete<LiveLayout>(userId);
-                _repository.Delete<ReplayLayout>(userId);
-                _repository.Delete<LocalSettings>(userId);
+                _repository.Delete<LiveLayout>(settings.Id);
+                _repository.Delete<ReplayLayout>(settings.Id);
+                _repository.Delete<LocalSettings>(settings.Id);
                 settings = CreateForUser(userId);
             }
 
@@ -214,7 +212,7 @@ namespace ValnoDor.ApplicationLogic
             _repository.Update<LocalSettings>(
                 new
                 {
-                    PlatesType = forcePlateType,
+                    ForcePlateType = forcePlateType,
                     PlatesDistanceUnit = platesDistanceUnit,
                     PlatesDistance = (double)distance
                 },
@@ -345,7 +343,7 @@ namespace ValnoDor.ApplicationLogic
         {
             _repository.Update<LocalSettings>(new
             {
-                AverageApexLengthUnit = lengthUnit,
+                LengthUnit = lengthUnit,
                 VelocityUnit = velocityUnit
             }, x => x.Id == id);
         }
@@ -354,15 +352,15 @@ namespace ValnoDor.ApplicationLogic
         {
             _repository.Update<LocalSettings>(new
             {
-                AllowAutoImpactTrigger = allowAutotrigger
+                AllowAutoTrigger = allowAutotrigger
             }, x => x.Id == id);
         }
 
-        public void SetBallType(int id, BallType ball)
+        public void SetBallType(int id, SelviVel.Dictionaries.BallType ball)
         {
             _repository.Update<LocalSettings>(new
             {
-                DefaultBallType = ball
+                BallType = ball
             }, x => x.Id == id);
         }
 
@@ -386,7 +384,7 @@ namespace ValnoDor.ApplicationLogic
             // This must stay after MoveCaptureFiles, which reads this setting as the folder to
             // move from. Setting it first would make the old and new folders equal, so nothing
             // would move.
-            System.Configuration.ConfigurationManager.AppSettings.Set(KeyName, CaptureDataFolder);
+            Helpers.Extensions.SetAppSetting(KeyName, CaptureDataFolder);
         }
         /// <summary>
         /// Moves only files whose parent folder matches the current one, ignoring case. Files in
@@ -471,7 +469,7 @@ namespace ValnoDor.ApplicationLogic
 
         public void UpdateOptimalZoneSettings(int id, bool isEnabled)
         {
-            _repository.Update<LocalSettings>(new { OptimalZonesEnabled = isEnabled}, settings=>settings.Id== id);
+            _repository.Update<LocalSettings>(new { IsOptimalZoneEnabled = isEnabled}, settings=>settings.Id== id);
         }
     }
 }

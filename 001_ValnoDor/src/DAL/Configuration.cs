@@ -81,8 +81,8 @@ namespace ValnoDor.DAL
                 var video = new Video()
                 {
                     Id = demoReadoutsEntityId,
-                    Height = 800,
-                    Width = 400,
+                    Height = 400,
+                    Width = 800,
                     LocalPath = captureDataFolder + ".vid",
                     CameraSerialNumber = null,
                     CaptureId = demoReadoutsEntityId,
@@ -142,6 +142,7 @@ namespace ValnoDor.DAL
                     context.Database.ExecuteSqlCommand("SET IDENTITY_INSERT [dbo].[Videos] OFF");
                     transaction.Commit();
                 }
+                demoReadoutsEntityId--;
             }
         }
 

@@ -2,6 +2,7 @@ using System;
 using Caliburn.Micro;
 using System.Diagnostics;
 using ValnoDor.ApplicationLogic.Helpers;
+using Action = System.Action;
 
 namespace ValnoDor.ApplicationLogic.Helpers
 {

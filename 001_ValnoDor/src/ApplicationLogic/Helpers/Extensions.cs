@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Windows;
 using ValnoDor.ApplicationLogic.Mapping;
 using ValnoDor.Models.Entities;
@@ -31,6 +32,19 @@ namespace ValnoDor.ApplicationLogic.Helpers
         {
             var trimedDateTime =  new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, dateTime.Hour, dateTime.Minute, dateTime.Second, dateTime.Kind);
             return trimedDateTime;
+        }
+
+        /// <summary>
+        /// AppSettings is read-only at run time, so the value goes to the configuration file and
+        /// the section is reloaded for the next AppSettings read.
+        /// </summary>
+        public static void SetAppSetting(string key, string value)
+        {
+            var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            config.AppSettings.Settings.Remove(key);
+            config.AppSettings.Settings.Add(key, value);
+            config.Save(ConfigurationSaveMode.Modified);
+            ConfigurationManager.RefreshSection("appSettings");
         }
 
         public static SyvatroMeasurement AsSyvatroMeasurement(this LaunchData launchData)

@@ -21,7 +21,7 @@ namespace ValnoDor.ApplicationLogic.Mapping
     /// </summary>
     public static class ExtendedMapper
     {
-        public static TTarget Map<TSource, TTarget>(TSource source) where TTarget : class
+        public static TTarget Map<TSource, TTarget>(this TSource source) where TTarget : class
         {
             var target = TinyMapper.Map<TSource, TTarget>(source);
 
@@ -89,7 +89,7 @@ namespace ValnoDor.ApplicationLogic.Mapping
             return TinyMapper.Map<TTarget>(source);
         }
 
-        public static TTarget MapBase<TTarget>(object source) where TTarget : class
+        public static TTarget MapBase<TTarget>(this object source) where TTarget : class
         {
             return TinyMapper.Map<TTarget>(source);
         }

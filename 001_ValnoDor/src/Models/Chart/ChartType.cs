@@ -1,4 +1,3 @@
-using ValnoDor.Models.Collections;
 
 namespace ValnoDor.Models.Chart
 {

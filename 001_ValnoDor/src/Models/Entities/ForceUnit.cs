@@ -17,6 +17,8 @@ namespace ValnoDor.Models.Entities
         /// Percents is labelled "%", not an absolute force unit.
         /// </summary>
         [Description("%")]
-        Percents
+        Percents,
+
+        None
     }
 }

@@ -29,8 +29,8 @@ namespace ValnoDor.Models.Entities
             ForcePlateType = ForcePlateType.Kistler9260AA6;
             // These go through the checking setters, so each default must be of the right unit
             // type or construction throws.
-            VelocityUnit = LaunchDataDisplayUnit.MilePerHour;
-            LengthUnit = LaunchDataDisplayUnit.Yard;
+            VelocityUnit = LaunchDataDisplayUnit.MilesPerHour;
+            LengthUnit = LaunchDataDisplayUnit.Yards;
 
             // Only an exact en-US UI culture gets 12-hour, month-first formats; every other
             // culture, en-GB included, gets 24-hour, day-first ones.
@@ -57,8 +57,8 @@ namespace ValnoDor.Models.Entities
         public string LastSelectedClub { get; set; }
         public string ArchiveLocation { get; set; }
 
-        public BallType? BallType { get; set; }
-        public ClubType? ClubType { get; set; }
+        public SelviVel.Dictionaries.BallType? BallType { get; set; }
+        public SelviVel.Dictionaries.ClubType? ClubType { get; set; }
 
         [DefaultValue("'H:mm'")]
         [Required]
@@ -75,7 +75,7 @@ namespace ValnoDor.Models.Entities
         public string DateTimeFormat => DateFormat + ", " + TimeFormat;
         public bool AllowAutoTrigger { get; set; }
 
-        [DefaultValue(LaunchDataDisplayUnit.MilePerHour)]
+        [DefaultValue(LaunchDataDisplayUnit.MilesPerHour)]
         public LaunchDataDisplayUnit VelocityUnit
         {
             get => _velocityUnit;
@@ -92,7 +92,7 @@ namespace ValnoDor.Models.Entities
             }
         }
 
-        [DefaultValue(LaunchDataDisplayUnit.Yard)]
+        [DefaultValue(LaunchDataDisplayUnit.Yards)]
         public LaunchDataDisplayUnit LengthUnit
         {
             get => _lengthUnit;

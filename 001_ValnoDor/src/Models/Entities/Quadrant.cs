@@ -1,4 +1,4 @@
-using ValnoDor.Models.Chart.Enums;
+using static ValnoDor.Models.Chart.Enums;
 
 namespace ValnoDor.Models.Entities
 {

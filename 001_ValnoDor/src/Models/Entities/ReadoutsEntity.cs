@@ -800,29 +800,21 @@ namespace ValnoDor.Models.Entities
 		#endregion
 
 		// DB columns with defaults equal to current hardware (in mm)
-		[DatabaseGenerated(DatabaseGeneratedOption.Computed)]
 		[DefaultValue(-210)]
 		public float SensorX1 { get; set; }
 
 		/// <summary>
-		/// Like SensorX1 above, these are marked Computed. Entity Framework leaves them out of
-		/// INSERT and UPDATE and reads the stored value back, so values set in a constructor or
-		/// later are not written. DefaultValue only records metadata and never assigns the
-		/// property.
+		/// DefaultValue only records metadata and never assigns the property.
 		/// </summary>
-		[DatabaseGenerated(DatabaseGeneratedOption.Computed)]
 		[DefaultValue(210)]
 		public float SensorX2 { get; set; }
 
-		[DatabaseGenerated(DatabaseGeneratedOption.Computed)]
 		[DefaultValue(260)]
 		public float SensorY1 { get; set; }
 
-		[DatabaseGenerated(DatabaseGeneratedOption.Computed)]
 		[DefaultValue(-260)]
 		public float SensorY2 { get; set; }
 
-		[DatabaseGenerated(DatabaseGeneratedOption.Computed)]
 		[DefaultValue(5)]
 		public float Distance { get; set; }
 

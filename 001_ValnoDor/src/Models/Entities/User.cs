@@ -15,7 +15,7 @@ namespace ValnoDor.Models.Entities
         /// The DefaultValue attribute below assigns nothing by itself, so the EU default is set
         /// here.
         /// </summary>
-        public User() { ShoeSizeUnit = ShoeSizeUnit.EU; }
+        public User() { ShoeSizeUnit = Entities.ShoeSizeUnit.EU; }
         #endregion
 
         #region Properties

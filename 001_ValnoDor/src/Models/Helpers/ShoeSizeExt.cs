@@ -11,7 +11,7 @@ namespace ValnoDor.Models.Helpers
     public static class ShoeSizeExt
     {
         //from: https://www.braintrack.com/international-shoe-sizes/mens-shoe-size-conversion-chart/?unit=eu&gender=men
-        public static double GetDefaultShoeSize(ShoeSizeUnit unit) => unit switch
+        public static double GetDefaultShoeSize(this ShoeSizeUnit unit) => unit switch
         {
             ShoeSizeUnit.EU => 40,
             ShoeSizeUnit.US => 7,
@@ -27,7 +27,7 @@ namespace ValnoDor.Models.Helpers
         {
             var at = typeof(ShoeSizesMenUS).GetField(Enum.GetName(typeof(ShoeSizesMenUS), shoeSize))
                                                 .GetCustomAttributes(true).OfType<ShoeSizeAttribute>().SingleOrDefault();
-            if (at == null) _ = GetDefaultShoeSize(unit);
+            if (at == null) return GetDefaultShoeSize(unit);
 
             return unit switch
             {
@@ -45,7 +45,7 @@ namespace ValnoDor.Models.Helpers
         {
             var at = typeof(ShoeSizesWomenUS).GetField(Enum.GetName(typeof(ShoeSizesWomenUS), shoeSize))
                                                 .GetCustomAttributes(true).OfType<ShoeSizeAttribute>().SingleOrDefault();
-            if (at == null) _ = GetDefaultShoeSize(unit);
+            if (at == null) return GetDefaultShoeSize(unit);
 
             return unit switch
             {
@@ -61,7 +61,7 @@ namespace ValnoDor.Models.Helpers
         /// entry in targetUnit, so the result is always a table value. Equal units return the input
         /// unsnapped.
         /// </summary>
-        public static double ConvertShoeSize(double sourceValue, bool isMen, ShoeSizeUnit sourceUnit, ShoeSizeUnit targetUnit)
+        public static double ConvertShoeSize(this double sourceValue, bool isMen, ShoeSizeUnit sourceUnit, ShoeSizeUnit targetUnit)
         {
             if (targetUnit == sourceUnit) return sourceValue;
 

@@ -31,11 +31,11 @@ namespace ValnoDor.Models.Helpers
         }
 
         /// <summary>
-        /// True only for Total, Fy and Fz.
+        /// True only for Fx, Fy and Fz.
         /// </summary>
         public static bool FUCApplies(Enums.AllTypes type)
         {
-            return type == Enums.AllTypes.Total || type == Enums.AllTypes.Fy || type == Enums.AllTypes.Fz;
+            return type == Enums.AllTypes.Fx || type == Enums.AllTypes.Fy || type == Enums.AllTypes.Fz;
         }
 
 
