@@ -19,11 +19,11 @@ namespace ValnoDor.ApplicationLogic.Interfaces
         void UpdateClub(int id, string club);
         void ExportCapture(string filename, int captureId);
         /// <summary>
-        /// imageFrames holds raw frames and frames holds decoded ones, and both are optional. The
+        /// vid holds raw frames and bitmapFrames holds decoded ones, and both are optional. The
         /// video size defaults to 800×400 when not given.
         /// </summary>
         Capture CreateCapture(ReadoutsEntity readouts, int userId, int playerId, string comment = null, string club = null,
-            byte[][] imageFrames = null, List<BitmapFrame> frames = null, SyvatroMeasurement syvatroMeasurement = null,
+            byte[][] vid = null, List<BitmapFrame> bitmapFrames = null, SyvatroMeasurement syvatroMeasurement = null,
             int vidWidth = 800, int vidHeight = 400, string cameraSerialNumber = null);
     }
 }
