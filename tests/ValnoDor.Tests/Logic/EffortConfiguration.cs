@@ -1,0 +1,61 @@
+using System;
+using System.ComponentModel;
+using System.ComponentModel.DataAnnotations.Schema;
+using System.Data.Entity;
+using System.Linq;
+using System.Reflection;
+using ValnoDor.DAL;
+
+namespace ValnoDor.Tests.Logic
+{
+    /// <summary>
+    /// Named by App.config, so EF loads it before the first context. EF's net40 build, the one that
+    /// runs under Mono, has its own copies of the schema attributes and misses the framework ones
+    /// that the entities carry ([ForeignKey], [DatabaseGenerated], [NotMapped]); this hands them
+    /// to EF, as its own types, through TypeDescriptor.
+    /// </summary>
+    public class EffortConfiguration : DbConfiguration
+    {
+        public EffortConfiguration()
+        {
+            // The context's entity types and their bases (Assembly.GetTypes here would spoil EF's own scan).
+            var types = typeof(CALDAVIKContext).GetProperties().Select(p => p.PropertyType.GetGenericArguments().FirstOrDefault()).Where(t => t != null)
+                .SelectMany(t => new[] { t, t.BaseType, t.BaseType.BaseType, t.BaseType.BaseType?.BaseType }).Where(t => t != null && t != typeof(object)).Distinct();
+            foreach (var type in types)
+                TypeDescriptor.AddProvider(new Provider(TypeDescriptor.GetProvider(type)), type);
+            // Mono throws once for each type whose fields are WPF types, when first asked about it;
+            // EF asks outside its catch, so each is asked here first.
+            try { typeof(CALDAVIKContext).Assembly.GetTypes(); }
+            catch (ReflectionTypeLoadException e)
+            {
+                foreach (var type in e.Types.Where(t => t != null))
+                    try { typeof(object).IsAssignableFrom(type); } catch (TypeLoadException) { }
+            }
+        }
+
+        class Provider : TypeDescriptionProvider
+        {
+            public Provider(TypeDescriptionProvider parent) : base(parent) { }
+            public override ICustomTypeDescriptor GetTypeDescriptor(Type type, object instance) => new Descriptor(base.GetTypeDescriptor(type, instance));
+        }
+
+        class Descriptor : CustomTypeDescriptor
+        {
+            public Descriptor(ICustomTypeDescriptor parent) : base(parent) { }
+            public override PropertyDescriptorCollection GetProperties() => new PropertyDescriptorCollection(base.GetProperties().Cast<PropertyDescriptor>()
+                .Select(p => TypeDescriptor.CreateProperty(p.ComponentType, p, p.Attributes.Cast<Attribute>().Select(AsEf).Where(a => a != null).ToArray())).ToArray());
+        }
+
+        static Attribute AsEf(Attribute a)
+        {
+            object Value(string name) => a.GetType().GetProperty(name).GetValue(a);
+            switch (a.GetType().Name)
+            {
+                case nameof(ForeignKeyAttribute): return new ForeignKeyAttribute((string)Value("Name"));
+                case nameof(DatabaseGeneratedAttribute): return new DatabaseGeneratedAttribute((DatabaseGeneratedOption)(int)Value("DatabaseGeneratedOption"));
+                case nameof(NotMappedAttribute): return new NotMappedAttribute();
+                default: return null;
+            }
+        }
+    }
+}
