@@ -72,7 +72,7 @@ namespace ValnoDor.ApplicationLogic
             // The series rows reach the second to fourth live charts as liveChart1.Id + 1 to + 3.
             // This needs the four Chart inserts above to get consecutive ids, so nothing may
             // insert a Chart between them.
-            _repository.Insert(new ChartSeries[] {
+            _repository.Insert<ChartSeries>(new ChartSeries[] {
                 new ChartSeries() { Series = ValnoDor.Models.Chart.Enums.Series.Left, Type = ValnoDor.Models.Chart.Enums.AllTypes.Fy, ChartId = liveChart1.Id },
                 new ChartSeries() { Series = ValnoDor.Models.Chart.Enums.Series.Right, Type = ValnoDor.Models.Chart.Enums.AllTypes.Fy, ChartId = liveChart1.Id },
                 new ChartSeries() { Series = ValnoDor.Models.Chart.Enums.Series.Total, Type = ValnoDor.Models.Chart.Enums.AllTypes.Fy, ChartId = liveChart1.Id },
@@ -90,7 +90,7 @@ namespace ValnoDor.ApplicationLogic
                 new ChartSeries() { Series = ValnoDor.Models.Chart.Enums.Series.Total, Type = ValnoDor.Models.Chart.Enums.AllTypes.Fz, ChartId = liveChart1.Id + 3 }
                 });
 
-            _repository.Insert(new ChartSeries[] {
+            _repository.Insert<ChartSeries>(new ChartSeries[] {
                 new ChartSeries() { Series = ValnoDor.Models.Chart.Enums.Series.Left, Type = ValnoDor.Models.Chart.Enums.AllTypes.Fy, ChartId = replayChart1.Id },
                 new ChartSeries() { Series = ValnoDor.Models.Chart.Enums.Series.Right, Type = ValnoDor.Models.Chart.Enums.AllTypes.Fy, ChartId = replayChart1.Id },
                 new ChartSeries() { Series = ValnoDor.Models.Chart.Enums.Series.Total, Type = ValnoDor.Models.Chart.Enums.AllTypes.Fy, ChartId = replayChart1.Id },

@@ -6,6 +6,10 @@ using System.Linq;
 using System.Reflection;
 using ValnoDor.DAL;
 
+// The tests share one in-memory database, Caliburn's IoC and the configuration file; Effort
+// also builds its row types at run time, which Mono does not do safely from parallel tests.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ValnoDor.Tests.Logic
 {
     /// <summary>

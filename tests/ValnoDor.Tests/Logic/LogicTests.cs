@@ -1,0 +1,218 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Caliburn.Micro;
+using LiteDB;
+using Microsoft.Win32;
+using ValnoDor.ApplicationLogic;
+using ValnoDor.ApplicationLogic.Interfaces;
+using ValnoDor.ApplicationLogic.Mapping;
+using ValnoDor.DAL;
+using ValnoDor.DataProvider;
+using ValnoDor.Models;
+using ValnoDor.Models.Archive;
+using ValnoDor.Models.CALDAVIKApi;
+using ValnoDor.Models.Entities;
+using Xunit;
+
+namespace ValnoDor.Tests.Logic
+{
+    // CaptureLogic, CaptureHandler (CSV export, import) and Player load WPF types, which Mono lacks.
+    public class LogicTests
+    {
+        readonly Repository _repository = new Repository();
+
+        User NewUser() => _repository.Insert(new User { Login = Guid.NewGuid() + "@test.example", FirstName = "Ann", LastName = "Lee" });
+
+        [Fact]
+        public void UserSettings_EachUpdateIsStoredAndReadBack()
+        {
+            var logic = new UserSettingsLogic(_repository);
+            var settings = logic.GetOrCreateForUser(NewUser().Id);
+            Assert.Equal(4, settings.LiveLayout.Charts.Count);
+
+            logic.UpdateLastSelectedClub(settings.Id, "Wood 3");
+            logic.UpdateSyvatroActiveData(settings.Id, new[] { "Carry", "Total" });
+            logic.UpdateLateralitySettings(settings.Id, LeftRight.Left, true, true, true);
+            logic.UpdateCursorColorSettings(settings.Id, "#FF0000");
+            logic.UpdateForcePlateSettings(ForcePlateType.Kistler9260AA3, DistanceUnit.Centimeters, 12, settings.UserId);
+            logic.SetSyvatroUnits(settings.Id, SelviVel.Dictionaries.LaunchDataDisplayUnit.Meters, SelviVel.Dictionaries.LaunchDataDisplayUnit.MetersPerSecond);
+            logic.SetAutoTrigger(settings.Id, true);
+            logic.SetBallType(settings.Id, SelviVel.Dictionaries.BallType.Soft);
+            logic.UpdateOptimalZoneSettings(settings.Id, true);
+
+            var stored = logic.GetOrCreateForUser(settings.UserId);
+            Assert.Equal(settings.Id, stored.Id);
+            Assert.Equal("Wood 3", stored.LastSelectedClub);
+            Assert.Equal(SelviVel.Dictionaries.ClubType.Wood3, stored.ClubType);
+            Assert.Equal("Carry;Total", stored.ActiveMeasurementData);
+            Assert.True(stored.OverrideProfileLaterality && stored.AllowSoftwarePlatesReversal);
+            Assert.Equal("#FF0000", stored.CursorColor);
+            Assert.Equal(ForcePlateType.Kistler9260AA3, stored.ForcePlateType);
+            Assert.Equal(12, stored.PlatesDistance);
+            Assert.Equal(SelviVel.Dictionaries.LaunchDataDisplayUnit.Meters, stored.LengthUnit);
+            Assert.True(stored.AllowAutoTrigger && stored.IsOptimalZoneEnabled);
+            Assert.Equal(SelviVel.Dictionaries.BallType.Soft, stored.BallType);
+        }
+
+        [Fact]
+        public void UserSettings_LayoutsSharingChartsAreRebuilt()
+        {
+            var logic = new UserSettingsLogic(_repository);
+            NewUser();
+            var old = logic.GetOrCreateForUser(NewUser().Id);
+            foreach (var chart in old.LiveLayout.Charts.Concat(old.ReplayLayout.Charts))
+                _repository.Update<Chart>(new { LiveLayoutId = old.Id, ReplayLayoutId = old.Id }, x => x.Id == chart.Id);
+
+            var rebuilt = logic.GetOrCreateForUser(old.UserId);
+
+            Assert.NotEqual(old.Id, rebuilt.Id);
+            Assert.Null(logic.Get(old.Id));
+            Assert.Equal(4, rebuilt.ReplayLayout.Charts.Count);
+        }
+
+        [Fact]
+        public void Markers_AreSetMovedHiddenAndCleared()
+        {
+            var logic = new MarkersLogic(_repository);
+            var type = logic.AddMarkerType("Top " + Guid.NewGuid());
+            var user = NewUser();
+            var capture = _repository.Insert(new Capture { UserId = user.Id, PlayerId = user.Id });
+            List<Marker> At(int frame) => new List<Marker> { new Marker { MarkerTypeId = type.Id, CaptureId = capture.Id, FrameIndex = frame } };
+
+            logic.UpdateCaptureMarkers(At(10), capture.Id);
+            Assert.Equal(10, logic.GetMarkersForCapture(capture.Id).Single().FrameIndex);
+            logic.UpdateCaptureMarkers(At(20), capture.Id);
+            Assert.Equal(20, logic.GetMarkersForCapture(capture.Id).Single().FrameIndex);
+            logic.ToggleMarkerType(type.Name, false);
+            Assert.Empty(logic.GetMarkersForCapture(capture.Id));
+            logic.UpdateCaptureMarkers(null, capture.Id);
+            Assert.Empty(_repository.Get<Marker>(x => x.CaptureId == capture.Id));
+        }
+
+        [Fact]
+        public void Capture_SensorGeometryAndPlateDistanceAreStored()
+        {
+            var user = NewUser();
+            var capture = _repository.Insert(new Capture { UserId = user.Id, PlayerId = user.Id, ReadoutsEntity = new ReadoutsEntity { SensorX1 = -300, SensorX2 = 300, SensorY1 = 350, SensorY2 = -350, Distance = 40 } });
+
+            var readouts = _repository.Get<Capture>(capture.Id).ReadoutsEntity;
+
+            Assert.Equal(new[] { -300f, 300, 350, -350, 40 }, new[] { readouts.SensorX1, readouts.SensorX2, readouts.SensorY1, readouts.SensorY2, readouts.Distance });
+        }
+
+        [Fact]
+        public void Archive_ListsExportsDeletesAndMoves()
+        {
+            // Mono does not reload appSettings after a save, so the archive starts in the folder
+            // this process read at start, and the registry is set to match.
+            var folder = Directory.CreateDirectory(ConfigurationManager.AppSettings["ArchiveDataFolder"]).FullName;
+            Registry.CurrentUser.CreateSubKey(@"Software\MelbeLix\Dual Force Plates 3d").SetValue("ArchiveDataFolder", folder);
+            var archive = (IArchiveLogic)Activator.CreateInstance(typeof(IArchiveLogic).Assembly.GetType("ValnoDor.ApplicationLogic.ArchiveLogic"), _repository, null);
+            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            var login = Guid.NewGuid() + "@test.example";
+
+            // What ArchiveCapture stores: the replay file, its thumbnail and one row each.
+            var replay = Path.Combine(dir, "_arch.s2mfp");
+            var thumbnail = Path.Combine(dir, "thumb");
+            File.WriteAllText(replay, "replay");
+            File.WriteAllText(thumbnail, "jpg");
+            int id;
+            using (var db = new LiteDatabase(Path.Combine(folder, "archive.s2mfpa")))
+            {
+                id = db.GetCollection<ArchivedCapture>().Insert(new ArchivedCapture { Description = "swing", ReplayPath = replay, Thumbnail = thumbnail });
+                db.GetCollection<ArchivedUser>().Insert(new ArchivedUser { CaptureId = id, Login = login });
+            }
+
+            var group = archive.GetUsersGroups().Single(x => x.Key.Login == login);
+            Assert.Equal("swing", archive.GetUsersCaptures(group.ToArray()).Single().Description);
+            archive.ExportArchivedCapture(id, Path.Combine(dir, "out.s2mfp"));
+            Assert.Equal("replay", File.ReadAllText(Path.Combine(dir, "out.s2mfp")));
+            archive.DeleteArchivedCapture(id);
+            Assert.DoesNotContain(archive.GetUsers(), x => x.Login == login);
+            Assert.False(File.Exists(replay) || File.Exists(thumbnail));
+
+            archive.SetArchiveStorageFolder(dir);
+            Assert.True(File.Exists(Path.Combine(dir, "archive.s2mfpa")) && !File.Exists(Path.Combine(folder, "archive.s2mfpa")));
+            Assert.Equal(dir, archive.GetArchiveStorageFolder());
+            Assert.Equal(dir, ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings["ArchiveDataFolder"].Value);
+            archive.SetArchiveStorageFolder(folder);
+        }
+
+        [Fact]
+        public void Encryption_RoundTripsAndSignsFiles()
+        {
+            Assert.Equal("secret", EncryptionService.Decrypt(EncryptionService.Encrypt("secret", "key"), "key"));
+            Assert.NotEqual("secret", EncryptionService.Encrypt("secret", "key"));
+
+            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            var repository = new FileRepository();
+            var plain = Enumerable.Range(0, 30).Select(i => (byte)i).ToArray();
+            File.WriteAllBytes(Path.Combine(dir, "plain"), plain);
+            repository.EncryptFile(Path.Combine(dir, "plain"), Path.Combine(dir, "enc"));
+
+            Assert.True(repository.CheckSignature(Path.Combine(dir, "enc")));
+            Assert.False(repository.CheckSignature(Path.Combine(dir, "plain")));
+            Assert.Equal(plain, repository.DecryptFile(Path.Combine(dir, "enc")));
+        }
+
+        [Fact]
+        public void FeetSynchronizer_SplitsEachFootAtItsOwnCount()
+        {
+            float[] Fz(params float[] v) => v;
+            var sample = new ReadoutsEntity
+            {
+                SensorX1 = -200, SensorX2 = 200, SensorY1 = 200, SensorY2 = -200,
+                // Left foot: 4 samples along the Y axis; right foot: 2 samples along the diagonal.
+                Left_raw_Fz1 = Fz(1, 2, 3, 4), Left_raw_Fz2 = Fz(1, 2, 3, 4), Left_raw_Fz3 = Fz(1, 1, 1, 1), Left_raw_Fz4 = Fz(1, 1, 1, 1),
+                Right_raw_Fz1 = Fz(1, 1), Right_raw_Fz2 = Fz(3, 1), Right_raw_Fz3 = Fz(1, 1), Right_raw_Fz4 = Fz(1, 3),
+            };
+
+            var feet = new FeetSynchronizer(sample);
+
+            Assert.Equal(0, feet.AngleLeft, 3);
+            Assert.Equal(-45, feet.AngleRight, 3);
+        }
+
+        [Fact]
+        public void DataSynchronizer_PicksTheNearestFrame()
+        {
+            var frames = new[] { 0L, 1250000, 2500000 }.Select(t => new CameraFrame { TimeStamp = t }).ToList();
+
+            var synced = frames.SynchronizeCamera(new ReadoutsEntity { TimeStamp = new[] { 0f, 0.009f, 0.02f } }).ToList();
+
+            Assert.Equal(new[] { 0L, 1250000, 2500000 }, synced.Select(x => x.TimeStamp));
+        }
+
+        [Fact]
+        public void Timer_CallsBackWithTheArgumentEachPeriod()
+        {
+            var calls = new List<string>();
+            var timer = new Timer<string, LogicTests>(this, 20) { NextCallbackArg = "frame", Callback = (arg, owner) => { lock (calls) calls.Add(arg); } };
+
+            timer.StartTimer();
+            Thread.Sleep(150);
+            timer.Stop();
+
+            Assert.InRange(calls.Count, 2, 10);
+            Assert.All(calls, x => Assert.Equal("frame", x));
+        }
+
+        [Fact]
+        public void Mapping_PlayerProfileBecomesUser()
+        {
+            IoC.GetInstance = (type, key) => type == typeof(IMappable<PlayerProfile, User>) ? new PlayerProfile_User() : null;
+            // The API bindings come first; under Mono the view-model ones after them stop on WPF types.
+            try { MapperBindings.RegisterBindings(); } catch (TypeLoadException) { }
+
+            var user = ExtendedMapper.Map<PlayerProfile, User>(new PlayerProfile { Id = "p1", Email = "ann@test.example", FirstName = "Ann", Gender = GenderCore.Female, GolfLaterality = LeftRightCore.Left });
+
+            Assert.Equal(new[] { "ann@test.example", "p1", "Ann" }, new[] { user.Login, user.CALDAVIKApiPlayerId, user.FirstName });
+            Assert.Equal(Gender.Female, user.Gender);
+            Assert.Equal(LeftRight.Left, user.GolfLaterality);
+        }
+    }
+}
