@@ -169,7 +169,7 @@ namespace ValnoDor.ApplicationLogic
                 var res = col.Insert(archivedCap);
                 col.EnsureIndex(x => x.Id);
 
-                var archivedUser = BsonMapper.MapBase<ArchivedUser>(activeCapture.Player);
+                var archivedUser = BsonMapper.Map<User, ArchivedUser>(activeCapture.Player);
 
                 // Insert returns the new auto-assigned capture id, which links the player row to
                 // its capture.

@@ -202,7 +202,7 @@ namespace ValnoDor.Tests.Logic
         }
 
         [Fact]
-        public void Mapping_PlayerProfileBecomesUser()
+        public void Mapping_ProfilesAndCameraSettingsMap()
         {
             IoC.GetInstance = (type, key) => type == typeof(IMappable<PlayerProfile, User>) ? new PlayerProfile_User() : null;
             // The API bindings come first; under Mono the view-model ones after them stop on WPF types.
@@ -213,6 +213,14 @@ namespace ValnoDor.Tests.Logic
             Assert.Equal(new[] { "ann@test.example", "p1", "Ann" }, new[] { user.Login, user.CALDAVIKApiPlayerId, user.FirstName });
             Assert.Equal(Gender.Female, user.Gender);
             Assert.Equal(LeftRight.Left, user.GolfLaterality);
+
+            // Loaded settings are EF proxies; the camera page sends them on as NewCameraSettings.
+            var settings = _repository.Get<LocalSettings>(new UserSettingsLogic(_repository).GetOrCreateForUser(NewUser().Id).Id);
+            NewCameraSettings sent = null;
+            settings.ReverseVideoVertically = true;
+            settings.CameraSettingsChanged += (_, e) => sent = e;
+            settings.TriggerCameraSettingsChanged();
+            Assert.True(sent.ReverseVideoVertically);
         }
     }
 }

@@ -68,6 +68,8 @@ namespace ValnoDor.ApplicationLogic.Mapping
 
             #endregion
 
+            TinyMapper.Bind<LocalSettings, NewCameraSettings>();
+
             #region ViewModel
 
             // This mirrors the reverse binding below, so a User keeps its Id, gender and side
@@ -111,6 +113,8 @@ namespace ValnoDor.ApplicationLogic.Mapping
                 user.Bind(source => source.Email, target => target.Login);
             }
             );
+            TinyMapper.Bind<User, ArchivedUserDetailsViewModel>(user => user.Bind(source => source.Login, target => target.Email));
+            TinyMapper.Bind<User, ViewModels.Settings.LocalAccountModel>();
             #endregion
 
             #region Syvatro

@@ -178,12 +178,13 @@ namespace ValnoDor.Models.Entities
         public event EventHandler<string> CursorColorChanged;
 
         /// <summary>
-        /// Handlers receive a NewCameraSettings made by MapBase from this instance, not the
-        /// settings object. Nothing happens when there are no subscribers.
+        /// Handlers receive a NewCameraSettings made by Map from this instance, not the
+        /// settings object; it maps as LocalSettings, since a loaded instance is a proxy
+        /// subclass. Nothing happens when there are no subscribers.
         /// </summary>
         public void TriggerCameraSettingsChanged()
         {
-            CameraSettingsChanged?.Invoke(this, this.MapBase<NewCameraSettings>());
+            CameraSettingsChanged?.Invoke(this, this.Map<LocalSettings, NewCameraSettings>());
         }
 
         public void TriggerCursorColorChanged()
