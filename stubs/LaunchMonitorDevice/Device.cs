@@ -39,6 +39,9 @@ namespace LaunchMonitorDevice
 
         public double BatteryPercent { get; set; } = 80;
 
+        /// <summary>Messages the clients sent over the WebSocket.</summary>
+        public System.Collections.Concurrent.ConcurrentQueue<JObject> Received { get; } = new System.Collections.Concurrent.ConcurrentQueue<JObject>();
+
         /// <summary>Where the SSDP search is to be sent.</summary>
         public IPEndPoint DiscoveryEndPoint => (IPEndPoint)_ssdp.Client.LocalEndPoint;
 
@@ -53,7 +56,7 @@ namespace LaunchMonitorDevice
             BaseUrl = $"http://127.0.0.1:{port}/";
 
             _http = new HttpServer(IPAddress.Loopback, port);
-            _http.AddWebSocketService("/ws", () => new Events());
+            _http.AddWebSocketService("/ws", () => new Events(this));
             _http.OnGet += (s, e) => _serve(e.Request, e.Response);
             _http.OnPost += (s, e) => _serve(e.Request, e.Response);
             _http.Start();
@@ -227,6 +230,8 @@ namespace LaunchMonitorDevice
             _reply(res, $"multipart/mixed; boundary={boundary}", body.ToArray());
         }
 
+        public void Ping() => _send("Ping", null, null);
+
         /// <summary>Sends a shot as the device does: tracker state, then the full measurement.</summary>
         public Guid Shoot(decimal ballSpeed, decimal launchDirection)
         {
@@ -250,9 +255,14 @@ namespace LaunchMonitorDevice
             _http.Stop();
         }
 
+        // Every event goes to every client; what the clients send is kept.
         private class Events : WebSocketBehavior
         {
-            // The client subscribes with {"Type":"Subscribe",...}; every event goes to every client.
+            private readonly Device _device;
+
+            public Events(Device device) => _device = device;
+
+            protected override void OnMessage(WebSocketSharp.MessageEventArgs e) => _device.Received.Enqueue(JObject.Parse(e.Data));
         }
     }
 }

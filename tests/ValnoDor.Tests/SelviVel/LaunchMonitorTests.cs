@@ -66,7 +66,7 @@ namespace ValnoDor.Tests.SelviVel
             Assert.False(refused.WasForced);
             Assert.False(second.IsLoggedIn);
 
-            var lost = new TaskCompletionSource<bool>();
+            var lost = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             first.ControlLost += (s, e) => lost.TrySetResult(true);
             await second.Login("Other", force: true);
             Assert.True(second.IsLoggedIn);
@@ -160,13 +160,13 @@ namespace ValnoDor.Tests.SelviVel
         }
 
         [Fact]
-        public async Task WebSocketEvents_SetupChangeAndShot()
+        public async Task WebSocketEvents_SetupChangeShotAndPing()
         {
             var monitor = await LoggedIn();
-            var setup = new TaskCompletionSource<SetupStatus>();
-            var tracker = new TaskCompletionSource<Guid>();
-            var measurement = new TaskCompletionSource<FullMeasurement>();
-            var status = new TaskCompletionSource<Status>();
+            var setup = new TaskCompletionSource<SetupStatus>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var tracker = new TaskCompletionSource<Guid>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var measurement = new TaskCompletionSource<FullMeasurement>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var status = new TaskCompletionSource<Status>(TaskCreationOptions.RunContinuationsAsynchronously);
             monitor.SetupChanged += (s, e) => setup.TrySetResult(e);
             monitor.TrackerStateChanged += (s, e) => tracker.TrySetResult(e.ParsedId);
             monitor.MeasurementReceived += (s, e) => measurement.TrySetResult(e);
@@ -183,6 +183,10 @@ namespace ValnoDor.Tests.SelviVel
             Assert.Equal(shot, full.Id);
             Assert.Equal(65.5m, full.BallSpeed);
             Assert.Equal(TrackerState.TrackComplete, (await Within(status.Task)).TrackerState);
+
+            _device.Ping();
+            Until(() => _device.Received.Any(m => m["Payload"].ToString() == "Pong"));
+            Assert.Equal("ALL", (string)_device.Received.First()["Payload"]["Events"][0]);
         }
     }
 }
