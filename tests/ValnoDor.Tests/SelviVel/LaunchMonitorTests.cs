@@ -136,13 +136,15 @@ namespace ValnoDor.Tests.SelviVel
         }
 
         [Fact]
-        public async Task StatusProperties_ComeFromDevice_AndLowBatteryNotifies()
+        public async Task StatusProperties_ComeFromDevice_HolderAndLowBattery()
         {
             _device.BatteryPercent = 4;
+            await LoggedIn("Coach");
             var monitor = new LaunchMonitor();
             Battery battery = null;
             monitor.BatteryLevelNotification += (s, b) => battery = b;
-            await monitor.Login("Coach");
+            // Refused, the client still reads the device's status and who holds it
+            await Assert.ThrowsAsync<LoginFailedException>(() => monitor.Login("Other"));
 
             Until(() => monitor.Status != null && monitor.SessionStatus != null && battery != null);
             Assert.Equal(4, battery.RemainingCapacityPercent);
