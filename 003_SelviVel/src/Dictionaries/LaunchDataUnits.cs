@@ -54,7 +54,7 @@ namespace SelviVel.Dictionaries
         [UnitType(LaunchDataUnitType.Velocity)]
         MetersPerSecond,
 
-        [Unit("mps", 2.23693629)]
+        [Unit("mph", 2.23693629)]
         [UnitType(LaunchDataUnitType.Velocity)]
         MilesPerHour,
 

@@ -191,4 +191,25 @@ namespace ValnoDor.Tests.SelviVel
             Assert.Equal("ALL", (string)_device.Received.First()["Payload"]["Events"][0]);
         }
     }
+
+    public class LaunchDataTests
+    {
+        [Fact]
+        public void GetValues_ConvertsUnits_AndFlagsReducedAccuracy()
+        {
+            var data = new LaunchData { BallSpeed = 10, LowPoint = 0.05m, ReducedAccuracy = new[] { "BallSpeed" } };
+
+            var values = data.GetValues(new[] { "Ball speed", "Low point", "Club speed" }, new[] { LaunchDataDisplayUnit.MilesPerHour });
+
+            var speed = values.Single(v => v.Name == "Ball speed");
+            Assert.Equal(22.369m, Math.Round(speed.Value.Value, 3));
+            Assert.Equal("mph", speed.UnitName);
+            Assert.True(speed.IsReducedAccuracy);
+            var lowPoint = values.Single(v => v.Name == "Low point");
+            Assert.Equal(LaunchDataDisplayUnit.Centimeters, lowPoint.Unit);
+            Assert.Equal(5m, lowPoint.Value);
+            Assert.False(lowPoint.IsReducedAccuracy);
+            Assert.Null(values.Single(v => v.Name == "Club speed").Value);
+        }
+    }
 }

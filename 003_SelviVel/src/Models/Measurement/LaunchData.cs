@@ -245,7 +245,7 @@ namespace SelviVel.Models.Measurement
                     Unit = unit,
                     Value = value,
                     StringFormat = _format(prop),
-                    IsReducedAccuracy = IsReducedAccuracy(name)
+                    IsReducedAccuracy = IsReducedAccuracy(prop.Name)
                 };
             }).ToList();
         }
