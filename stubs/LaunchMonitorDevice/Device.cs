@@ -1,12 +1,12 @@
 // Stand-in for the launch-monitor device (SSDP, device description, REST API, WebSocket events),
 // serving on 127.0.0.1 what SelviVel's request and message classes ask for.
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using WebSocketSharp.Server;
@@ -18,7 +18,7 @@ namespace LaunchMonitorDevice
         private readonly UdpClient _ssdp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
         private readonly HttpServer _http;
         private readonly DateTime _started = DateTime.UtcNow;
-        private string _sessionId, _clientId;
+        private string _sessionId;
         private JObject _session;
         private string _trackerState = "Idle";
         private string _cameraProfile = "1";
@@ -40,7 +40,7 @@ namespace LaunchMonitorDevice
         public double BatteryPercent { get; set; } = 80;
 
         /// <summary>Messages the clients sent over the WebSocket.</summary>
-        public System.Collections.Concurrent.ConcurrentQueue<JObject> Received { get; } = new System.Collections.Concurrent.ConcurrentQueue<JObject>();
+        public ConcurrentQueue<JObject> Received { get; } = new ConcurrentQueue<JObject>();
 
         /// <summary>Where the SSDP search is to be sent.</summary>
         public IPEndPoint DiscoveryEndPoint => (IPEndPoint)_ssdp.Client.LocalEndPoint;
@@ -72,7 +72,7 @@ namespace LaunchMonitorDevice
 
             if (Encoding.UTF8.GetString(data).StartsWith("M-SEARCH"))
             {
-                var reply = Encoding.UTF8.GetBytes("HTTP/1.1 200 OK\r\nCACHE-CONTROL: max-age=1800\r\n" +
+                var reply = Encoding.UTF8.GetBytes("HTTP/1.1 200 OK\r\n" +
                     $"LOCATION: {BaseUrl}description.xml\r\nST: urn:schemas-upnp-org:device:SyvaTro:1\r\n\r\n");
                 _ssdp.Send(reply, reply.Length, from);
             }
@@ -106,8 +106,7 @@ namespace LaunchMonitorDevice
                         if (_sessionId != null)
                             _send("SessionClosed", null, _session);
                         _sessionId = Guid.NewGuid().ToString();
-                        _clientId = (string)json["ClientId"];
-                        _session = JObject.FromObject(new { Operator = (string)json["Operator"], IpAddress = req.RemoteEndPoint.Address.ToString(), Software = (string)json["Software"], LoginTime = DateTime.UtcNow, LastSeenTime = DateTime.UtcNow, ClientId = _clientId });
+                        _session = JObject.FromObject(new { Operator = (string)json["Operator"], IpAddress = req.RemoteEndPoint.Address.ToString(), Software = (string)json["Software"], LoginTime = DateTime.UtcNow, LastSeenTime = DateTime.UtcNow, ClientId = (string)json["ClientId"] });
                         _send("SessionOpened", null, _session);
                         answer = new { SessionId = _sessionId };
                     }
