@@ -20,6 +20,9 @@ using Xunit;
 
 namespace ValnoDor.Tests.Logic
 {
+    using Capture = ValnoDor.Models.Entities.Capture;
+    using Units = global::SelviVel.Dictionaries.LaunchDataDisplayUnit;
+
     // CaptureLogic, CaptureHandler (CSV export, import) and Player load WPF types, which Mono lacks.
     public class LogicTests
     {
@@ -39,23 +42,23 @@ namespace ValnoDor.Tests.Logic
             logic.UpdateLateralitySettings(settings.Id, LeftRight.Left, true, true, true);
             logic.UpdateCursorColorSettings(settings.Id, "#FF0000");
             logic.UpdateForcePlateSettings(ForcePlateType.Kistler9260AA3, DistanceUnit.Centimeters, 12, settings.UserId);
-            logic.SetSyvatroUnits(settings.Id, SelviVel.Dictionaries.LaunchDataDisplayUnit.Meters, SelviVel.Dictionaries.LaunchDataDisplayUnit.MetersPerSecond);
+            logic.SetSyvatroUnits(settings.Id, Units.Meters, Units.MetersPerSecond);
             logic.SetAutoTrigger(settings.Id, true);
-            logic.SetBallType(settings.Id, SelviVel.Dictionaries.BallType.Soft);
+            logic.SetBallType(settings.Id, global::SelviVel.Dictionaries.BallType.Soft);
             logic.UpdateOptimalZoneSettings(settings.Id, true);
 
             var stored = logic.GetOrCreateForUser(settings.UserId);
             Assert.Equal(settings.Id, stored.Id);
             Assert.Equal("Wood 3", stored.LastSelectedClub);
-            Assert.Equal(SelviVel.Dictionaries.ClubType.Wood3, stored.ClubType);
+            Assert.Equal(global::SelviVel.Dictionaries.ClubType.Wood3, stored.ClubType);
             Assert.Equal("Carry;Total", stored.ActiveMeasurementData);
             Assert.True(stored.OverrideProfileLaterality && stored.AllowSoftwarePlatesReversal);
             Assert.Equal("#FF0000", stored.CursorColor);
             Assert.Equal(ForcePlateType.Kistler9260AA3, stored.ForcePlateType);
             Assert.Equal(12, stored.PlatesDistance);
-            Assert.Equal(SelviVel.Dictionaries.LaunchDataDisplayUnit.Meters, stored.LengthUnit);
+            Assert.Equal(Units.Meters, stored.LengthUnit);
             Assert.True(stored.AllowAutoTrigger && stored.IsOptimalZoneEnabled);
-            Assert.Equal(SelviVel.Dictionaries.BallType.Soft, stored.BallType);
+            Assert.Equal(global::SelviVel.Dictionaries.BallType.Soft, stored.BallType);
         }
 
         [Fact]
