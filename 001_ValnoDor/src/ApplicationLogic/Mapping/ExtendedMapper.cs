@@ -89,7 +89,7 @@ namespace ValnoDor.ApplicationLogic.Mapping
             return TinyMapper.Map<TTarget>(source);
         }
 
-        public static TTarget MapBase<TTarget>(this object source) where TTarget : class
+        public static TTarget MapBase<TTarget>(object source) where TTarget : class
         {
             return TinyMapper.Map<TTarget>(source);
         }

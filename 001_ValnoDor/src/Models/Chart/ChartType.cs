@@ -1,4 +1,3 @@
-
 namespace ValnoDor.Models.Chart
 {
     public enum ChartType
