@@ -4,7 +4,9 @@ using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Caliburn.Micro;
+using LaunchMonitorDevice;
 using LiteDB;
 using Microsoft.Win32;
 using ValnoDor.ApplicationLogic;
@@ -22,6 +24,7 @@ namespace ValnoDor.Tests.Logic
 {
     using Capture = ValnoDor.Models.Entities.Capture;
     using Units = global::SelviVel.Dictionaries.LaunchDataDisplayUnit;
+    using Monitor = global::SelviVel.LaunchMonitor;
 
     // CaptureLogic, CaptureHandler (CSV export, import) and Player load WPF types, which Mono lacks.
     public class LogicTests
@@ -224,6 +227,45 @@ namespace ValnoDor.Tests.Logic
             settings.CameraSettingsChanged += (_, e) => sent = e;
             settings.TriggerCameraSettingsChanged();
             Assert.True(sent.ReverseVideoVertically);
+        }
+        class Notifier : INotifier
+        {
+            public readonly List<string> Messages = new List<string>();
+            public void Notify(string title, string message, NotificationLevel level) { lock (Messages) Messages.Add(level + ": " + message); }
+            public void Notify(string message, NotificationLevel level) => Notify(null, message, level);
+            public void Dispose() { }
+        }
+
+        [Fact]
+        public async Task LaunchMonitorManager_SendsBallTracksShotsAndWarnsOfBattery()
+        {
+            using (var device = new Device { BatteryPercent = 4 })
+            {
+                Monitor.DiscoveryEndPoint = device.DiscoveryEndPoint;
+                Monitor.LocalHostName = "127.0.0.1";
+                var user = new AuthenticatableUser(null, null);
+                typeof(AuthenticatableUser).GetField("_settings", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(user, new LocalSettings { BallType = global::SelviVel.Dictionaries.BallType.Soft });
+                var notifier = new Notifier();
+                var monitor = new Monitor();
+                var manager = new LaunchMonitorManager(monitor, user, notifier);
+                var started = new List<Guid>();
+                var completed = new List<Guid>();
+                manager.TrackStarted += (s, id) => started.Add(id);
+                manager.TrackCompleted += (s, id) => completed.Add(id);
+                manager.Init();
+
+                await monitor.Login("Coach");
+                var shot = device.Shoot(60, 1);
+
+                for (var i = 0; i < 100 && (!manager.IsComplete(shot) || notifier.Messages.Count == 0 || monitor.SetupStatus?.Conditions.BallType != global::SelviVel.Dictionaries.BallType.Soft); i++)
+                    Thread.Sleep(50);
+                Assert.Equal(new[] { shot }, started);
+                Assert.Equal(new[] { shot }, completed);
+                Assert.True(manager.IsComplete(shot));
+                Assert.Equal(global::SelviVel.Dictionaries.BallType.Soft, monitor.SetupStatus.Conditions.BallType);
+                Assert.Contains("Critical: SyvaTro's battery is at 4%. Please plug in charger.", notifier.Messages);
+                await monitor.Logout();
+            }
         }
     }
 }
