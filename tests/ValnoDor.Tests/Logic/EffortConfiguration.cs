@@ -4,6 +4,7 @@ using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.Entity;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using ValnoDor.DAL;
 
 // The tests share one in-memory database, Caliburn's IoC and the configuration file; Effort
@@ -27,14 +28,13 @@ namespace ValnoDor.Tests.Logic
                 .SelectMany(t => new[] { t, t.BaseType, t.BaseType.BaseType, t.BaseType.BaseType?.BaseType }).Where(t => t != null && t != typeof(object)).Distinct();
             foreach (var type in types)
                 TypeDescriptor.AddProvider(new Provider(TypeDescriptor.GetProvider(type)), type);
-            // Mono throws once for each type whose fields are WPF types, when first asked about it;
-            // EF asks outside its catch, so each is asked here first.
+            // Once EF has scanned the program, Mono refuses the types whose fields are WPF types, even
+            // as a typeof: CoreViewModel's static list of them is made first.
+            RuntimeHelpers.RunClassConstructor(typeof(global::ValnoDor.ViewModels.CoreViewModel).TypeHandle);
+            // Naming this class skips EF's search of the program for a DbConfiguration, after which
+            // Mono no longer lists the types whose fields are WPF types; the same search is made here.
             try { typeof(CALDAVIKContext).Assembly.GetTypes(); }
-            catch (ReflectionTypeLoadException e)
-            {
-                foreach (var type in e.Types.Where(t => t != null))
-                    try { typeof(object).IsAssignableFrom(type); } catch (TypeLoadException) { }
-            }
+            catch (ReflectionTypeLoadException e) { e.Types.Where(t => t != null).Any(t => t.IsSubclassOf(typeof(DbConfiguration))); }
         }
 
         class Provider : TypeDescriptionProvider
