@@ -23,7 +23,7 @@ namespace ValnoDor.Tests.Logic
     {
         public EffortConfiguration()
         {
-            // The context's entity types and their bases (Assembly.GetTypes here would spoil EF's own scan).
+            // The context's entity types and their bases.
             var types = typeof(CALDAVIKContext).GetProperties().Select(p => p.PropertyType.GetGenericArguments().FirstOrDefault()).Where(t => t != null)
                 .SelectMany(t => new[] { t, t.BaseType, t.BaseType.BaseType, t.BaseType.BaseType?.BaseType }).Where(t => t != null && t != typeof(object)).Distinct();
             foreach (var type in types)
