@@ -1,0 +1,79 @@
+using Caliburn.Micro;
+using RestSharp;
+using SelviVel;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.Composition;
+using System.ComponentModel.Composition.Hosting;
+using System.ComponentModel.Composition.Primitives;
+using System.Linq;
+using System.Windows;
+using ValnoDor.ApplicationLogic.Mapping;
+using ValnoDor.Models.Helpers;
+using ValnoDor.ViewModels;
+
+namespace ValnoDor
+{
+    /// <summary>
+    /// Builds the MEF container over the program's assemblies, adds the shared instances that
+    /// nothing exports, and shows the shell.
+    /// </summary>
+    public class AppBootstrapper : BootstrapperBase
+    {
+        private const string AllowNull = "__allow__null__";
+        private CompositionContainer _container;
+
+        public AppBootstrapper()
+        {
+            Initialize();
+        }
+
+        protected override void Configure()
+        {
+            _container = new CompositionContainer(new AggregateCatalog(AssemblySource.Instance.Select(x => new AssemblyCatalog(x)).OfType<ComposablePartCatalog>()));
+
+            var batch = new CompositionBatch();
+            batch.AddExportedValue<IWindowManager>(new WindowManager());
+            batch.AddExportedValue<IEventAggregator>(new EventAggregator());
+            batch.AddExportedValue<IDictionary<string, object>>("Session", new Dictionary<string, object>());
+            batch.AddExportedValue(new LaunchMonitor());
+            batch.AddExportedValue(new PhoneCodes());
+            batch.AddExportedValue(_container);
+            _container.Compose(batch);
+        }
+
+        /// <summary>
+        /// The key AllowNull asks by type and gets null when nothing is there; so does RestClient,
+        /// which each request then builds for itself.
+        /// </summary>
+        protected override object GetInstance(Type serviceType, string key)
+        {
+            string contract = string.IsNullOrEmpty(key) || key == AllowNull ? AttributedModelServices.GetContractName(serviceType) : key;
+            var exports = _container.GetExportedValues<object>(contract);
+
+            if (exports.Any())
+                return exports.First();
+            if (key == AllowNull || serviceType == typeof(RestClient))
+                return null;
+
+            throw new Exception(string.Format("Could not locate any instances of contract {0}.", contract));
+        }
+
+        protected override IEnumerable<object> GetAllInstances(Type serviceType)
+        {
+            return _container.GetExportedValues<object>(AttributedModelServices.GetContractName(serviceType));
+        }
+
+        protected override void BuildUp(object instance)
+        {
+            _container.SatisfyImportsOnce(instance);
+        }
+
+        protected override void OnStartup(object sender, StartupEventArgs e)
+        {
+            IoC.Get<IDictionary<string, object>>("Session")["StartUpArgs"] = e.Args;
+            MapperBindings.RegisterBindings();
+            DisplayRootViewFor<ShellViewModel>();
+        }
+    }
+}

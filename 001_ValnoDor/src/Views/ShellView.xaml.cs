@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace ValnoDor.Views
+{
+    public partial class ShellView : Window
+    {
+        public ShellView()
+        {
+            InitializeComponent();
+        }
+    }
+}
