@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace ValnoDor.Views.Library
+{
+    public partial class ArchivedCaptureListView : UserControl
+    {
+        public ArchivedCaptureListView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace ValnoDor.Views.Replay
+{
+    public partial class ReplayView : UserControl
+    {
+        public ReplayView()
+        {
+            InitializeComponent();
+        }
+    }
+}

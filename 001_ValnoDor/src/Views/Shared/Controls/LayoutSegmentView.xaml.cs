@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace ValnoDor.Views.Shared.Controls
+{
+    public partial class LayoutSegmentView : UserControl
+    {
+        public LayoutSegmentView()
+        {
+            InitializeComponent();
+        }
+    }
+}
