@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace ValnoDor.Views.Settings
+{
+    public partial class LateralitySettingsView : UserControl
+    {
+        public LateralitySettingsView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace ValnoDor.Views.Settings
+{
+    /// <summary>
+    /// MarkersSettingsViewModel reads RainbowFooBar and rectangle to place the colour pickers.
+    /// </summary>
+    public partial class MarkersSettingsView : UserControl
+    {
+        public MarkersSettingsView()
+        {
+            InitializeComponent();
+        }
+    }
+}
