@@ -112,7 +112,7 @@ namespace ValnoDor.ApplicationLogic
 
                 fileRepository.DecryptFile(filename, localPath + ".vid");
 
-                using (Imaging.Imager vidImager = new Imaging.Imager(800 + 16, 400 + 10, 800, 400, Imaging.PixelDataFormat.Gray8bpp))
+                using (Imaging.Imager vidImager = new Imaging.Imager(800 + 16, 400 + 10, 800, 400, Imaging.PixelDataFormat.BG))
                 {
                     using (var vidfile = ZipFile.Open(localPath + ".vid", ZipArchiveMode.Update))
                     {

@@ -63,13 +63,13 @@ namespace ValnoDor.DataProvider
             // The setting is joined to the file name as is, so it must end with a path separator.
             string l_recPath = ConfigurationManager.AppSettings["resources"] + "config.xml";
 
-            _daq = l_server.CreateDaqObject(l_recPath, BoardType.brdKistler5695A1, 0);
+            _daq = (IDaqControl)l_server.CreateDaqObject(l_recPath, BoardType.brdKistler5695A1, 0);
             _daq.MeasureOn();
             // Offsets are read in the same ±5 V range that Init passes to Start.
             _daq.ReadOffsets(RangeType.rngBIP5VOLTS);
-            IDeviceCollection l_devices = _daq.GetDeviceCollection();
-            _plate1 = l_devices.get_DeviceByName("Plate 1");
-            _plate2 = l_devices.get_DeviceByName("Plate 2");
+            IDeviceCollection l_devices = (IDeviceCollection)_daq.GetDeviceCollection();
+            _plate1 = (IPlate)l_devices.get_DeviceByName("Plate 1");
+            _plate2 = (IPlate)l_devices.get_DeviceByName("Plate 2");
             // These casts give null if a device is not an IKistlerPlate, and the raw Fz reads then
             // fail.
             _plate1_raw = _plate1 as IKistlerPlate;
@@ -83,9 +83,8 @@ namespace ValnoDor.DataProvider
 
         public void Init(Int16 dataObtainingTime)
         {
-            // With RefreshRate 50 this is 50 * 20 * t = 1000 * t, and the rate per channel is 4 *
-            // 50 = 200.
-            SamplesToObtain = RefreshRate * _refreshInterval * dataObtainingTime;
+            // With RefreshRate 50 the rate per channel is 4 * 50 = 200, and this is 200 * t.
+            SamplesToObtain = PointsPerRefresh * RefreshRate * dataObtainingTime;
             int ratePerChannel = PointsPerRefresh * RefreshRate;
 
             _daq.Start(ratePerChannel, SamplesToObtain, TriggerType.trigSoftware, RangeType.rngBIP5VOLTS);

@@ -184,19 +184,19 @@ namespace ValnoDor.ViewModels
             // All four combinations of the two flags map to exactly one format.
             if (flippedX && !flippedY)
             {
-                Imager.PixelDataFormat = PixelDataFormat.FlippedX;
+                Imager.PixelDataFormat = PixelDataFormat.GB;
             }
             else if (!flippedX && !flippedY)
             {
-                Imager.PixelDataFormat = PixelDataFormat.Normal;
+                Imager.PixelDataFormat = PixelDataFormat.BG;
             }
             else if (!flippedX && flippedY)
             {
-                Imager.PixelDataFormat = PixelDataFormat.FlippedY;
+                Imager.PixelDataFormat = PixelDataFormat.GR;
             }
             else if (flippedX && flippedY)
             {
-                Imager.PixelDataFormat = PixelDataFormat.FlippedXY;
+                Imager.PixelDataFormat = PixelDataFormat.RG;
             }
         }
 

@@ -172,7 +172,7 @@ namespace ValnoDor.ViewModels
                 RefreshRate = 50
             };
             Deactivated += LiveCore_Deactivated;
-            Imager = new Imager(816 , 410, 800, 400, PixelDataFormat.Bgra32);
+            Imager = new Imager(816 , 410, 800, 400, PixelDataFormat.BG);
             // Later takes ask for 200 (weight), 600 (feet) and 800 (capture) samples, none more
             // than the 800 given here.
             _dataBuffer = new DataBuffer(800);
@@ -383,7 +383,7 @@ namespace ValnoDor.ViewModels
                     dataBuff.Foot2Angle = _feetSynchronizer?.AngleRight ?? 0;
                     dataBuff.PlayerWeight = PlayerWeight;
                     dataBuff.ReversePlates = ReversePlates;
-                    Imager.SetPixelFormat(reverseHorizontal: User.Settings.ReverseCameraInputHorizontally, reverseVertical: User.Settings.ReverseCameraInputVertically);
+                    Imager.SetPixelFormat(flippedX: User.Settings.ReverseCameraInputHorizontally, flippedY: User.Settings.ReverseCameraInputVertically);
 
                     WaitFor(() =>
                     {

@@ -144,7 +144,7 @@ namespace ValnoDor.ViewModels.Replay
             Singulars = capture.GetListOfSingulars();
             // The 800 by 400 size matches the size each QuadrantViewModel is created with in
             // InitQuadrants.
-            Imager = new Imager(816, 410, 800, 400, PixelDataFormat.OpenCv_Bgr);
+            Imager = new Imager(816, 410, 800, 400, PixelDataFormat.BG);
 
             // Key capture needs the view's window, so it is wired only once a view is attached.
             ViewAttached += AttachKeyCapture;
