@@ -6,6 +6,7 @@ using System.Threading;
 using DataServerLib;
 using System.ComponentModel.Composition;
 using Caliburn.Micro;
+using Action = System.Action;
 
 namespace ValnoDor.DataProvider
 {
