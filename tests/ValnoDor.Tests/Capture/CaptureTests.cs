@@ -79,9 +79,9 @@ namespace ValnoDor.Tests.Capture
             Directory.CreateDirectory(dir);
             string zip = Path.Combine(dir, "tmp.tmp"), file = Path.Combine(dir, "a.s2mfp"), vid = Path.Combine(dir, "a.vid");
             var readouts = new ReadoutsEntity { TimeStamp = new[] { 0f, 0.005f }, Fz1 = new[] { 300.5f, 310f }, Mx2 = new[] { 1f, -2f }, PlayerWeight = 800 };
-            File.WriteAllText(Path.Combine(dir, "Readouts.json"), new JsonSerializer().Serialize(readouts));
-            using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
-                archive.CreateEntryFromFile(Path.Combine(dir, "Readouts.json"), "Readouts.json");
+            using (var archive = new ZipArchive(File.Create(zip), ZipArchiveMode.Create))
+            using (var writer = new StreamWriter(archive.CreateEntry("Readouts.json").Open()))
+                writer.Write(new JsonSerializer().Serialize(readouts));
 
             var repo = new FileRepository();
             repo.EncryptFile(zip, file);
@@ -89,7 +89,7 @@ namespace ValnoDor.Tests.Capture
             repo.DecryptFile(file, vid);
 
             ReadoutsEntity back;
-            using (var archive = ZipFile.OpenRead(vid))
+            using (var archive = new ZipArchive(File.OpenRead(vid)))
             using (var reader = new StreamReader(archive.GetEntry("Readouts.json").Open()))
                 back = new JavaScriptSerializer().Deserialize<ReadoutsEntity>(reader.ReadToEnd());
             Assert.Equal(readouts.Fz1, back.Fz1);
