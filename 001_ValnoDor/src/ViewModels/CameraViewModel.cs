@@ -3,6 +3,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Basler.Pylon;
 using ValnoDor.ApplicationLogic;
+using ValnoDor.DataProvider;
 using ValnoDor.Imaging;
 using ValnoDor.Models.Entities;
 using ValnoDor.Views;

@@ -1,4 +1,5 @@
 using Caliburn.Micro;
+using Action = System.Action;
 using ValnoDor.ApplicationLogic;
 using ValnoDor.ApplicationLogic.Interfaces;
 using ValnoDor.DAL;

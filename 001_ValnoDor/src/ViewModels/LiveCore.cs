@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Caliburn.Micro;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -13,7 +14,7 @@ using ValnoDor.ApplicationLogic.Helpers;
 using ValnoDor.DataProvider;
 using ValnoDor.Imaging;
 using ValnoDor.Models;
-using ValnoDor.Models.Chart.Enums;
+using static ValnoDor.Models.Chart.Enums;
 using ValnoDor.Models.Entities;
 using ValnoDor.Models.Helpers;
 using ValnoDor.ViewModels.Shared;
@@ -23,6 +24,8 @@ using ValnoDor.ViewModels.Shared.Controls.Chart;
 using ValnoDor.ViewModels.Shared.Controls.Menu;
 using ValnoDor.ViewModels.Shared.Controls.Menu.Chart;
 using ValnoDor.ViewModels.Shared.Controls.Menu.Quadrant;
+using Series = ValnoDor.Models.Chart.Enums.Series;
+using Momentum = ValnoDor.Models.Chart.Enums.Momentum;
 using Application = System.Windows.Application;
 
 #endregion
@@ -466,7 +469,7 @@ namespace ValnoDor.ViewModels
                 // With SwapXY3d set, (x, y) becomes (-y, x), a quarter turn, and the angles are
                 // offset by +90 (left) and -90 (right). A null synchronizer makes each lifted
                 // expression null, so the ?? fallbacks apply.
-                content.SynchronizeFeet(x1: SwapXY3d ? -_feetSynchronizer?.CopYLeft ?? 0 : _feetSynchronizer?.CopXLeft ?? 0, y1: SwapXY3d ? _feetSynchronizer?.CopXLeft ?? 0 : _feetSynchronizer?.CopYLeft ?? 0, x2: SwapXY3d ? -_feetSynchronizer?.CopYRight ?? 0 : _feetSynchronizer?.CopXRight ?? 0, y2: SwapXY3d ? _feetSynchronizer?.CopXRight ?? 0 : _feetSynchronizer?.CopYRight ?? 0, angle1: SwapXY3d ? 90 + _feetSynchronizer?.AngleLeft ?? 90 : _feetSynchronizer?.AngleLeft ?? 0, angle2: SwapXY3d ? -90 + _feetSynchronizer?.AngleRight ?? 90 : _feetSynchronizer?.AngleRight ?? 0);
+                content.SynchronizeFeet(lX: SwapXY3d ? -_feetSynchronizer?.CopYLeft ?? 0 : _feetSynchronizer?.CopXLeft ?? 0, lY: SwapXY3d ? _feetSynchronizer?.CopXLeft ?? 0 : _feetSynchronizer?.CopYLeft ?? 0, rX: SwapXY3d ? -_feetSynchronizer?.CopYRight ?? 0 : _feetSynchronizer?.CopXRight ?? 0, rY: SwapXY3d ? _feetSynchronizer?.CopXRight ?? 0 : _feetSynchronizer?.CopYRight ?? 0, leftAngle: SwapXY3d ? 90 + _feetSynchronizer?.AngleLeft ?? 90 : _feetSynchronizer?.AngleLeft ?? 0, rightAngle: SwapXY3d ? -90 + _feetSynchronizer?.AngleRight ?? 90 : _feetSynchronizer?.AngleRight ?? 0);
             }
         }
 
@@ -475,7 +478,7 @@ namespace ValnoDor.ViewModels
             foreach (LayoutSegmentViewModel<QuadrantViewModel> quadrant in QuadrantTypes[Models.Chart.Enums.QuadrantTypes.Overview3D])
             {
                 ForceChart3dViewModel content = quadrant.Content.ForceChart3d;
-                content.SynchronizeFeet(x1: SwapXY3d ? -_feetSynchronizer?.CopYLeft ?? 0 : _feetSynchronizer?.CopXLeft ?? 0, y1: SwapXY3d ? _feetSynchronizer?.CopXLeft ?? 0 : _feetSynchronizer?.CopYLeft ?? 0, x2: SwapXY3d ? -_feetSynchronizer?.CopYRight ?? 0 : _feetSynchronizer?.CopXRight ?? 0, y2: SwapXY3d ? _feetSynchronizer?.CopXRight ?? 0 : _feetSynchronizer?.CopYRight ?? 0, angle1: SwapXY3d ? 90 + _feetSynchronizer?.AngleLeft ?? 90 : _feetSynchronizer?.AngleLeft ?? 0, angle2: SwapXY3d ? -90 + _feetSynchronizer?.AngleRight ?? 90 : _feetSynchronizer?.AngleRight ?? 0);
+                content.SynchronizeFeet(lX: SwapXY3d ? -_feetSynchronizer?.CopYLeft ?? 0 : _feetSynchronizer?.CopXLeft ?? 0, lY: SwapXY3d ? _feetSynchronizer?.CopXLeft ?? 0 : _feetSynchronizer?.CopYLeft ?? 0, rX: SwapXY3d ? -_feetSynchronizer?.CopYRight ?? 0 : _feetSynchronizer?.CopXRight ?? 0, rY: SwapXY3d ? _feetSynchronizer?.CopXRight ?? 0 : _feetSynchronizer?.CopYRight ?? 0, leftAngle: SwapXY3d ? 90 + _feetSynchronizer?.AngleLeft ?? 90 : _feetSynchronizer?.AngleLeft ?? 0, rightAngle: SwapXY3d ? -90 + _feetSynchronizer?.AngleRight ?? 90 : _feetSynchronizer?.AngleRight ?? 0);
             }
         }
 
@@ -533,7 +536,7 @@ namespace ValnoDor.ViewModels
 
         /// <summary>
         /// Call once only. A second call throws on the duplicate dictionary keys. Only the first
-        /// quadrant is created with showCompare.
+        /// quadrant is created with a camera.
         /// </summary>
         protected void InitQuadrants(int quadrantNumber)
         {
@@ -546,7 +549,7 @@ namespace ValnoDor.ViewModels
             for (int i = 0; i < quadrantNumber; i++)
             {
                 Quadrants.Add(new LayoutSegmentViewModel<QuadrantViewModel>(
-                    new QuadrantViewModel(width: 800, height: 400, imager: Imager, currentProfile: null, showCompare: i == 0, distance: Distance ,reversePlates: ReversePlates),
+                    new QuadrantViewModel(width: 800, height: 400, imager: Imager, serialNumber: null, initCamera: i == 0, distance: Distance ,reversePlates: ReversePlates),
                     new QuadrantMenu(1)));
             }
 

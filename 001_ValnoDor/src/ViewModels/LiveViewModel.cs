@@ -7,26 +7,13 @@ using HelixToolkit.Wpf;
 using ValnoDor.ApplicationLogic;
 using ValnoDor.ApplicationLogic.Interfaces;
 using ValnoDor.DataProvider;
-using ValnoDor.Models.Drawables;
 using ValnoDor.Models.Entities;
-using ValnoDor.Models.Chart.Enums;
-using ValnoDor.ViewModels.Extensions;
+using static ValnoDor.Models.Chart.Enums;
 using ValnoDor.ViewModels.Shared.Controls;
 using ValnoDor.ViewModels.Shared.Controls.Chart;
-using ValnoDor.ApplicationLogic.Utilities;
-using CALDAVIKModels;
-using CALDAVIKModels.Insole;
 using SelviVel;
-using ValnoDor.Utils;
-using ValnoDor.ViewModels.Profiles;
-using Timer=ValnoDor.ApplicationLogic.Timer;
 using System.Windows.Media.Media3D;
-using ValnoDor.ViewModels.ReportsPage;
 using ValnoDor.Models.Chart;
-using ValnoDor.Models.Entities.Enums;
-using ValnoDor.Models.Chart.Stores;
-using ValnoDor.ViewModels.Shared.Interfaces;
-using ValnoDor.Extensions;
 using static ValnoDor.ViewModels.LiveViewModel;
 
 namespace ValnoDor.ViewModels

@@ -5,7 +5,6 @@ using Caliburn.Micro;
 using ValnoDor.ApplicationLogic;
 using ValnoDor.ViewModels.HomePage;
 using ValnoDor.ViewModels.Library;
-using ValnoDor.ViewModels.Live;
 using ValnoDor.ViewModels.LoginPage;
 using ValnoDor.ViewModels.Replay;
 using Microsoft.Win32;

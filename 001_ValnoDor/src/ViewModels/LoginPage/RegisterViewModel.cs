@@ -167,7 +167,7 @@ namespace ValnoDor.ViewModels.LoginPage
 		public void ChangeUnits()
 		{
 			// Reuses UnitSelection, so earlier choices are shown again on every open.
-			var popup = new PopupViewModel<UnitSelectionViewModel>( "Select units", useCancel: true, viewModel: UnitSelection );
+			var popup = new PopupViewModel<UnitSelectionViewModel>( "Select units", canEscape: true, content: UnitSelection );
 			popup.Show();
 		}
 

@@ -20,7 +20,7 @@ using ValnoDor.ApplicationLogic.Helpers;
 using ValnoDor.Imaging;
 using ValnoDor.Models;
 using ValnoDor.Models.Archive;
-using ValnoDor.Models.Chart.Enums;
+using static ValnoDor.Models.Chart.Enums;
 using ValnoDor.Models.Entities;
 using ValnoDor.Models.Helpers;
 using ValnoDor.ViewModels.Replay.Controls;
@@ -31,6 +31,8 @@ using ValnoDor.ViewModels.Shared.Controls.Chart;
 using ValnoDor.ViewModels.Shared.Controls.Menu;
 using ValnoDor.ViewModels.Shared.Controls.Menu.Chart;
 using ValnoDor.ViewModels.Shared.Controls.Menu.Quadrant;
+using Series = ValnoDor.Models.Chart.Enums.Series;
+using Momentum = ValnoDor.Models.Chart.Enums.Momentum;
 using SelviVel.Dictionaries;
 using SelviVel.Models.Measurement;
 
@@ -215,8 +217,8 @@ namespace ValnoDor.ViewModels.Replay
             // Drops every handler this class added, including itself, so a later deactivation does
             // not run it again.
             ClubSelector.ClubSelected -= ClubSelector_ClubSelected;
-            _markersManagerView?.Close();
-            _clubSelectorView?.Close();
+            _markersManagerView?.Close(true);
+            _clubSelectorView?.Close(true);
             AttemptingDeactivation -= ReplayCore_AttemptingDeactivation;
             ViewAttached -= AttachKeyCapture;
             }
@@ -536,7 +538,7 @@ namespace ValnoDor.ViewModels.Replay
             for (int i = 0; i < quadrantNumber; i++)
                 {
                 LayoutSegmentViewModel<QuadrantViewModel> quadrant = new LayoutSegmentViewModel<QuadrantViewModel>(
-                    new QuadrantViewModel(800, 400, Imager, null, Distance: Distance, ReversePlates: ReversePlates),
+                    new QuadrantViewModel(800, 400, Imager, null, distance: Distance, reversePlates: ReversePlates),
                     new QuadrantMenu(1, HasSyvatro));
                 quadrant.KeyEventHandler += this.KeyDown;
                 Quadrants.Add(quadrant);
@@ -865,7 +867,7 @@ namespace ValnoDor.ViewModels.Replay
                     {
                     EnableOptimalZone = true
                     },
-                new ChartMenu(isLiveView: false, isSyvatroAvailable: HasSyvatro));
+                new ChartMenu(hideCoP: false, enableSyvatro: HasSyvatro));
             segment.KeyEventHandler += this.KeyDown;
             Charts.Add(segment);
             return segment;

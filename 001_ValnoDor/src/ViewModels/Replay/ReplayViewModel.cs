@@ -8,7 +8,7 @@ using System.Windows.Media;
 using Caliburn.Micro;
 using ValnoDor.ApplicationLogic;
 using ValnoDor.Models;
-using ValnoDor.Models.Chart.Enums;
+using static ValnoDor.Models.Chart.Enums;
 using ValnoDor.ViewModels.Shared;
 using ValnoDor.ViewModels.Shared.Controls;
 using ValnoDor.ViewModels.Shared.Controls.Chart;
@@ -95,13 +95,13 @@ namespace ValnoDor.ViewModels.Replay
                     // Image frames are used only while index is within Frames; otherwise the pixel
                     // buffer ByteFrames[index] is pushed.
                     if (Capture.IsVideoImage && Capture.Frames.Count > index)
-                        foreach (var quadrant in QuadrantTypes[QuadrantTypes.Camera])
+                        foreach (var quadrant in QuadrantTypes[Models.Chart.Enums.QuadrantTypes.Camera])
                         {
                             quadrant.Content.CameraScreen.SetImage(Capture.Frames[index]);
                         }
                     else
                     {
-                        foreach (var quadrant in QuadrantTypes[QuadrantTypes.Camera])
+                        foreach (var quadrant in QuadrantTypes[Models.Chart.Enums.QuadrantTypes.Camera])
                         {
                             quadrant.Content.CameraScreen.SetPixels(Capture.ByteFrames[index]);
                         }
@@ -124,7 +124,7 @@ namespace ValnoDor.ViewModels.Replay
                 var corFx1 = frame.Tz1 * _torqueCoefficient;
                 var corFx2 = frame.Tz2 * _torqueCoefficient;
 
-                foreach (var quadrant in QuadrantTypes[QuadrantTypes.FeetPosition])
+                foreach (var quadrant in QuadrantTypes[Models.Chart.Enums.QuadrantTypes.FeetPosition])
                 {
                     var footPositionViewModel = quadrant.Content.FootPosition;
                     // Left and right add up to 100, e.g. Fz 300 and 100 give 75 and 25.
@@ -136,7 +136,7 @@ namespace ValnoDor.ViewModels.Replay
                     footPositionViewModel.SetRight(SwapXY3d ? -rightY : rightX, SwapXY3d ? rightX : rightY);
                 }
 
-                foreach (var quadrant in QuadrantTypes[QuadrantTypes.Overview3D])
+                foreach (var quadrant in QuadrantTypes[Models.Chart.Enums.QuadrantTypes.Overview3D])
                 {
                     var forceChart3dViewModel = quadrant.Content.ForceChart3d;
                     forceChart3dViewModel.SetLeft(SwapXY3d ? -fy1 : fx1, SwapXY3d ? fx1 : fy1, fz1 * _zCoefficient, corFx1, SwapXY3d ? -leftY : leftX, SwapXY3d ? leftX : leftY);
@@ -150,7 +150,7 @@ namespace ValnoDor.ViewModels.Replay
                     // attached, _view is null and this block is skipped.
                     _view?.Dispatcher.Invoke(() =>
                     {
-                        foreach (var quadrant in QuadrantTypes[QuadrantTypes.FeetPosition])
+                        foreach (var quadrant in QuadrantTypes[Models.Chart.Enums.QuadrantTypes.FeetPosition])
                         {
                             var footPositionViewModel =
                                 quadrant.Content.FootPosition;
@@ -209,8 +209,8 @@ namespace ValnoDor.ViewModels.Replay
             
             Quadrant2.Content.ActivateItem(Quadrant2.Content.ForceChart3d);
             
-            QuadrantTypes[QuadrantTypes.Camera].Add(Quadrant1);
-            QuadrantTypes[QuadrantTypes.Overview3D].Add(Quadrant2);
+            QuadrantTypes[Models.Chart.Enums.QuadrantTypes.Camera].Add(Quadrant1);
+            QuadrantTypes[Models.Chart.Enums.QuadrantTypes.Overview3D].Add(Quadrant2);
             
             Init3d(firstFrame);
             InitFootPos(firstFrame);
@@ -266,16 +266,16 @@ namespace ValnoDor.ViewModels.Replay
             AddValues(Singulars.Select(x => (double) x.Mz1), Singulars.Select(x => (double) x.Mz2), Enumerable.Empty<double>(), AllTypes.Mz);
             AddValues(Singulars.Select(ReversedMx1), Singulars.Select(ReversedMx2), Enumerable.Empty<double>(), AllTypes.Mx);
             AddValues(Singulars.Select(ReversedMy1), Singulars.Select(ReversedMy2), Enumerable.Empty<double>(), AllTypes.My);
-            AddValues(Singulars.Select(ReversedCoFx1), Singulars.Select(ReversedCoFx2), Enumerable.Empty<double>(), SwapXY2d ? AllTypes.CoFy : AllTypes.CoFx);
-            AddValues(Singulars.Select(ReversedCoFy1), Singulars.Select(ReversedCoFy2), Enumerable.Empty<double>(), SwapXY2d ? AllTypes.CoFx : AllTypes.CoFy);
+            AddValues(Singulars.Select(ReversedCoFx1), Singulars.Select(ReversedCoFx2), Enumerable.Empty<double>(), SwapXY2d ? AllTypes.CoFY : AllTypes.CoFX);
+            AddValues(Singulars.Select(ReversedCoFy1), Singulars.Select(ReversedCoFy2), Enumerable.Empty<double>(), SwapXY2d ? AllTypes.CoFX : AllTypes.CoFY);
             AddValues(Singulars.Select(ReversedCoFxy1), Singulars.Select(ReversedCoFxy2), Enumerable.Empty<double>(), AllTypes.CoFXY);
             
-            AddValues(Singulars.Select(ReversedAx1), Singulars.Select(ReversedAx2), Singulars.Select(ReversedAxTotal), SwapXY2d ? AllTypes.Ay : AllTypes.Ax);
-            AddValues(Singulars.Select(ReversedAy1), Singulars.Select(ReversedAy2), Singulars.Select(ReversedAyTotal), SwapXY2d ? AllTypes.Ax : AllTypes.Ay);
-            AddValues(Singulars.Select(x => x.Axy1), Singulars.Select(x => x.Axy2), Singulars.Select(x => x.AxyTotal), AllTypes.VelocityXY);
-            AddValues(Singulars.Select(ReversedAx1Der), Singulars.Select(ReversedAx2Der), Singulars.Select(ReversedAxDerTotal), SwapXY2d ? AllTypes.Ay_der : AllTypes.Ax_der);
-            AddValues(Singulars.Select(ReversedAy1Der), Singulars.Select(ReversedAy2Der), Singulars.Select(ReversedAyDerTotal), SwapXY2d ? AllTypes.Ax_der : AllTypes.Ay_der);
-            AddValues(Singulars.Select(x => x.Axy1_der), Singulars.Select(x => x.Axy2_der), Singulars.Select(x => x.Axy_derTotal), AllTypes.AccelerationXY);
+            AddValues(Singulars.Select(ReversedAx1), Singulars.Select(ReversedAx2), Singulars.Select(ReversedAxTotal), SwapXY2d ? AllTypes.VelocityY : AllTypes.VelocityX);
+            AddValues(Singulars.Select(ReversedAy1), Singulars.Select(ReversedAy2), Singulars.Select(ReversedAyTotal), SwapXY2d ? AllTypes.VelocityX : AllTypes.VelocityY);
+            AddValues(Singulars.Select(x => (double) x.Axy1), Singulars.Select(x => (double) x.Axy2), Singulars.Select(x => (double) x.AxyTotal), AllTypes.VelocityXY);
+            AddValues(Singulars.Select(ReversedAx1Der), Singulars.Select(ReversedAx2Der), Singulars.Select(ReversedAxDerTotal), SwapXY2d ? AllTypes.AccelerationY : AllTypes.AccelerationX);
+            AddValues(Singulars.Select(ReversedAy1Der), Singulars.Select(ReversedAy2Der), Singulars.Select(ReversedAyDerTotal), SwapXY2d ? AllTypes.AccelerationX : AllTypes.AccelerationY);
+            AddValues(Singulars.Select(x => (double) x.Axy1_der), Singulars.Select(x => (double) x.Axy2_der), Singulars.Select(x => (double) x.Axy_derTotal), AllTypes.AccelerationXY);
 
             _totalTorque = new List<double>(_numberOfSingulars);
 

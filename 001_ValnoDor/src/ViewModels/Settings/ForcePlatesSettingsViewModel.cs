@@ -9,7 +9,7 @@ using System.Linq;
 using System.Windows;
 using System.Xml;
 using System.Xml.Serialization;
-using ValnoDor.Models.ForcePlateSettings;
+using static ValnoDor.Models.ForcePlateSettings;
 using ValnoDor.Models.Helpers;
 using Task = System.Threading.Tasks.Task;
 

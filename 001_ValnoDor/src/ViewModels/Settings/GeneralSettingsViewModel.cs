@@ -7,8 +7,6 @@ using System.Globalization;
 using System.Linq;
 using System.Windows;
 using Task = System.Threading.Tasks.Task;
-using ValnoDor.ViewModels.Login;
-using ValnoDor.Views.Login;
 
 namespace ValnoDor.ViewModels.Settings
 {

@@ -1,5 +1,6 @@
 using System;
 using Caliburn.Micro;
+using Action = System.Action;
 
 namespace ValnoDor.ViewModels.Settings
 {
@@ -12,7 +13,7 @@ namespace ValnoDor.ViewModels.Settings
         private bool _isChanged;
         private int? _parentPopupId;
 
-        protected SettingsBaseViewModel():base(subscribed:true)
+        protected SettingsBaseViewModel():base(subscribe:true)
         {
             CanSaveCore = () => IsChanged;
             // Raises CanSave so Caliburn.Micro re-evaluates the Save guard. Both delegates are set

@@ -96,15 +96,15 @@ namespace ValnoDor.ViewModels.Settings
             // KilometersPerHour and Feet are never read, so with no option set (an unmatched
             // stored unit in InitUnits) Save writes km/h and ft.
             var velocityUnit = MetersPerSecond
-                ? LaunchDataDisplayUnit.MeterPerSecond
+                ? LaunchDataDisplayUnit.MetersPerSecond
                 : MilesPerHour
                     ? LaunchDataDisplayUnit.MilesPerHour
                     : LaunchDataDisplayUnit.KilometersPerHour;
             var lengthUnit = Meters
-                ? LaunchDataDisplayUnit.Meter
+                ? LaunchDataDisplayUnit.Meters
                 : Yards
-                    ? LaunchDataDisplayUnit.Yard
-                    : LaunchDataDisplayUnit.Foot;
+                    ? LaunchDataDisplayUnit.Yards
+                    : LaunchDataDisplayUnit.Feet;
 
             UserSettingsLogic.SetSyvatroUnits(User.Settings.Id, lengthUnit, velocityUnit);
         }
@@ -133,7 +133,7 @@ namespace ValnoDor.ViewModels.Settings
                 // When logged out the club is only stored and announced; the monitor is not told.
                 if (LaunchMonitor.IsLoggedIn)
                 {
-                    LaunchMonitor.SetClub(selected.Name.GetClubByName());
+                    LaunchMonitor.SetClub(ClubTypeExt.GetClubByName(selected.Name));
                 }
             }
         }
@@ -143,7 +143,7 @@ namespace ValnoDor.ViewModels.Settings
             var selected = BallTypes.FirstOrDefault(ball => ball.IsSelected);
             if (selected != null)
             {
-                var selectedBallType = selected.Name.GetBallByName();
+                var selectedBallType = BallTypeExt.GetBallByName(selected.Name);
                 UserSettingsLogic.SetBallType(User.Settings.Id, selectedBallType);
 
                 if (LaunchMonitor.IsLoggedIn)
@@ -201,7 +201,7 @@ namespace ValnoDor.ViewModels.Settings
         {
             switch (User.Settings.VelocityUnit)
             {
-                case LaunchDataDisplayUnit.MeterPerSecond:
+                case LaunchDataDisplayUnit.MetersPerSecond:
                     MetersPerSecond = true;
                     break;
                 case LaunchDataDisplayUnit.KilometersPerHour:
@@ -214,13 +214,13 @@ namespace ValnoDor.ViewModels.Settings
 
             switch (User.Settings.LengthUnit)
             {
-                case LaunchDataDisplayUnit.Meter:
+                case LaunchDataDisplayUnit.Meters:
                     Meters = true;
                     break;
-                case LaunchDataDisplayUnit.Yard:
+                case LaunchDataDisplayUnit.Yards:
                     Yards = true;
                     break;
-                case LaunchDataDisplayUnit.Foot:
+                case LaunchDataDisplayUnit.Feet:
                     Feet = true;
                     break;
             }

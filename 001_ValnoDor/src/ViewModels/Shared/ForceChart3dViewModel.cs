@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using HelixToolkit.Wpf;
-using ValnoDor.Imaging.Models;
 using ValnoDor.Models.Helpers;
 using ValnoDor.Models.Visual3D;
 

@@ -2,6 +2,7 @@ namespace ValnoDor.ViewModels.Shared
 {
     using System;
     using Caliburn.Micro;
+    using Action = System.Action;
     using Models.Entities;
 
     /// <summary>

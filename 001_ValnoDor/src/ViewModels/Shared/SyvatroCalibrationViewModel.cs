@@ -1,5 +1,4 @@
 using Caliburn.Micro;
-using ValnoDor.Models.Calibration;
 using ValnoDor.ViewModels.Shared.ClubSelector;
 using ValnoDor.ViewModels.Shared.Controls;
 

@@ -48,7 +48,7 @@ namespace ValnoDor.ViewModels.Shared
             Mode = Enum.GetValues(typeof(MeasurementMode))
                 .Cast<MeasurementMode>()
                 .ToDictionary(mode => mode, name => name.ToString());
-            SelectedMode = Mode.First(x => x.Key == MeasurementMode.Free);
+            SelectedMode = Mode.First(x => x.Key == MeasurementMode.Outdoor);
             
             // A missing start-position coordinate shows as 0.
             XCoord = LaunchMonitor.SetupStatus.StartPosition.X ?? 0;

@@ -1,6 +1,7 @@
 namespace ValnoDor.ViewModels.Replay.Controls
 {
     using System;
+    using Caliburn.Micro;
 
     /// <summary>
     /// Editor for one capture comment. SaveComment receives the text, and Close asks the owner to
@@ -11,7 +12,7 @@ namespace ValnoDor.ViewModels.Replay.Controls
         private string _comment;
         private bool _canSave;
 
-        public EditCommentViewModel(string comment) : base(isOneTime: false)
+        public EditCommentViewModel(string comment) : base(subscribe: false)
         {
             Comment = comment;
         }

@@ -4,6 +4,7 @@ namespace ValnoDor.ViewModels.Replay.Controls
     using ValnoDor.ViewModels.Replay.Controls;
     using ValnoDor.ViewModels.Shared;
     using Caliburn.Micro;
+    using Action = System.Action;
     using System;
     using System.Collections.Generic;
     using System.Linq;

@@ -4,6 +4,7 @@ namespace ValnoDor.ViewModels.Replay.Controls
     using Models.Entities;
     using Shared.Controls;
     using Caliburn.Micro;
+    using Action = System.Action;
     using System;
     using System.Threading;
     using System.Threading.Tasks;

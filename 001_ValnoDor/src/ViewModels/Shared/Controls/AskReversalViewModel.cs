@@ -1,7 +1,8 @@
+using Caliburn.Micro;
 namespace ValnoDor.ViewModels.Shared.Controls {
     public class AskReversalViewModel : CoreViewModel {
 
-        public AskReversalViewModel() :base(isOnTop: true) {
+        public AskReversalViewModel() :base(subscribe: true) {
             // A non-zero GolfLaterality on the current profile shows and preselects the profile
             // choice. Otherwise Right is preselected.
             ShowAsProfileOption = CurrentProfile != null && CurrentProfile.GolfLaterality != 0;

@@ -1,4 +1,3 @@
-using ValnoDor.Imaging.Models;
 using System.Windows;
 using System.Windows.Media;
 
@@ -18,7 +17,7 @@ namespace ValnoDor.ViewModels.Shared.Controls {
         public int Frame { get; set; }
         #endregion
 
-        public ChapterMarkerViewModel(string color) : base(isOnTop: true) {
+        public ChapterMarkerViewModel(string color) : base(subscribe: true) {
             _color = color;
             // The string must be a colour WPF's ColorConverter can parse, e.g. "#2579b6".
             // Otherwise the constructor throws.

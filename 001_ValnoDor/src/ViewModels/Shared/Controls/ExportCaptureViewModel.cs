@@ -1,3 +1,4 @@
+using Caliburn.Micro;
 namespace ValnoDor.ViewModels.Shared.Controls {
     public class ExportCaptureViewModel : CoreViewModel {
         #region Properties

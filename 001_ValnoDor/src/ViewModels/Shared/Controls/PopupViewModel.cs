@@ -1,5 +1,4 @@
 using Caliburn.Micro;
-using ValnoDor.Views.Controls;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Input;

@@ -1,5 +1,4 @@
 using ValnoDor.Imaging;
-using ValnoDor.Imaging.Cameras;
 using System.Windows;
 
 namespace ValnoDor.ViewModels.Shared.Controls

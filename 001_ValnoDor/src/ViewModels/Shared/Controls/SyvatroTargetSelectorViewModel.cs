@@ -126,7 +126,7 @@ namespace ValnoDor.ViewModels.Shared.Controls
             }
         }
 
-        public SyvatroTargetSelectorViewModel() : base(enableMouseEvents: true)
+        public SyvatroTargetSelectorViewModel() : base(subscribe: true)
         {
             // The fields are set directly, not through the setters, so opening the screen sends no
             // mode or target to the launch monitor.
@@ -307,7 +307,7 @@ namespace ValnoDor.ViewModels.Shared.Controls
             _cts2 = new CancellationTokenSource();
             TryApply(_cts2, async () =>
             {
-                if (!await LaunchMonitor.SetMode(IsIndoor ? SelviVel.Dictionaries.MeasurementMode.Indoor : IsPutting ? SelviVel.Dictionaries.MeasurementMode.PuttingGreen : SelviVel.Dictionaries.MeasurementMode.Outdoor))
+                if (!await LaunchMonitor.SetMode(IsIndoor ? SelviVel.Dictionaries.MeasurementMode.Indoor : IsPutting ? SelviVel.Dictionaries.MeasurementMode.PerformancePutting : SelviVel.Dictionaries.MeasurementMode.Outdoor))
                 {
                     throw new Exception();
                 }

@@ -1,7 +1,5 @@
 using Caliburn.Micro;
-using ValnoDor.Services;
 using ValnoDor.ViewModels.Settings;
-using ValnoDor.Views.Controls;
 using System;
 using System.Globalization;
 using System.Windows;

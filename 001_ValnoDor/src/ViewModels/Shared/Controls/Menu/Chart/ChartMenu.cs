@@ -1,5 +1,5 @@
 using ValnoDor.ApplicationLogic.Interfaces;
-using ValnoDor.Models.Chart.Enums;
+using static ValnoDor.Models.Chart.Enums;
 using System;
 using System.Collections.Generic;
 

@@ -1,5 +1,6 @@
 using ValnoDor.ApplicationLogic.Interfaces;
-using ValnoDor.Models.Chart.Enums;
+using static ValnoDor.Models.Chart.Enums;
+using ValnoDor.Models.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Linq;

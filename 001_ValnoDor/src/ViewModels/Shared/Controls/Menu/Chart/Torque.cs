@@ -1,4 +1,5 @@
-using ValnoDor.Models.Chart.Enums;
+using static ValnoDor.Models.Chart.Enums;
+using ValnoDor.Models.Helpers;
 
 namespace ValnoDor.ViewModels.Shared.Controls.Menu.Chart
 {

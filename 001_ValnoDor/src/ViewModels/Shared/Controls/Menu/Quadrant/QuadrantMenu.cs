@@ -1,4 +1,4 @@
-using ValnoDor.Models.Chart.Enums;
+using static ValnoDor.Models.Chart.Enums;
 using System.Collections.Generic;
 
 namespace ValnoDor.ViewModels.Shared.Controls.Menu.Quadrant
