@@ -138,7 +138,7 @@ namespace ValnoDor.ViewModels.LoginPage
                                     };
 
 		    // Unknown is left out of every choice list so that it cannot be picked.
-		    Gender = Enum.GetValues( typeof( Gender ) ).Cast<Gender>().Where( x => x != Models.Entities.Gender.Unknown ).ToList();
+		    Gender = Enum.GetValues( typeof( Gender ) ).Cast<Gender>().Where( x => x != Models.Entities.Gender.Unspecified ).ToList();
 		    ImpulseLeg = Enum.GetValues( typeof( LeftRight ) ).Cast<LeftRight>()
 		                     .Where( x => x != LeftRight.Unknown ).ToList();
 		    Hand = Enum.GetValues( typeof( LeftRight ) ).Cast<LeftRight>().Where( x => x != LeftRight.Unknown ).ToList();

@@ -85,12 +85,12 @@ namespace ValnoDor.ViewModels.Shared.Controls
 
 		public AddClientViewModel() : base(false)
 		{
-            // NotSpecified is left out of every picker, so Required on the nullable selections is
+            // Unspecified and Unknown are left out of every picker, so Required on the nullable selections is
             // met only by a real choice.
-            Gender = Enum.GetValues(typeof(Gender)).Cast<Gender>().Where(x => x != Gender.NotSpecified).ToList();
-            ImpulseLeg = Enum.GetValues(typeof(LeftRight)).Cast<LeftRight>().Where(x => x != LeftRight.NotSpecified).ToList();
-            Hand = Enum.GetValues(typeof(LeftRight)).Cast<LeftRight>().Where(x => x != LeftRight.NotSpecified).ToList();
-            GolfLaterality = Enum.GetValues(typeof(LeftRight)).Cast<LeftRight>().Where(x => x != LeftRight.NotSpecified).ToList();
+            Gender = Enum.GetValues(typeof(Gender)).Cast<Gender>().Where(x => x != Models.Entities.Gender.Unspecified).ToList();
+            ImpulseLeg = Enum.GetValues(typeof(LeftRight)).Cast<LeftRight>().Where(x => x != LeftRight.Unknown).ToList();
+            Hand = Enum.GetValues(typeof(LeftRight)).Cast<LeftRight>().Where(x => x != LeftRight.Unknown).ToList();
+            GolfLaterality = Enum.GetValues(typeof(LeftRight)).Cast<LeftRight>().Where(x => x != LeftRight.Unknown).ToList();
 			_heightProvider = new UnitsSystemsConverter();
 
 			// The first height list follows the saved profile units; later lists follow the units
