@@ -22,9 +22,9 @@ namespace ValnoDor.ViewModels.LoginPage
                 SelectedDateExample = DateExample.FirstOrDefault(x => x.Key.Equals(User.Settings.DateFormat));
                 SelectedTimeExample = TimeExample.FirstOrDefault(x => x.Key.Equals(User.Settings.TimeFormat));
 
-                // After construction, force is never Percents, and distance is never
+                // After construction, force is never None or Percents, and distance is never
                 // Millimeters.
-                if (ForceUnitProfile == ForceUnit.Percents)
+                if (ForceUnitProfile == ForceUnit.None || ForceUnitProfile == ForceUnit.Percents)
                 {
                     ForceUnitProfile = ForceUnit.Kilograms;
                 }
