@@ -295,7 +295,7 @@ namespace ValnoDor.ViewModels
         private void AskPlatesReversal()
         {
             var mw = new PopupViewModel<AskReversalViewModel>("Please choose player's laterality",false, new AskReversalViewModel());
-            mw.Show();
+            mw.Show(true);
 
             // If ChosenReversal holds no choice, this falls back to the profile's laterality, or
             // to the default when there is no profile.

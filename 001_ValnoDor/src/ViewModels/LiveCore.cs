@@ -617,15 +617,27 @@ namespace ValnoDor.ViewModels
             }
         }
 
+        /// <summary>
+        /// Applies a chart unit changed in the settings to the series already shown.
+        /// </summary>
+        public void ChangeChartUnit()
+        {
+            InitSeries();
+        }
+
+        /// <summary>
+        /// Creates the series of each chart, or on a later call sets the current unit on them.
+        /// </summary>
         protected void InitSeries()
         {
             ForceUnit fuC = User.Settings.ChartsUnits.ForceUnit;
             foreach (LayoutSegmentViewModel<ChartSeriesViewModel> segment in Charts)
             {
-                Dictionary<AllTypes, Dictionary<Series, SeriesModel>> value = new Dictionary<AllTypes, Dictionary<Series, SeriesModel>>();
-                // Dictionary.Add throws if two segments share an Id, so segment Ids must be
+                Dictionary<AllTypes, Dictionary<Series, SeriesModel>> value;
+                // Segments sharing an Id would share one set of series, so segment Ids must be
                 // unique.
-                _allSeries.Add(segment.Id, value);
+                if (!_allSeries.TryGetValue(segment.Id, out value))
+                    _allSeries.Add(segment.Id, value = new Dictionary<AllTypes, Dictionary<Series, SeriesModel>>());
                 foreach (AllTypes type in Enum.GetValues(typeof(AllTypes)))
                 {
                     double coefficient = 1.0;
@@ -663,6 +675,13 @@ namespace ValnoDor.ViewModels
                     if (Enum.IsDefined(typeof(Momentum), (int)type))
                     {
                         coefficient = 0.001;
+                    }
+                    if (value.TryGetValue(type, out Dictionary<Series, SeriesModel> shown))
+                    {
+                        shown[Series.Left].SetUnit(coefficient, strForceUnit, a?.TryGetAt(0));
+                        shown[Series.Right].SetUnit(coefficient, strForceUnit, a?.TryGetAt(1));
+                        shown[Series.Total].SetUnit(coefficient, strForceUnit, a?.TryGetAt(2));
+                        continue;
                     }
                     value.Add(type, new Dictionary<Series, SeriesModel>
                     {

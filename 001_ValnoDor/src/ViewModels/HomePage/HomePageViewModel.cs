@@ -129,7 +129,11 @@ namespace ValnoDor.ViewModels.HomePage
 
         public void ShowSyvatroManager()
         {
+            var popup = new PopupViewModel<Shared.SyvatroManagerViewModel>(null, true, new Shared.SyvatroManagerViewModel());
+            popup.ShowToolWindow("SyvaTro");
         }
+
+        public bool CanShowSyvatroManager => IsSyvatroConnected;
 
         public void StartNewSession()
         {
@@ -197,6 +201,7 @@ namespace ValnoDor.ViewModels.HomePage
         private void LaunchMonitor_LoggedInChanged(object sender, bool e)
         {
             NotifyOfPropertyChange("IsSyvatroConnected");
+            NotifyOfPropertyChange("CanShowSyvatroManager");
         }
 
         private void LaunchMonitor_ConnectedChanged(object sender, bool isConnected)
@@ -262,6 +267,7 @@ namespace ValnoDor.ViewModels.HomePage
             if (notSupportedException != null)
             {
                 ConnectSyvatroText = "Ignore version and login";
+                IgnoreApiVersion = true;
                 SyvatroError = $"This SyvaTro version ({LaunchMonitor.ApiVersion}) is not supported. You can choose to ignore this and try anyway. Unexpected behaviour may occur";
             }
         }

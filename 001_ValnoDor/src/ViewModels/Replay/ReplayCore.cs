@@ -1133,6 +1133,10 @@ namespace ValnoDor.ViewModels.Replay
 
             // Notifies the save, delete and export guards through the IsSaved setter.
             IsSaved = true;
+            // Markers placed before and after saving are stored under the new capture.
+            MarkersManager.CaptureId = _savedCaptureId;
+            MarkersManager.Markers.ForEach(x => x.CaptureId = _savedCaptureId.Value);
+            MarkersLogic.UpdateCaptureMarkers(MarkersManager.Markers, _savedCaptureId.Value);
             callback?.Invoke();
             WaitFor(() =>
                     {
@@ -1193,8 +1197,13 @@ namespace ValnoDor.ViewModels.Replay
                          bool? result = dialog.ShowDialog();
                          if (result == true)
                              {
-                             // The player id is passed only when the profile is to be included.
-                             Capture.ExportCaldavik(dialog.FileName, includePlayerProfile ? PlayerId : null);
+                             // A capture saved in this replay holds its video only in its stored
+                             // copy, so that copy is exported. Otherwise the player id is passed
+                             // only when the profile is to be included.
+                             if (_savedCaptureId != null)
+                                 CaptureLogic.ExportCapture(dialog.FileName, _savedCaptureId.Value);
+                             else
+                                 Capture.ExportCaldavik(dialog.FileName, includePlayerProfile ? PlayerId : null);
                              }
                          }, "Exporting. Please wait...");
             }
@@ -1348,7 +1357,7 @@ namespace ValnoDor.ViewModels.Replay
             {
             get
                 {
-                return Capture.IsSaved && !Capture.IsLoadedFromFile;
+                return IsSaved && !Capture.IsLoadedFromFile;
                 }
             }
 

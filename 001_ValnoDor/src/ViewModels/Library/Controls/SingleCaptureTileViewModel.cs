@@ -185,12 +185,12 @@ namespace ValnoDor.ViewModels.Library.Controls
         }
 
         /// <summary>
-        /// Publishes an Archive request through a sender-aware event rather than archiving this
-        /// tile directly.
+        /// Archives this tile. Tiles are not subscribed to events, and a published "Archive" only
+        /// reached the top menu, which opened the archive page instead.
         /// </summary>
         public void ArchiveSelected()
         {
-            Publish(new SenderAwareEventEntity(){ MethodName = "Archive" });
+            Archive();
         }
 
         /// <summary>

@@ -62,7 +62,7 @@ namespace ValnoDor.ViewModels.Library.Controls
         {
             var popup = new ViewModels.Shared.Controls.PopupViewModel<ViewModels.Shared.Controls.AddClientViewModel>("Edit profile", false, new ViewModels.Shared.Controls.AddClientViewModel());
             ApplicationLogic.Mapping.ExtendedMapper.Map(UserDetails, popup.Content);
-            popup.Show();
+            popup.Show(true);
 
             // Reloads after Show returns. A null reload leaves the mapped fields unchanged.
             UserDetails = UserLogic.GetPlayer(UserDetails.Id);

@@ -30,11 +30,8 @@ namespace ValnoDor.ViewModels.Shared.Controls
 
         public void CaptureMode()
         {
-            // A new session clears the current profile unless PreventSettingCurrentProfile is set.
-            if (!PreventSettingCurrentProfile)
-            {
-                CurrentProfile = null;
-            }
+            // The shell's StartNewSession clears the current profile unless
+            // PreventSettingCurrentProfile is set; that flag is read once, so it is left to the shell.
             _events.PublishOnCurrentThread("StartNewSession");
         }
 
