@@ -1126,8 +1126,8 @@ namespace ValnoDor.ViewModels.Replay
                         , playerId: playerId
                         , comment: CaptureComment
                         , club: CurrentClub
-                        , imageFrames: ConvertedFrames?.ToArray()
-                        , frames: BitmapFrames?.ToList()
+                        , vid: ConvertedFrames?.ToArray()
+                        , bitmapFrames: BitmapFrames?.ToList()
                         , syvatroMeasurement: SyvatroMeasurement?.AsSyvatroMeasurement())?.Id;
                     }, "Saving capture...");
 
