@@ -251,13 +251,14 @@ namespace ValnoDor.ViewModels.Replay
                             Imager.SwapRgbWithBgr();
 
                         // ConvertedFrames keeps the converted bytes, and SaveCapture passes them
-                        // as imageFrames.
+                        // as vid.
                         ConvertedFrames = Imager.Frames;
                         }
                     }
                 else
                     {
-                    // Image-type video is kept as bitmaps, and SaveCapture passes them as frames.
+                    // Image-type video is kept as bitmaps, and SaveCapture passes them as
+                    // bitmapFrames.
                     BitmapFrames = Capture.Frames;
                     }
                 }
