@@ -1,9 +1,16 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using Caliburn.Micro;
+using SelviVel;
+using SelviVel.Dictionaries;
 using ValnoDor.ApplicationLogic;
+using ValnoDor.ApplicationLogic.Interfaces;
+using ValnoDor.DAL;
 using ValnoDor.Models.Entities;
 using ValnoDor.ViewModels;
+using ValnoDor.ViewModels.Settings;
 using ValnoDor.ViewModels.Shared.Controls;
 using ValnoDor.ViewModels.Shared.Controls.Menu.Quadrant;
 using Xunit;
@@ -13,6 +20,13 @@ namespace ValnoDor.Tests.ViewModels
 {
     public class ViewModelsTests
     {
+        /// <summary>
+        /// CoreViewModel's type list names view models with WPF fields. Under Mono such a type
+        /// fails to load once EF has scanned the assembly, so the list is built first.
+        /// </summary>
+        [ModuleInitializer]
+        internal static void BuildCoreViewModelTypeList() => RuntimeHelpers.RunClassConstructor(typeof(CoreViewModel).TypeHandle);
+
         /// <summary>A subscribed view model that records the events routed to it.</summary>
         public class Receiver : CoreViewModel
         {
@@ -21,13 +35,46 @@ namespace ValnoDor.Tests.ViewModels
             public void ClubChanged(string club) => Received.Add(club);
         }
 
+        private AuthenticatableUser _user = LoggedInUser(null);
+        private IUserSettingsLogic _settingsLogic;
+
+        private static AuthenticatableUser LoggedInUser(IUserSettingsLogic settingsLogic)
+        {
+            var user = new AuthenticatableUser(null, settingsLogic);
+            typeof(AuthenticatableUser).GetProperty("IsLoggedIn").SetValue(user, true);
+            return user;
+        }
+
         public ViewModelsTests()
         {
-            var user = new AuthenticatableUser(null, null);
-            typeof(AuthenticatableUser).GetProperty("IsLoggedIn").SetValue(user, true);
             var session = new Dictionary<string, object>();
             var events = new EventAggregator();
-            IoC.GetInstance = (type, key) => key == "Session" ? session : type == typeof(IEventAggregator) ? (object)events : user;
+            var launchMonitor = new LaunchMonitor();
+            IoC.GetInstance = (type, key) => key == "Session" ? session : type == typeof(IEventAggregator) ? events
+                : type == typeof(IUserSettingsLogic) ? _settingsLogic : type == typeof(LaunchMonitor) ? (object)launchMonitor : _user;
+        }
+
+        [Fact]
+        public void SyvatroSettingsPage_KeepsWhatItShows()
+        {
+            _settingsLogic = new UserSettingsLogic(new Repository());
+            _user = LoggedInUser(_settingsLogic);
+            var player = new Repository().Insert(new User { Login = "pages@example.test", FirstName = "Page", LastName = "Settings" });
+            typeof(AuthenticatableUser).GetField("_user", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(_user, player);
+            _user.RefreshSettings();
+            var syvatro = new SyvatroSettingsViewModel { AllowAutoTrigger = true, Meters = true };
+            syvatro.AllClubs.First(x => x.Name == "Wood 3").IsSelected = true;
+            syvatro.BallTypes.ForEach(x => x.IsSelected = x == syvatro.BallTypes.Last());
+            syvatro.ActiveItems.Move(0, syvatro.ActiveItems.Count - 1);
+
+            syvatro.Save();
+
+            var kept = new UserSettingsLogic(new Repository()).GetOrCreateForUser(player.Id);
+            Assert.True(kept.AllowAutoTrigger);
+            Assert.Equal(LaunchDataDisplayUnit.Meters, kept.LengthUnit);
+            Assert.Equal(ClubTypeExt.GetClubByName("Wood 3"), kept.ClubType);
+            Assert.Equal(BallTypeExt.GetBallByName(syvatro.BallTypes.Last().Name), kept.BallType);
+            Assert.Equal(syvatro.ActiveItems.Select(x => x.Item), kept.ActiveMeasurementDataSplit);
         }
 
         [Fact]
@@ -73,4 +120,10 @@ namespace ValnoDor.Tests.ViewModels
             Assert.False(new QuadrantMenu(1).GetDescendants("Syvatro").Single().IsEnabled);
         }
     }
+}
+
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    internal sealed class ModuleInitializerAttribute : Attribute { }
 }
