@@ -46,7 +46,7 @@ namespace HelixToolkit.Wpf
         private readonly Point3DCollection _positions = new Point3DCollection();
         private readonly Int32Collection _indices = new Int32Collection();
 
-        public MeshBuilder(bool generateNormals = true, bool generateTextureCoordinates = true)
+        public MeshBuilder(bool generateNormals, bool generateTextureCoordinates)
         {
         }
 
@@ -64,7 +64,7 @@ namespace HelixToolkit.Wpf
             }
         }
 
-        public void AddCylinder(Point3D p1, Point3D p2, double diameter = 1, int thetaDiv = 32, bool cap1 = true, bool cap2 = true)
+        public void AddCylinder(Point3D p1, Point3D p2, double diameter, int thetaDiv, bool cap1, bool cap2)
         {
             Vector3D dir = p2 - p1;
             AddCone(p1, dir, diameter / 2, diameter / 2, dir.Length, cap1, cap2, thetaDiv);
