@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Caliburn.Micro;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -13,7 +14,7 @@ using ValnoDor.ApplicationLogic.Helpers;
 using ValnoDor.DataProvider;
 using ValnoDor.Imaging;
 using ValnoDor.Models;
-using ValnoDor.Models.Chart.Enums;
+using static ValnoDor.Models.Chart.Enums;
 using ValnoDor.Models.Entities;
 using ValnoDor.Models.Helpers;
 using ValnoDor.ViewModels.Shared;
@@ -23,6 +24,8 @@ using ValnoDor.ViewModels.Shared.Controls.Chart;
 using ValnoDor.ViewModels.Shared.Controls.Menu;
 using ValnoDor.ViewModels.Shared.Controls.Menu.Chart;
 using ValnoDor.ViewModels.Shared.Controls.Menu.Quadrant;
+using Series = ValnoDor.Models.Chart.Enums.Series;
+using Momentum = ValnoDor.Models.Chart.Enums.Momentum;
 using Application = System.Windows.Application;
 
 #endregion
@@ -172,7 +175,7 @@ namespace ValnoDor.ViewModels
                 RefreshRate = 50
             };
             Deactivated += LiveCore_Deactivated;
-            Imager = new Imager(816 , 410, 800, 400, PixelDataFormat.Bgra32);
+            Imager = new Imager(816 , 410, 800, 400, PixelDataFormat.BG);
             // Later takes ask for 200 (weight), 600 (feet) and 800 (capture) samples, none more
             // than the 800 given here.
             _dataBuffer = new DataBuffer(800);
@@ -383,7 +386,7 @@ namespace ValnoDor.ViewModels
                     dataBuff.Foot2Angle = _feetSynchronizer?.AngleRight ?? 0;
                     dataBuff.PlayerWeight = PlayerWeight;
                     dataBuff.ReversePlates = ReversePlates;
-                    Imager.SetPixelFormat(reverseHorizontal: User.Settings.ReverseCameraInputHorizontally, reverseVertical: User.Settings.ReverseCameraInputVertically);
+                    Imager.SetPixelFormat(flippedX: User.Settings.ReverseCameraInputHorizontally, flippedY: User.Settings.ReverseCameraInputVertically);
 
                     WaitFor(() =>
                     {
@@ -466,7 +469,7 @@ namespace ValnoDor.ViewModels
                 // With SwapXY3d set, (x, y) becomes (-y, x), a quarter turn, and the angles are
                 // offset by +90 (left) and -90 (right). A null synchronizer makes each lifted
                 // expression null, so the ?? fallbacks apply.
-                content.SynchronizeFeet(x1: SwapXY3d ? -_feetSynchronizer?.CopYLeft ?? 0 : _feetSynchronizer?.CopXLeft ?? 0, y1: SwapXY3d ? _feetSynchronizer?.CopXLeft ?? 0 : _feetSynchronizer?.CopYLeft ?? 0, x2: SwapXY3d ? -_feetSynchronizer?.CopYRight ?? 0 : _feetSynchronizer?.CopXRight ?? 0, y2: SwapXY3d ? _feetSynchronizer?.CopXRight ?? 0 : _feetSynchronizer?.CopYRight ?? 0, angle1: SwapXY3d ? 90 + _feetSynchronizer?.AngleLeft ?? 90 : _feetSynchronizer?.AngleLeft ?? 0, angle2: SwapXY3d ? -90 + _feetSynchronizer?.AngleRight ?? 90 : _feetSynchronizer?.AngleRight ?? 0);
+                content.SynchronizeFeet(lX: SwapXY3d ? -_feetSynchronizer?.CopYLeft ?? 0 : _feetSynchronizer?.CopXLeft ?? 0, lY: SwapXY3d ? _feetSynchronizer?.CopXLeft ?? 0 : _feetSynchronizer?.CopYLeft ?? 0, rX: SwapXY3d ? -_feetSynchronizer?.CopYRight ?? 0 : _feetSynchronizer?.CopXRight ?? 0, rY: SwapXY3d ? _feetSynchronizer?.CopXRight ?? 0 : _feetSynchronizer?.CopYRight ?? 0, leftAngle: SwapXY3d ? 90 + _feetSynchronizer?.AngleLeft ?? 90 : _feetSynchronizer?.AngleLeft ?? 0, rightAngle: SwapXY3d ? -90 + _feetSynchronizer?.AngleRight ?? 90 : _feetSynchronizer?.AngleRight ?? 0);
             }
         }
 
@@ -475,7 +478,7 @@ namespace ValnoDor.ViewModels
             foreach (LayoutSegmentViewModel<QuadrantViewModel> quadrant in QuadrantTypes[Models.Chart.Enums.QuadrantTypes.Overview3D])
             {
                 ForceChart3dViewModel content = quadrant.Content.ForceChart3d;
-                content.SynchronizeFeet(x1: SwapXY3d ? -_feetSynchronizer?.CopYLeft ?? 0 : _feetSynchronizer?.CopXLeft ?? 0, y1: SwapXY3d ? _feetSynchronizer?.CopXLeft ?? 0 : _feetSynchronizer?.CopYLeft ?? 0, x2: SwapXY3d ? -_feetSynchronizer?.CopYRight ?? 0 : _feetSynchronizer?.CopXRight ?? 0, y2: SwapXY3d ? _feetSynchronizer?.CopXRight ?? 0 : _feetSynchronizer?.CopYRight ?? 0, angle1: SwapXY3d ? 90 + _feetSynchronizer?.AngleLeft ?? 90 : _feetSynchronizer?.AngleLeft ?? 0, angle2: SwapXY3d ? -90 + _feetSynchronizer?.AngleRight ?? 90 : _feetSynchronizer?.AngleRight ?? 0);
+                content.SynchronizeFeet(lX: SwapXY3d ? -_feetSynchronizer?.CopYLeft ?? 0 : _feetSynchronizer?.CopXLeft ?? 0, lY: SwapXY3d ? _feetSynchronizer?.CopXLeft ?? 0 : _feetSynchronizer?.CopYLeft ?? 0, rX: SwapXY3d ? -_feetSynchronizer?.CopYRight ?? 0 : _feetSynchronizer?.CopXRight ?? 0, rY: SwapXY3d ? _feetSynchronizer?.CopXRight ?? 0 : _feetSynchronizer?.CopYRight ?? 0, leftAngle: SwapXY3d ? 90 + _feetSynchronizer?.AngleLeft ?? 90 : _feetSynchronizer?.AngleLeft ?? 0, rightAngle: SwapXY3d ? -90 + _feetSynchronizer?.AngleRight ?? 90 : _feetSynchronizer?.AngleRight ?? 0);
             }
         }
 
@@ -533,7 +536,7 @@ namespace ValnoDor.ViewModels
 
         /// <summary>
         /// Call once only. A second call throws on the duplicate dictionary keys. Only the first
-        /// quadrant is created with showCompare.
+        /// quadrant is created with a camera.
         /// </summary>
         protected void InitQuadrants(int quadrantNumber)
         {
@@ -546,7 +549,7 @@ namespace ValnoDor.ViewModels
             for (int i = 0; i < quadrantNumber; i++)
             {
                 Quadrants.Add(new LayoutSegmentViewModel<QuadrantViewModel>(
-                    new QuadrantViewModel(width: 800, height: 400, imager: Imager, currentProfile: null, showCompare: i == 0, distance: Distance ,reversePlates: ReversePlates),
+                    new QuadrantViewModel(width: 800, height: 400, imager: Imager, serialNumber: null, initCamera: i == 0, distance: Distance ,reversePlates: ReversePlates),
                     new QuadrantMenu(1)));
             }
 
@@ -614,15 +617,27 @@ namespace ValnoDor.ViewModels
             }
         }
 
+        /// <summary>
+        /// Applies a chart unit changed in the settings to the series already shown.
+        /// </summary>
+        public void ChangeChartUnit()
+        {
+            InitSeries();
+        }
+
+        /// <summary>
+        /// Creates the series of each chart, or on a later call sets the current unit on them.
+        /// </summary>
         protected void InitSeries()
         {
             ForceUnit fuC = User.Settings.ChartsUnits.ForceUnit;
             foreach (LayoutSegmentViewModel<ChartSeriesViewModel> segment in Charts)
             {
-                Dictionary<AllTypes, Dictionary<Series, SeriesModel>> value = new Dictionary<AllTypes, Dictionary<Series, SeriesModel>>();
-                // Dictionary.Add throws if two segments share an Id, so segment Ids must be
+                Dictionary<AllTypes, Dictionary<Series, SeriesModel>> value;
+                // Segments sharing an Id would share one set of series, so segment Ids must be
                 // unique.
-                _allSeries.Add(segment.Id, value);
+                if (!_allSeries.TryGetValue(segment.Id, out value))
+                    _allSeries.Add(segment.Id, value = new Dictionary<AllTypes, Dictionary<Series, SeriesModel>>());
                 foreach (AllTypes type in Enum.GetValues(typeof(AllTypes)))
                 {
                     double coefficient = 1.0;
@@ -660,6 +675,13 @@ namespace ValnoDor.ViewModels
                     if (Enum.IsDefined(typeof(Momentum), (int)type))
                     {
                         coefficient = 0.001;
+                    }
+                    if (value.TryGetValue(type, out Dictionary<Series, SeriesModel> shown))
+                    {
+                        shown[Series.Left].SetUnit(coefficient, strForceUnit, a?.TryGetAt(0));
+                        shown[Series.Right].SetUnit(coefficient, strForceUnit, a?.TryGetAt(1));
+                        shown[Series.Total].SetUnit(coefficient, strForceUnit, a?.TryGetAt(2));
+                        continue;
                     }
                     value.Add(type, new Dictionary<Series, SeriesModel>
                     {
