@@ -28,9 +28,13 @@ namespace ValnoDor
             Initialize();
         }
 
+        /// <summary>
+        /// The container is thread-safe, since login and capture work resolve services off the UI
+        /// thread.
+        /// </summary>
         protected override void Configure()
         {
-            _container = new CompositionContainer(new AggregateCatalog(AssemblySource.Instance.Select(x => new AssemblyCatalog(x)).OfType<ComposablePartCatalog>()));
+            _container = new CompositionContainer(new AggregateCatalog(AssemblySource.Instance.Select(x => new AssemblyCatalog(x)).OfType<ComposablePartCatalog>()), true);
 
             var batch = new CompositionBatch();
             batch.AddExportedValue<IWindowManager>(new WindowManager());
