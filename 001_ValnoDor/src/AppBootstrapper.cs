@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.ComponentModel.Composition.Primitives;
+using System.IO;
 using System.Linq;
 using System.Windows;
 using ValnoDor.ApplicationLogic.Mapping;
@@ -75,7 +76,10 @@ namespace ValnoDor
 
         protected override void OnStartup(object sender, StartupEventArgs e)
         {
-            IoC.Get<IDictionary<string, object>>("Session")["StartUpArgs"] = e.Args;
+            // App.config names its folders relative to the program, so the working directory is
+            // moved there, after the arguments (file paths) are made absolute.
+            IoC.Get<IDictionary<string, object>>("Session")["StartUpArgs"] = Array.ConvertAll(e.Args, Path.GetFullPath);
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
             MapperBindings.RegisterBindings();
             DisplayRootViewFor<ShellViewModel>();
         }
