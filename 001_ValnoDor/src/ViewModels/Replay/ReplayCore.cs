@@ -1162,8 +1162,10 @@ namespace ValnoDor.ViewModels.Replay
                          bool? result = dialog.ShowDialog();
                          if (result == true)
                              {
-                             // An empty video name is passed when video is not included.
-                             Capture.Export(dialog.FileName, includeVideo ? Capture.VideoFileName : "");
+                             // An empty video name is passed when video is not included. A capture
+                             // saved in this replay has its video only in its stored copy.
+                             string video = Capture.VideoFileName ?? (_savedCaptureId != null ? CaptureLogic.GetCapture(_savedCaptureId.Value).Videos.FirstOrDefault()?.LocalPath : null);
+                             Capture.Export(dialog.FileName, includeVideo ? video : "");
                              }
                          }, "Exporting. Please wait...");
             }
