@@ -125,7 +125,8 @@ namespace ValnoDor.ViewModels.LoginPage
             Task.Run(() =>
             {
                 var status = DebugHelpers.TryAndLog(() => User.Login(Username, Password));
-                if (status.IsSuccess)
+                // TryAndLog gives null when the login threw; that counts as a failed login.
+                if (status?.IsSuccess == true)
                 {
                     // Demo users never get their password or auto-login kept, whatever the check
                     // boxes say; for others both flags come from the current settings.
@@ -138,7 +139,7 @@ namespace ValnoDor.ViewModels.LoginPage
                 else
                 {
                     AuthenticationInProgress = false;
-                    MessageBox.Show(status.ErrorMessage ?? "Login failed. Please re-enter your credentials.");
+                    MessageBox.Show(status?.ErrorMessage ?? "Login failed. Please re-enter your credentials.");
                 }
             });
         }
