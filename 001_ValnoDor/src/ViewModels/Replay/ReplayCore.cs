@@ -20,7 +20,7 @@ using ValnoDor.ApplicationLogic.Helpers;
 using ValnoDor.Imaging;
 using ValnoDor.Models;
 using ValnoDor.Models.Archive;
-using ValnoDor.Models.Chart.Enums;
+using static ValnoDor.Models.Chart.Enums;
 using ValnoDor.Models.Entities;
 using ValnoDor.Models.Helpers;
 using ValnoDor.ViewModels.Replay.Controls;
@@ -31,6 +31,8 @@ using ValnoDor.ViewModels.Shared.Controls.Chart;
 using ValnoDor.ViewModels.Shared.Controls.Menu;
 using ValnoDor.ViewModels.Shared.Controls.Menu.Chart;
 using ValnoDor.ViewModels.Shared.Controls.Menu.Quadrant;
+using Series = ValnoDor.Models.Chart.Enums.Series;
+using Momentum = ValnoDor.Models.Chart.Enums.Momentum;
 using SelviVel.Dictionaries;
 using SelviVel.Models.Measurement;
 
@@ -144,7 +146,7 @@ namespace ValnoDor.ViewModels.Replay
             Singulars = capture.GetListOfSingulars();
             // The 800 by 400 size matches the size each QuadrantViewModel is created with in
             // InitQuadrants.
-            Imager = new Imager(816, 410, 800, 400, PixelDataFormat.OpenCv_Bgr);
+            Imager = new Imager(816, 410, 800, 400, PixelDataFormat.BG);
 
             // Key capture needs the view's window, so it is wired only once a view is attached.
             ViewAttached += AttachKeyCapture;
@@ -215,8 +217,8 @@ namespace ValnoDor.ViewModels.Replay
             // Drops every handler this class added, including itself, so a later deactivation does
             // not run it again.
             ClubSelector.ClubSelected -= ClubSelector_ClubSelected;
-            _markersManagerView?.Close();
-            _clubSelectorView?.Close();
+            _markersManagerView?.Close(true);
+            _clubSelectorView?.Close(true);
             AttemptingDeactivation -= ReplayCore_AttemptingDeactivation;
             ViewAttached -= AttachKeyCapture;
             }
@@ -249,13 +251,14 @@ namespace ValnoDor.ViewModels.Replay
                             Imager.SwapRgbWithBgr();
 
                         // ConvertedFrames keeps the converted bytes, and SaveCapture passes them
-                        // as imageFrames.
+                        // as vid.
                         ConvertedFrames = Imager.Frames;
                         }
                     }
                 else
                     {
-                    // Image-type video is kept as bitmaps, and SaveCapture passes them as frames.
+                    // Image-type video is kept as bitmaps, and SaveCapture passes them as
+                    // bitmapFrames.
                     BitmapFrames = Capture.Frames;
                     }
                 }
@@ -536,7 +539,7 @@ namespace ValnoDor.ViewModels.Replay
             for (int i = 0; i < quadrantNumber; i++)
                 {
                 LayoutSegmentViewModel<QuadrantViewModel> quadrant = new LayoutSegmentViewModel<QuadrantViewModel>(
-                    new QuadrantViewModel(800, 400, Imager, null, Distance: Distance, ReversePlates: ReversePlates),
+                    new QuadrantViewModel(800, 400, Imager, null, distance: Distance, reversePlates: ReversePlates),
                     new QuadrantMenu(1, HasSyvatro));
                 quadrant.KeyEventHandler += this.KeyDown;
                 Quadrants.Add(quadrant);
@@ -865,7 +868,7 @@ namespace ValnoDor.ViewModels.Replay
                     {
                     EnableOptimalZone = true
                     },
-                new ChartMenu(isLiveView: false, isSyvatroAvailable: HasSyvatro));
+                new ChartMenu(hideCoP: false, enableSyvatro: HasSyvatro));
             segment.KeyEventHandler += this.KeyDown;
             Charts.Add(segment);
             return segment;
@@ -1124,13 +1127,17 @@ namespace ValnoDor.ViewModels.Replay
                         , playerId: playerId
                         , comment: CaptureComment
                         , club: CurrentClub
-                        , imageFrames: ConvertedFrames?.ToArray()
-                        , frames: BitmapFrames?.ToList()
+                        , vid: ConvertedFrames?.ToArray()
+                        , bitmapFrames: BitmapFrames?.ToList()
                         , syvatroMeasurement: SyvatroMeasurement?.AsSyvatroMeasurement())?.Id;
                     }, "Saving capture...");
 
             // Notifies the save, delete and export guards through the IsSaved setter.
             IsSaved = true;
+            // Markers placed before and after saving are stored under the new capture.
+            MarkersManager.CaptureId = _savedCaptureId;
+            MarkersManager.Markers.ForEach(x => x.CaptureId = _savedCaptureId.Value);
+            MarkersLogic.UpdateCaptureMarkers(MarkersManager.Markers, _savedCaptureId.Value);
             callback?.Invoke();
             WaitFor(() =>
                     {
@@ -1155,8 +1162,10 @@ namespace ValnoDor.ViewModels.Replay
                          bool? result = dialog.ShowDialog();
                          if (result == true)
                              {
-                             // An empty video name is passed when video is not included.
-                             Capture.Export(dialog.FileName, includeVideo ? Capture.VideoFileName : "");
+                             // An empty video name is passed when video is not included. A capture
+                             // saved in this replay has its video only in its stored copy.
+                             string video = Capture.VideoFileName ?? (_savedCaptureId != null ? CaptureLogic.GetCapture(_savedCaptureId.Value).Videos.FirstOrDefault()?.LocalPath : null);
+                             Capture.Export(dialog.FileName, includeVideo ? video : "");
                              }
                          }, "Exporting. Please wait...");
             }
@@ -1191,8 +1200,13 @@ namespace ValnoDor.ViewModels.Replay
                          bool? result = dialog.ShowDialog();
                          if (result == true)
                              {
-                             // The player id is passed only when the profile is to be included.
-                             Capture.ExportCaldavik(dialog.FileName, includePlayerProfile ? PlayerId : null);
+                             // A capture saved in this replay holds its video only in its stored
+                             // copy, so that copy is exported. Otherwise the player id is passed
+                             // only when the profile is to be included.
+                             if (_savedCaptureId != null)
+                                 CaptureLogic.ExportCapture(dialog.FileName, _savedCaptureId.Value);
+                             else
+                                 Capture.ExportCaldavik(dialog.FileName, includePlayerProfile ? PlayerId : null);
                              }
                          }, "Exporting. Please wait...");
             }
@@ -1346,7 +1360,7 @@ namespace ValnoDor.ViewModels.Replay
             {
             get
                 {
-                return Capture.IsSaved && !Capture.IsLoadedFromFile;
+                return IsSaved && !Capture.IsLoadedFromFile;
                 }
             }
 

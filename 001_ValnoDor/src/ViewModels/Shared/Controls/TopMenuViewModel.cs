@@ -1,7 +1,5 @@
 using Caliburn.Micro;
-using ValnoDor.Services;
 using ValnoDor.ViewModels.Settings;
-using ValnoDor.Views.Controls;
 using System;
 using System.Globalization;
 using System.Windows;
@@ -32,11 +30,8 @@ namespace ValnoDor.ViewModels.Shared.Controls
 
         public void CaptureMode()
         {
-            // A new session clears the current profile unless PreventSettingCurrentProfile is set.
-            if (!PreventSettingCurrentProfile)
-            {
-                CurrentProfile = null;
-            }
+            // The shell's StartNewSession clears the current profile unless
+            // PreventSettingCurrentProfile is set; that flag is read once, so it is left to the shell.
             _events.PublishOnCurrentThread("StartNewSession");
         }
 
