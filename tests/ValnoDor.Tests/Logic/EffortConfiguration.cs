@@ -4,7 +4,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.Entity;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using ValnoDor.DAL;
 
 // The tests share one in-memory database, Caliburn's IoC and the configuration file; Effort
@@ -28,9 +27,6 @@ namespace ValnoDor.Tests.Logic
                 .SelectMany(t => new[] { t, t.BaseType, t.BaseType.BaseType, t.BaseType.BaseType?.BaseType }).Where(t => t != null && t != typeof(object)).Distinct();
             foreach (var type in types)
                 TypeDescriptor.AddProvider(new Provider(TypeDescriptor.GetProvider(type)), type);
-            // Once EF has scanned the program, Mono refuses the types whose fields are WPF types, even
-            // as a typeof: CoreViewModel's static list of them is made first.
-            RuntimeHelpers.RunClassConstructor(typeof(global::ValnoDor.ViewModels.CoreViewModel).TypeHandle);
             // Naming this class skips EF's search of the program for a DbConfiguration, after which
             // Mono no longer lists the types whose fields are WPF types; the same search is made here.
             try { typeof(CALDAVIKContext).Assembly.GetTypes(); }
