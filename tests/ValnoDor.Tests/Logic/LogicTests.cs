@@ -199,11 +199,14 @@ namespace ValnoDor.Tests.Logic
             var calls = new List<string>();
             var timer = new Timer<string, LogicTests>(this, 20) { NextCallbackArg = "frame", Callback = (arg, owner) => { lock (calls) calls.Add(arg); } };
 
+            var clock = System.Diagnostics.Stopwatch.StartNew();
             timer.StartTimer();
-            Thread.Sleep(150);
+            while (calls.Count < 5 && clock.ElapsedMilliseconds < 3000)
+                Thread.Sleep(10);
             timer.Stop();
 
-            Assert.InRange(calls.Count, 2, 10);
+            // Five calls, and never more than one per period (a call may come 2 ms early).
+            lock (calls) Assert.InRange(calls.Count, 5, clock.ElapsedMilliseconds / 18 + 1);
             Assert.All(calls, x => Assert.Equal("frame", x));
         }
 
