@@ -3,7 +3,6 @@ using System.ComponentModel.Composition;
 using System.Diagnostics;
 using ValnoDor.ApplicationLogic.Helpers;
 using ValnoDor.ApplicationLogic.Interfaces;
-using ValnoDor.Data;
 using ValnoDor.Models;
 using ValnoDor.Models.Entities;
 using ValnoDor.Models.CALDAVIKApi;

@@ -143,7 +143,7 @@ namespace ValnoDor.ApplicationLogic
             var date = DateTime.UtcNow;
             foreach (var account in playersNotAssigned)
             {
-                _repository.Update(new
+                _repository.Update<User>(new
                 {
                     OwnerId = accountId, 
                     LastEdit = date
@@ -214,7 +214,7 @@ namespace ValnoDor.ApplicationLogic
                 if (!string.IsNullOrWhiteSpace(pass))
                 {
                     //link local newly created user with server
-                    _repository.Update(new {OnlineProfileId = res.Id},u => u.Id == res.Id); //save the actual id of the account in OnlineProfileId
+                    _repository.Update<User>(new {OnlineProfileId = res.Id},u => u.Id == res.Id); //save the actual id of the account in OnlineProfileId
                     try
                     {
                         ServerRegister(user.Login, pass);
@@ -245,7 +245,7 @@ namespace ValnoDor.ApplicationLogic
 
         public User TryGetDemoUser(string login, string password)
         {
-            if (login?.Equals("demo@demo-account.example", StringComparison.InvariantCultureIgnoreCase) != true) return null;
+            if (login?.Equals("demo@demo.example", StringComparison.InvariantCultureIgnoreCase) != true) return null;
             var res = GetAccount(login);
             if (res != null && res.Password == _hashPasswordSha512(password,_decrypt(res.Salt))) return res;
             return null;
@@ -444,7 +444,7 @@ namespace ValnoDor.ApplicationLogic
 
             if (!connected || requestFailed)
             {
-                _repository.Update(new { ToDelete = true }, x => x.CALDAVIKApiPlayerId == caldavikPlayerId);
+                _repository.Update<User>(new { ToDelete = true }, x => x.CALDAVIKApiPlayerId == caldavikPlayerId);
             }
 
             return !requestFailed && connected;
@@ -468,7 +468,7 @@ namespace ValnoDor.ApplicationLogic
             {
                 var res = ExtendedMapper.Map<User, PlayerAddOrUpdateRequest>(player).Execute<PlayerAddOrUpdateResult>(Method.POST);
                 if (res.Success)
-                    _repository.Update(new
+                    _repository.Update<User>(new
                     {
                         CALDAVIKApiPlayerId = res.Data.UserId, LastCloudUpload = DateTime.UtcNow
                     }, x => x.Id == player.Id);
@@ -541,16 +541,11 @@ namespace ValnoDor.ApplicationLogic
 
             if (localAccount == null)
             {
-                var salt = Guid.NewGuid().ToString().ToUpper();
-
                 localAccount = ExtendedMapper.Map<AccountResult, User>(account.Data);
                 localAccount.Login = login;
-                localAccount.Salt = _encrypt(salt);
                 localAccount.ValidationDateEnd = validationDateEnd.Trim();
-                localAccount.Password =_hashPasswordSha512(
-                    password, 
-                    salt, 
-                    localAccount.ValidationDateEnd?.Ticks.ToString());
+                // AddAccount salts and hashes the plain password.
+                localAccount.Password = password;
                     
                 localAccount.CALDAVIKApiUserId = xUserId;
                 localAccount.LastLoginDate = DateTime.UtcNow;
@@ -634,12 +629,12 @@ namespace ValnoDor.ApplicationLogic
 
             if (user != null)
             {
-                _repository.Update(new
+                _repository.Update<User>(new
                     {
                         ValidationDateEnd = default(DateTime?), 
                         Password =  _hashPasswordSha512(password, _decrypt(user.Salt))
                     }, 
-                    x => x.Login == login);
+                    x => x.Id == user.Id);
             }
         }
 
@@ -651,7 +646,7 @@ namespace ValnoDor.ApplicationLogic
                     res.ValidationDateEnd?.Ticks.ToString()))
             {
                 //connexion is secure
-                _repository.Update(new
+                _repository.Update<User>(new
                     {
                         LastLoginDate = DateTime.UtcNow
                     }, 

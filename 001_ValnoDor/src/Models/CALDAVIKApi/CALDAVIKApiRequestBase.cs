@@ -91,7 +91,7 @@ namespace ValnoDor.Models.CALDAVIKApi
 
             // Status code 0 means no HTTP reply arrived, so this is reported as a connection
             // failure rather than as a service error.
-            if (!response.IsSuccessful && response.StatusCode == 0)
+            if (response.StatusCode == 0)
             {
                 throw new ConnectionFailedException();
             }
