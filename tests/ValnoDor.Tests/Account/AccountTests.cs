@@ -191,10 +191,10 @@ namespace ValnoDor.Tests.Account
             Assert.Equal(new[] { "ann@test.example", "secret" }, new[] { login, password });
             Assert.NotEqual("secret", Registry.CurrentUser.OpenSubKey(@"Software\MelbeLix\Dual Force Plates 3d").GetValue("1"));
 
-            credentials.TrySaveCredentials(login, password, true, false);
+            // Remember unticked.
+            credentials.TrySaveCredentials(login, null, false, false);
             credentials.TryGetCredentials(out login, out password);
-            Assert.Equal("ann@test.example", login);
-            Assert.Null(password);
+            Assert.Null(login ?? password);
         }
 
         [Fact]
