@@ -154,7 +154,8 @@ namespace ValnoDor.Tests.Account
         [Fact]
         public void Login_EndedSubscriptionEndsOfflineLogins()
         {
-            // Another account's client with the same address, stored before the account.
+            // A client of another account under the same login, stored first: the refusal must
+            // invalidate the account itself.
             var coach = _logic.GetAccount(Register());
             var login = Guid.NewGuid().ToString("N") + "@test.example";
             Assert.True(_logic.AddPlayer(new User { Login = login, FirstName = "Bo", LastName = "Ray", OwnerId = coach.Id }));
