@@ -80,6 +80,11 @@ namespace ValnoDor
             // moved there, after the arguments (file paths) are made absolute.
             IoC.Get<IDictionary<string, object>>("Session")["StartUpArgs"] = Array.ConvertAll(e.Args, Path.GetFullPath);
             Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            // The force-plate settings page and the account sync read and write the plates'
+            // configuration in the user's application data; a first start puts the shipped one there.
+            var plates = Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "CALDAVIKForcePlates")).FullName;
+            if (!File.Exists(Path.Combine(plates, "config.xml")))
+                File.Copy(System.Configuration.ConfigurationManager.AppSettings["resources"] + "config.xml", Path.Combine(plates, "config.xml"));
             MapperBindings.RegisterBindings();
             DisplayRootViewFor<ShellViewModel>();
         }

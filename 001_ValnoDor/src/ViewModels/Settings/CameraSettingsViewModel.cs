@@ -74,6 +74,7 @@ namespace ValnoDor.ViewModels.Settings
         {
             if (!IsChanged)
             {
+                base.Save();
                 return;
             }
 

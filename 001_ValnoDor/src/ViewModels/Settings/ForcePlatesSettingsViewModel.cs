@@ -208,6 +208,7 @@ namespace ValnoDor.ViewModels.Settings
         {
             if (!IsChanged)
             {
+                base.Save();
                 return;
             }
 

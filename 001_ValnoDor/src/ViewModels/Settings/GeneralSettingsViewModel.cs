@@ -201,7 +201,7 @@ namespace ValnoDor.ViewModels.Settings
 
         public override void Save()
         {
-            if (!IsChanged) { return; }
+            if (!IsChanged) { base.Save(); return; }
 
             try
             {

@@ -82,6 +82,7 @@ namespace ValnoDor.ViewModels.Settings
         {
             if (!IsChanged)
             {
+                base.Save();
                 return;
             }
 

@@ -493,6 +493,7 @@ namespace ValnoDor.ViewModels.Settings
         {
             if (!IsChanged)
             {
+                base.Save();
                 return;
             }
 

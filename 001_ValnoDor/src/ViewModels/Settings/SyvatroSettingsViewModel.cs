@@ -54,6 +54,7 @@ namespace ValnoDor.ViewModels.Settings
         {
             if (!IsChanged)
             {
+                base.Save();
                 return;
             }
 
