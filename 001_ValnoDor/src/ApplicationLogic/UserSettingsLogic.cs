@@ -398,7 +398,7 @@ namespace ValnoDor.ApplicationLogic
             if (newStorageDirectory.Equals(currentDirname))
                 return;
 
-            bool isInCurrentDir(string path) => System.IO.Path.GetDirectoryName(path).Equals(currentDirname, StringComparison.InvariantCultureIgnoreCase);
+            bool isInCurrentDir(string path) => string.Equals(System.IO.Path.GetDirectoryName(path), currentDirname, StringComparison.InvariantCultureIgnoreCase);
             //get capture file paths and Ids from db
             var allVideoCaptureFiles =
                 _repository

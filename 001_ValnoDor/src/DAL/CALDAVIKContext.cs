@@ -32,9 +32,9 @@ namespace ValnoDor.DAL
         {
             base.OnModelCreating(modelBuilder);
             // Turns a DefaultValueAttribute on a property into a column annotation named
-            // SqlDefaultValue. A property may carry at most one such attribute, because of
-            // SingleOrDefault.
-            var convention = new AttributeToColumnAnnotationConvention<System.ComponentModel.DefaultValueAttribute, string>("SqlDefaultValue", (p, attributes) => attributes.SingleOrDefault().Value.ToString());
+            // SqlDefaultValue, an enum as its number. A property may carry at most one such
+            // attribute, because of SingleOrDefault.
+            var convention = new AttributeToColumnAnnotationConvention<System.ComponentModel.DefaultValueAttribute, string>("SqlDefaultValue", (p, attributes) => attributes.SingleOrDefault().Value is System.Enum e ? e.ToString("d") : attributes.SingleOrDefault().Value.ToString());
             modelBuilder.Conventions.Add(convention);
             // MapInheritedProperties puts inherited properties into each type's own table instead
             // of a shared base table.

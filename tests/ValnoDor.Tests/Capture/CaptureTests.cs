@@ -86,6 +86,7 @@ namespace ValnoDor.Tests.Capture
             var repo = new FileRepository();
             repo.EncryptFile(zip, file);
             Assert.True(repo.CheckSignature(file));
+            Assert.False(repo.CheckSignature(zip));
             repo.DecryptFile(file, vid);
 
             ReadoutsEntity back;

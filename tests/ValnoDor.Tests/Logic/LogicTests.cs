@@ -18,6 +18,9 @@ using ValnoDor.Models;
 using ValnoDor.Models.Archive;
 using ValnoDor.Models.CALDAVIKApi;
 using ValnoDor.Models.Entities;
+using ValnoDor.Models.Helpers;
+using System.Data.Entity.Core.Metadata.Edm;
+using System.Data.Entity.Infrastructure;
 using Xunit;
 
 namespace ValnoDor.Tests.Logic
@@ -78,6 +81,47 @@ namespace ValnoDor.Tests.Logic
             Assert.NotEqual(old.Id, rebuilt.Id);
             Assert.Null(logic.Get(old.Id));
             Assert.Equal(4, rebuilt.ReplayLayout.Charts.Count);
+        }
+
+        [Fact]
+        public void UserSettings_CaptureFolderMovesFilesAndRows()
+        {
+            var folder = ConfigurationManager.AppSettings["CaptureDataFolder"];
+            var name = Path.Combine(Directory.CreateDirectory(folder).Name, Guid.NewGuid().ToString());
+            File.WriteAllText(name + ".vid", "vid");
+            File.WriteAllText(name + ".jpg", "jpg");
+            var user = NewUser();
+            var capture = _repository.Insert(new Capture { UserId = user.Id, PlayerId = user.Id, Thumbnail = name + ".jpg", Videos = new List<Video> { new Video { LocalPath = name + ".vid" } } });
+            // Saved with no video: no files.
+            _repository.Insert(new Capture { UserId = user.Id, PlayerId = user.Id });
+            var dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+
+            var logic = new UserSettingsLogic(_repository);
+            logic.SetCaptureStorageFolder(dir);
+
+            var moved = _repository.Get<Capture>(capture.Id);
+            Assert.Equal(Path.Combine(dir, Path.GetFileName(name) + ".jpg"), moved.Thumbnail);
+            Assert.True(File.Exists(moved.Thumbnail) && File.Exists(moved.Videos.Single().LocalPath) && !File.Exists(name + ".vid"));
+            logic.SetCaptureStorageFolder(folder);
+        }
+
+        [Fact]
+        public void Database_EnumDefaultsAreNumbers()
+        {
+            using (var context = new CALDAVIKContext())
+            {
+                var column = ((IObjectContextAdapter)context).ObjectContext.MetadataWorkspace.GetItems<EntityType>(DataSpace.SSpace).Single(t => t.Name == "LocalSettings").Properties["VelocityUnit"];
+                Assert.Equal(((int)Units.MilesPerHour).ToString(), column.MetadataProperties.Single(p => p.Name.EndsWith(":SqlDefaultValue")).Value);
+            }
+        }
+
+        [Fact]
+        public void Units_HeightAndWeightConvertBothWays()
+        {
+            Assert.Equal("5′ 10.9″", UnitsSystemsConverter.GetHeightString(180, DistanceUnit.Inches));
+            Assert.Equal(180, UnitsSystemsConverter.GetMetricHeight(1800, DistanceUnit.Millimeters));
+            Assert.Equal(154.32, UnitsSystemsConverter.GetWeight(70, ForceUnit.Pounds));
+            Assert.Equal(70, UnitsSystemsConverter.GetMetricWeight(154.32, ForceUnit.Pounds));
         }
 
         [Fact]
@@ -146,23 +190,6 @@ namespace ValnoDor.Tests.Logic
             Assert.Equal(dir, archive.GetArchiveStorageFolder());
             Assert.Equal(dir, ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings["ArchiveDataFolder"].Value);
             archive.SetArchiveStorageFolder(folder);
-        }
-
-        [Fact]
-        public void Encryption_RoundTripsAndSignsFiles()
-        {
-            Assert.Equal("secret", EncryptionService.Decrypt(EncryptionService.Encrypt("secret", "key"), "key"));
-            Assert.NotEqual("secret", EncryptionService.Encrypt("secret", "key"));
-
-            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
-            var repository = new FileRepository();
-            var plain = Enumerable.Range(0, 30).Select(i => (byte)i).ToArray();
-            File.WriteAllBytes(Path.Combine(dir, "plain"), plain);
-            repository.EncryptFile(Path.Combine(dir, "plain"), Path.Combine(dir, "enc"));
-
-            Assert.True(repository.CheckSignature(Path.Combine(dir, "enc")));
-            Assert.False(repository.CheckSignature(Path.Combine(dir, "plain")));
-            Assert.Equal(plain, repository.DecryptFile(Path.Combine(dir, "enc")));
         }
 
         [Fact]
