@@ -199,6 +199,18 @@ namespace ValnoDor.Tests.Account
         }
 
         [Fact]
+        public void PlateSerialNumbers_KeptInThePlatesFile()
+        {
+            var settings = new UserSettingsLogic(new Repository());
+            var before = settings.GetForcePlatesSerialNumbers();
+
+            settings.SetForcePlatesSerialNumbers("1111111", "2222222");
+
+            Assert.Equal(new[] { "1111111", "2222222" }, settings.GetForcePlatesSerialNumbers());
+            settings.SetForcePlatesSerialNumbers(before[0], before[1]);
+        }
+
+        [Fact]
         public void Logout_EndsTheSession()
         {
             var login = Register();
