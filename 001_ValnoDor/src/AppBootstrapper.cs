@@ -43,7 +43,6 @@ namespace ValnoDor
             batch.AddExportedValue<IDictionary<string, object>>("Session", new Dictionary<string, object>());
             batch.AddExportedValue(new LaunchMonitor());
             batch.AddExportedValue(new PhoneCodes());
-            batch.AddExportedValue(_container);
             _container.Compose(batch);
         }
 

@@ -85,8 +85,8 @@ namespace ValnoDor.DataProvider
         public void Init(Int16 dataObtainingTime)
         {
             // With RefreshRate 50 the rate per channel is 4 * 50 = 200, and this is 200 * t.
-            SamplesToObtain = PointsPerRefresh * RefreshRate * dataObtainingTime;
             int ratePerChannel = PointsPerRefresh * RefreshRate;
+            SamplesToObtain = ratePerChannel * dataObtainingTime;
 
             _daq.Start(ratePerChannel, SamplesToObtain, TriggerType.trigSoftware, RangeType.rngBIP5VOLTS);
 

@@ -82,10 +82,7 @@ namespace ValnoDor.ViewModels.Shared.Controls.Chart
 
         public void AddValue(double value)
         {
-            Values.Add(value);
-            if (Values.Count > MaxPoints)
-                Values.RemoveRange(0, Values.Count - MaxPoints);
-            OnValuesChanged();
+            AddRange(new[] { value });
         }
 
         public void AddRange(IEnumerable<double> values)
