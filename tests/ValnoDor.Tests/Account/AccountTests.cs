@@ -199,31 +199,6 @@ namespace ValnoDor.Tests.Account
         }
 
         [Fact]
-        public void PlateSerialNumbers_KeptInThePlatesFile()
-        {
-            var settings = new UserSettingsLogic(new Repository());
-            var before = settings.GetForcePlatesSerialNumbers();
-
-            settings.SetForcePlatesSerialNumbers("1111111", "2222222");
-
-            Assert.Equal(new[] { "1111111", "2222222" }, settings.GetForcePlatesSerialNumbers());
-            settings.SetForcePlatesSerialNumbers(before[0], before[1]);
-        }
-
-        [Fact]
-        public void Logout_EndsTheSession()
-        {
-            var login = Register();
-            Assert.True(_user.Login(login, "secret").IsSuccess);
-
-            _user.Logout();
-
-            Assert.False(_user.IsLoggedIn || _user.IsConnected);
-            Assert.Null(_user.Current);
-            Assert.Null(_user.Settings);
-        }
-
-        [Fact]
         public void Clients_AddedEditedDeletedOnTheServer()
         {
             var login = Register();

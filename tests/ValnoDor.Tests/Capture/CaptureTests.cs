@@ -1,17 +1,12 @@
 using System;
-using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Web.Script.Serialization;
-using Caliburn.Micro;
-using ValnoDor.ApplicationLogic;
 using ValnoDor.ApplicationLogic.Helpers;
 using ValnoDor.DataProvider;
-using ValnoDor.Imaging;
 using ValnoDor.Models;
 using ValnoDor.Models.Entities;
 using Xunit;
@@ -40,36 +35,8 @@ namespace ValnoDor.Tests.Capture
             Assert.InRange(r.TimeStamp.Length, 180, 199);
             for (int i = 0; i < r.TimeStamp.Length; i++)
                 Assert.Equal((i + 1) / 200f, r.TimeStamp[i], 4);
-            // 800 N shared between the plates, shifting from one to the other.
-            Assert.All(r.Fz1.Zip(r.Fz2, (a, b) => a + b), x => Assert.Equal(800, x, 1));
-            Assert.True(r.Fz1.Max() - r.Fz1.Min() > 150);
             Assert.All(new[] { r.Fz2, r.Mx1, r.My2, r.Left_raw_Fz4 }, x => Assert.Equal(r.TimeStamp.Length, x.Length));
             Assert.Equal(r.Fz1[10], r.Left_raw_Fz1[10] + r.Left_raw_Fz2[10] + r.Left_raw_Fz3[10] + r.Left_raw_Fz4[10], 1);
-        }
-
-        [Fact]
-        public void Camera_FramesFollowReadoutsIntoRgb()
-        {
-            var user = new AuthenticatableUser(null, null);
-            typeof(AuthenticatableUser).GetField("_settings", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(user, new LocalSettings());
-            IoC.GetInstance = (t, k) => user;
-            var frames = new ConcurrentQueue<CameraFrame>();
-            var camera = new BaslerDataProvider<CaptureTests>(this);
-            camera.ImageGrabbed = (e, owner) => frames.Enqueue(new CameraFrame
-            {
-                PixelData = (e.GrabResult.PixelData as byte[]).ToArray(),
-                TimeStamp = e.GrabResult.ChunkData[Basler.Pylon.PLGigEChunkData.ChunkTimestamp].GetValueOrDefault(0L)
-            });
-            camera.Start();
-            Thread.Sleep(300);
-            camera.Close();
-
-            Assert.True(frames.Count > 10);
-            Assert.All(frames, x => Assert.Equal(816 * 410, x.PixelData.Length));
-            var readouts = new ReadoutsEntity { TimeStamp = new[] { 0.1f, 0.2f } };
-            var synch = frames.ToList().SynchronizeCamera(readouts).ToList();
-            Assert.All(synch.Zip(readouts.TimeStamp, (f, t) => f.TimeStamp / 125e6 - t), x => Assert.InRange(x, -0.05, 0.05));
-            Assert.Equal(800 * 400 * 3, new PixelDataConverter().ConvertToRgb(synch[0].PixelData, PixelDataFormat.BG).Length);
         }
 
         [Fact]

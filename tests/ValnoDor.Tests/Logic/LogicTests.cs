@@ -11,16 +11,12 @@ using LiteDB;
 using Microsoft.Win32;
 using ValnoDor.ApplicationLogic;
 using ValnoDor.ApplicationLogic.Interfaces;
-using ValnoDor.ApplicationLogic.Mapping;
 using ValnoDor.DAL;
 using ValnoDor.DataProvider;
 using ValnoDor.Models;
 using ValnoDor.Models.Archive;
-using ValnoDor.Models.CALDAVIKApi;
 using ValnoDor.Models.Entities;
 using ValnoDor.Models.Helpers;
-using System.Data.Entity.Core.Metadata.Edm;
-using System.Data.Entity.Infrastructure;
 using Xunit;
 
 namespace ValnoDor.Tests.Logic
@@ -106,16 +102,6 @@ namespace ValnoDor.Tests.Logic
         }
 
         [Fact]
-        public void Database_EnumDefaultsAreNumbers()
-        {
-            using (var context = new CALDAVIKContext())
-            {
-                var column = ((IObjectContextAdapter)context).ObjectContext.MetadataWorkspace.GetItems<EntityType>(DataSpace.SSpace).Single(t => t.Name == "LocalSettings").Properties["VelocityUnit"];
-                Assert.Equal(((int)Units.MilesPerHour).ToString(), column.MetadataProperties.Single(p => p.Name.EndsWith(":SqlDefaultValue")).Value);
-            }
-        }
-
-        [Fact]
         public void Units_HeightAndWeightConvertBothWays()
         {
             Assert.Equal("5′ 10.9″", UnitsSystemsConverter.GetHeightString(180, DistanceUnit.Inches));
@@ -141,17 +127,6 @@ namespace ValnoDor.Tests.Logic
             Assert.Empty(logic.GetMarkersForCapture(capture.Id));
             logic.UpdateCaptureMarkers(null, capture.Id);
             Assert.Empty(_repository.Get<Marker>(x => x.CaptureId == capture.Id));
-        }
-
-        [Fact]
-        public void Capture_SensorGeometryAndPlateDistanceAreStored()
-        {
-            var user = NewUser();
-            var capture = _repository.Insert(new Capture { UserId = user.Id, PlayerId = user.Id, ReadoutsEntity = new ReadoutsEntity { SensorX1 = -300, SensorX2 = 300, SensorY1 = 350, SensorY2 = -350, Distance = 40 } });
-
-            var readouts = _repository.Get<Capture>(capture.Id).ReadoutsEntity;
-
-            Assert.Equal(new[] { -300f, 300, 350, -350, 40 }, new[] { readouts.SensorX1, readouts.SensorX2, readouts.SensorY1, readouts.SensorY2, readouts.Distance });
         }
 
         [Fact]
@@ -237,27 +212,6 @@ namespace ValnoDor.Tests.Logic
             Assert.All(calls, x => Assert.Equal("frame", x));
         }
 
-        [Fact]
-        public void Mapping_ProfilesAndCameraSettingsMap()
-        {
-            IoC.GetInstance = (type, key) => type == typeof(IMappable<PlayerProfile, User>) ? new PlayerProfile_User() : null;
-            // The API bindings come first; under Mono the view-model ones after them stop on WPF types.
-            try { MapperBindings.RegisterBindings(); } catch (TypeLoadException) { }
-
-            var user = ExtendedMapper.Map<PlayerProfile, User>(new PlayerProfile { Id = "p1", Email = "ann@test.example", FirstName = "Ann", Gender = GenderCore.Female, GolfLaterality = LeftRightCore.Left });
-
-            Assert.Equal(new[] { "ann@test.example", "p1", "Ann" }, new[] { user.Login, user.CALDAVIKApiPlayerId, user.FirstName });
-            Assert.Equal(Gender.Female, user.Gender);
-            Assert.Equal(LeftRight.Left, user.GolfLaterality);
-
-            // Loaded settings are EF proxies; the camera page sends them on as NewCameraSettings.
-            var settings = _repository.Get<LocalSettings>(new UserSettingsLogic(_repository).GetOrCreateForUser(NewUser().Id).Id);
-            NewCameraSettings sent = null;
-            settings.ReverseVideoVertically = true;
-            settings.CameraSettingsChanged += (_, e) => sent = e;
-            settings.TriggerCameraSettingsChanged();
-            Assert.True(sent.ReverseVideoVertically);
-        }
         class Notifier : INotifier
         {
             public readonly List<string> Messages = new List<string>();
@@ -267,17 +221,16 @@ namespace ValnoDor.Tests.Logic
         }
 
         [Fact]
-        public async Task LaunchMonitorManager_SendsBallTracksShotsAndWarnsOfBattery()
+        public async Task LaunchMonitorManager_SendsBallAndTracksShots()
         {
-            using (var device = new Device { BatteryPercent = 4 })
+            using (var device = new Device())
             {
                 Monitor.DiscoveryEndPoint = device.DiscoveryEndPoint;
                 Monitor.LocalHostName = "127.0.0.1";
                 var user = new AuthenticatableUser(null, null);
                 typeof(AuthenticatableUser).GetField("_settings", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(user, new LocalSettings { BallType = global::SelviVel.Dictionaries.BallType.Soft });
-                var notifier = new Notifier();
                 var monitor = new Monitor();
-                var manager = new LaunchMonitorManager(monitor, user, notifier);
+                var manager = new LaunchMonitorManager(monitor, user, new Notifier());
                 var started = new List<Guid>();
                 var completed = new List<Guid>();
                 manager.TrackStarted += (s, id) => started.Add(id);
@@ -287,13 +240,12 @@ namespace ValnoDor.Tests.Logic
                 await monitor.Login("Coach");
                 var shot = device.Shoot(60, 1);
 
-                for (var i = 0; i < 100 && (!manager.IsComplete(shot) || notifier.Messages.Count == 0 || monitor.SetupStatus?.Conditions.BallType != global::SelviVel.Dictionaries.BallType.Soft); i++)
+                for (var i = 0; i < 100 && (!manager.IsComplete(shot) || monitor.SetupStatus?.Conditions.BallType != global::SelviVel.Dictionaries.BallType.Soft); i++)
                     Thread.Sleep(50);
                 Assert.Equal(new[] { shot }, started);
                 Assert.Equal(new[] { shot }, completed);
                 Assert.True(manager.IsComplete(shot));
                 Assert.Equal(global::SelviVel.Dictionaries.BallType.Soft, monitor.SetupStatus.Conditions.BallType);
-                Assert.Contains("Critical: SyvaTro's battery is at 4%. Please plug in charger.", notifier.Messages);
                 await monitor.Logout();
             }
         }

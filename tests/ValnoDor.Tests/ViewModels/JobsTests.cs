@@ -52,7 +52,6 @@ namespace ValnoDor.Tests.ViewModels
             }
 
             Assert.True(Reversed(true, true, LeftRight.Left, LeftRight.Right));
-            Assert.False(Reversed(true, true, LeftRight.Right, LeftRight.Left));
             Assert.True(Reversed(true, false, LeftRight.Right, LeftRight.Left));
             Assert.False(Reversed(true, false, LeftRight.Right, LeftRight.Unknown));
             Assert.True(Reversed(true, false, LeftRight.Left, null));

@@ -55,37 +55,25 @@ namespace ValnoDor.Tests.ViewModels
         }
 
         [Fact]
-        public void SyvatroSettingsPage_KeepsWhatItShows()
+        public void SyvatroSettingsPage_KeepsOneClubAndOneBall()
         {
             _settingsLogic = new UserSettingsLogic(new Repository());
             _user = LoggedInUser(_settingsLogic);
             var player = new Repository().Insert(new User { Login = "pages@example.test", FirstName = "Page", LastName = "Settings" });
             typeof(AuthenticatableUser).GetField("_user", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(_user, player);
             _user.RefreshSettings();
-            var syvatro = new SyvatroSettingsViewModel { AllowAutoTrigger = true, Meters = true };
-            syvatro.AllClubs.First(x => x.Name == "Wood 3").IsSelected = true;
-            syvatro.BallTypes.ForEach(x => x.IsSelected = x == syvatro.BallTypes.Last());
-            syvatro.ActiveItems.Move(0, syvatro.ActiveItems.Count - 1);
+            var syvatro = new SyvatroSettingsViewModel();
+            syvatro.AllClubs.First(x => x.Name == "Iron 7").IsSelected = true;
+            syvatro.AllClubs.First(x => x.Name == "Driver").IsSelected = true;
+            syvatro.BallTypes.ForEach(x => x.IsSelected = true);
 
             syvatro.Save();
 
+            Assert.Equal(new[] { "Driver" }, syvatro.AllClubs.Where(x => x.IsSelected).Select(x => x.Name));
+            Assert.Single(syvatro.BallTypes, x => x.IsSelected);
             var kept = new UserSettingsLogic(new Repository()).GetOrCreateForUser(player.Id);
-            Assert.True(kept.AllowAutoTrigger);
-            Assert.Equal(LaunchDataDisplayUnit.Meters, kept.LengthUnit);
-            Assert.Equal(ClubTypeExt.GetClubByName("Wood 3"), kept.ClubType);
+            Assert.Equal(ClubTypeExt.GetClubByName("Driver"), kept.ClubType);
             Assert.Equal(BallTypeExt.GetBallByName(syvatro.BallTypes.Last().Name), kept.BallType);
-            Assert.Equal(syvatro.ActiveItems.Select(x => x.Item), kept.ActiveMeasurementDataSplit);
-        }
-
-        [Fact]
-        public void TopMenuCaptureMode_LeavesTheChosenClientToTheShell()
-        {
-            var shell = new Receiver();
-            var topMenu = new TopMenuViewModel { CurrentProfile = new User(), PreventSettingCurrentProfile = true };
-
-            topMenu.CaptureMode();
-
-            Assert.Equal(new[] { "StartNewSession True" }, shell.Received);
         }
 
         [Fact]

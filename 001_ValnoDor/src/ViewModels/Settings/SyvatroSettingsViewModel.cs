@@ -118,8 +118,7 @@ namespace ValnoDor.ViewModels.Settings
 
         private void SaveClub()
         {
-            // The first selected club in group order Irons, Wedges, Woods, Hybrids, Putters wins;
-            // with none selected nothing is stored or published.
+            // At most one club is selected; with none selected nothing is stored or published.
             var selected = AllClubs.FirstOrDefault(club => club.IsSelected);
             if(selected != null)
             {
@@ -355,10 +354,13 @@ namespace ValnoDor.ViewModels.Settings
         }
 
         /// <summary>
-        /// Event-handler shaped overload; like the parameterless one it only sets IsChanged.
+        /// Event-handler shaped overload for clubs and balls: ticking one unticks the others of its list.
         /// </summary>
         private void _selectedChanged(object sender, System.EventArgs eventArgs)
         {
+            var item = (SelectableItem<string>)sender;
+            if (item.IsSelected)
+                (BallTypes?.Contains(item) == true ? BallTypes : AllClubs).Where(x => x != item && x.IsSelected).ToList().ForEach(x => x.IsSelected = false);
             IsChanged = true;
         }
 
