@@ -159,6 +159,7 @@ namespace ValnoDor.ApplicationLogic
                 var archivedCap = new ArchivedCapture()
                 {
                     Club = activeCapture.Club,
+                    CreationDate = activeCapture.CreationDate,
                     Description = activeCapture.Description,
                     ReplayPath = exportFileName,
                     Thumbnail = Path.Combine(DbLocation, newThumbGuid)
@@ -289,6 +290,7 @@ namespace ValnoDor.ApplicationLogic
             var newCapture = CaptureHandler.Import(x.ReplayPath, CurrentUser.Current.Id, CurrentUser.Current.Id);
 
             _captureLogic.UpdateComment(newCapture.Id, x.Description);
+            _repository.Update<Capture>(new { x.CreationDate }, c => c.Id == newCapture.Id);
 
             // The archive entry is removed only after import and comment update succeed.
             if (deleteArchived)
@@ -298,14 +300,16 @@ namespace ValnoDor.ApplicationLogic
         }
 
         /// <summary>
-        /// Moves the archive database into dirPath. An archive already there is kept unless
-        /// @override is set; the same file is left where it is.
+        /// Moves the archive database into dirPath. An archive already there throws
+        /// InvalidOperationException unless @override is set; the same file is left where it is.
         /// </summary>
         private void MoveArchive(string dirPath, bool @override)
         {
             var target = Path.Combine(dirPath, ArchiveName);
-            if (string.Equals(Path.GetFullPath(target), Path.GetFullPath(DbPath), StringComparison.OrdinalIgnoreCase) || !File.Exists(DbPath) || (File.Exists(target) && !@override))
+            if (string.Equals(Path.GetFullPath(target), Path.GetFullPath(DbPath), StringComparison.OrdinalIgnoreCase) || !File.Exists(DbPath))
                 return;
+            if (File.Exists(target) && !@override)
+                throw new InvalidOperationException("Another archive already exists in " + dirPath);
             File.Delete(target);
             File.Move(DbPath, target);
         }

@@ -254,7 +254,7 @@ namespace ValnoDor.ApplicationLogic
         /// </summary>
         /// <param name="filename">The filename of the container file.</param>
         /// <param name="capture">The capture identifier.</param>
-        public void ExportCapture(string filename, int capture)
+        public void ExportCapture(string filename, int capture, bool includePlayerProfile = true)
         {
             // Null, empty and whitespace names are rejected before any file is touched.
             if (string.IsNullOrWhiteSpace(filename)) throw new ArgumentException("filename");
@@ -332,7 +332,8 @@ namespace ValnoDor.ApplicationLogic
             // not written over them.
             using (var zip = ZipFile.Open(exportDir + "_v", ZipArchiveMode.Update))
             {
-                zip.CreateEntryFromFile(Path.Combine(exportDir, "PlayerProfile.json"), "PlayerProfile.json");
+                if (includePlayerProfile)
+                    zip.CreateEntryFromFile(Path.Combine(exportDir, "PlayerProfile.json"), "PlayerProfile.json");
                 zip.CreateEntryFromFile(Path.Combine(exportDir, "Readouts.json"), "Readouts.json");
                 // This uses the same condition as the file write above, so the entry is only added
                 // when SyvatroMeasurement.json exists.

@@ -82,13 +82,14 @@ namespace ValnoDor.ApplicationLogic
         /// <summary>
         /// Syncs a capture's markers with the list, one marker per type: missing types are deleted,
         /// new ones inserted, changed frame indexes updated, and a null or empty list removes all.
+        /// Markers of disabled types are not in the list and stay stored.
         /// Each marker's CaptureId must equal captureId, since inserts keep it and the update
         /// lookup filters on it.
         /// </summary>
         public void UpdateCaptureMarkers(List<Marker> markers, int captureId)
         {
             markers = markers ?? new List<Marker>();
-            var existingMarkers = _repository.Get<Marker>(x => x.CaptureId == captureId);
+            var existingMarkers = _repository.Get<Marker>(x => x.CaptureId == captureId && x.MarkerType.IsEnabled);
             var deleted = existingMarkers.Where(x => !markers.Any(y => x.MarkerTypeId == y.MarkerTypeId)).ToList();
             if (markers == null || markers.Count == 0)
             {

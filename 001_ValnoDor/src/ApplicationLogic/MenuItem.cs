@@ -112,14 +112,15 @@ namespace ValnoDor.ApplicationLogic
         ///<inheritdoc cref="IMenuItem"/>
         public virtual void AddChild(IMenuItem child)
         {
-            // This does not set the child's Parent, so the child's triggers reach this item only
-            // when AssignToParent was used.
             _children.Add(child ?? throw new ArgumentNullException("child"));
+            if (child is MenuItem item)
+                item.Parent = this;
         }
         ///<inheritdoc cref="IMenuItem"/>
         public virtual void AddChildren(IEnumerable<IMenuItem> children)
         {
-            _children.AddRange(children ?? throw new ArgumentNullException("children"));
+            foreach (var child in children ?? throw new ArgumentNullException("children"))
+                AddChild(child);
         }
         ///<inheritdoc cref="IMenuItem"/>
         public IMenuItem GetChild(string name)
@@ -142,9 +143,11 @@ namespace ValnoDor.ApplicationLogic
         ///<inheritdoc cref="IMenuItem"/>
         public virtual void ToggleSelected(bool hideOnly)
         {
-            // hideOnly only clears the selection; an item without selection state stays null.
+            // hideOnly only clears the selection, here and below; an item without selection state
+            // stays null.
             if (IsSelected != null)
                 IsSelected = !hideOnly && !IsSelected.Value;
+            ToggleChildrenSelected(hideOnly);
         }
         ///<inheritdoc cref="IMenuItem"/>
         public virtual void ToggleChildrenSelected(bool hideOnly)

@@ -60,7 +60,8 @@ namespace ValnoDor.ApplicationLogic
         {
             if(user == null) throw new ArgumentNullException(nameof(user));
 
-            var player = GetPlayer(user.Login, ownerId);
+            // An edited client carries its id, as its e-mail may have changed; a synced one only its e-mail.
+            var player = user.Id != 0 ? GetPlayer(user.Id) : GetPlayer(user.Login, ownerId);
 
             var id = player.Id;
 

@@ -61,8 +61,8 @@ namespace ValnoDor.DataProvider
         public KistlerDataProvider(float sensorSpacingY = 520, float sensorSpacingX = 420, float platesDistance = 5, bool swapPlates = false)
         {
             IDataServer l_server = new DataServerLib.DataServer();
-            // The setting is joined to the file name as is, so it must end with a path separator.
-            string l_recPath = ConfigurationManager.AppSettings["resources"] + "config.xml";
+            // The plates' configuration that the force-plate settings page and the account sync edit.
+            string l_recPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "CALDAVIKForcePlates", "config.xml");
 
             _daq = (IDaqControl)l_server.CreateDaqObject(l_recPath, BoardType.brdKistler5695A1, 0);
             _daq.MeasureOn();

@@ -96,6 +96,7 @@ namespace ValnoDor.ViewModels
             {
                 _canCapture = value;
                 NotifyOfPropertyChange(nameof(CanCapture));
+                NotifyOfPropertyChange(nameof(CanDelete));
             }
         }
 

@@ -210,6 +210,9 @@ namespace ValnoDor.Tests.Account
             var online = _service.Accounts[login].Players[client.CALDAVIKApiPlayerId];
             Assert.Equal(email, (string)online["email"]);
             Assert.Equal(180, (double)online["height"]);
+            client.Login = "new." + email;
+            _logic.UpdatePlayer(client, _user.Current.Id);
+            Assert.Equal("new." + email, _logic.GetPlayer(client.Id).Login);
 
             // The own profile, edited as a client is, then sent.
             var me = _logic.GetAccount(login);

@@ -126,6 +126,9 @@ namespace ValnoDor.Tests.Logic
             logic.ToggleMarkerType(type.Name, false);
             Assert.Empty(logic.GetMarkersForCapture(capture.Id));
             logic.UpdateCaptureMarkers(null, capture.Id);
+            logic.ToggleMarkerType(type.Name, true);
+            Assert.Equal(20, logic.GetMarkersForCapture(capture.Id).Single().FrameIndex);
+            logic.UpdateCaptureMarkers(null, capture.Id);
             Assert.Empty(_repository.Get<Marker>(x => x.CaptureId == capture.Id));
         }
 
@@ -160,7 +163,11 @@ namespace ValnoDor.Tests.Logic
             Assert.DoesNotContain(archive.GetUsers(), x => x.Login == login);
             Assert.False(File.Exists(replay) || File.Exists(thumbnail));
 
-            archive.SetArchiveStorageFolder(dir);
+            // Onto another archive only when told to override it.
+            File.WriteAllText(Path.Combine(dir, "archive.s2mfpa"), "other");
+            Assert.Throws<InvalidOperationException>(() => archive.SetArchiveStorageFolder(dir));
+            Assert.Equal(folder, archive.GetArchiveStorageFolder());
+            archive.SetArchiveStorageFolder(dir, true);
             Assert.True(File.Exists(Path.Combine(dir, "archive.s2mfpa")) && !File.Exists(Path.Combine(folder, "archive.s2mfpa")));
             Assert.Equal(dir, archive.GetArchiveStorageFolder());
             Assert.Equal(dir, ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings["ArchiveDataFolder"].Value);

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Caliburn.Micro;
+using Nelibur.ObjectMapper;
 using SelviVel;
 using SelviVel.Dictionaries;
 using ValnoDor.ApplicationLogic;
@@ -10,6 +11,7 @@ using ValnoDor.ApplicationLogic.Interfaces;
 using ValnoDor.DAL;
 using ValnoDor.Models.Entities;
 using ValnoDor.ViewModels;
+using ValnoDor.ViewModels.Library.Controls;
 using ValnoDor.ViewModels.Settings;
 using ValnoDor.ViewModels.Shared.Controls;
 using ValnoDor.ViewModels.Shared.Controls.Menu.Quadrant;
@@ -37,6 +39,7 @@ namespace ValnoDor.Tests.ViewModels
 
         private AuthenticatableUser _user = LoggedInUser(null);
         private IUserSettingsLogic _settingsLogic;
+        private IUserLogic _userLogic;
 
         private static AuthenticatableUser LoggedInUser(IUserSettingsLogic settingsLogic)
         {
@@ -50,7 +53,8 @@ namespace ValnoDor.Tests.ViewModels
             var session = new Dictionary<string, object>();
             var events = new EventAggregator();
             var launchMonitor = new LaunchMonitor();
-            IoC.GetInstance = (type, key) => key == "Session" ? session : type == typeof(IEventAggregator) ? events
+            IoC.GetInstance = (type, key) => key == "Session" ? session : key == "__allow__null__" ? null : type == typeof(IEventAggregator) ? events
+                : type == typeof(IUserLogic) ? _userLogic
                 : type == typeof(IUserSettingsLogic) ? _settingsLogic : type == typeof(LaunchMonitor) ? (object)launchMonitor : _user;
         }
 
@@ -77,6 +81,24 @@ namespace ValnoDor.Tests.ViewModels
         }
 
         [Fact]
+        public void ClientDetails_ShowTheStoredClientInProfileUnits()
+        {
+            _userLogic = new UserLogic(new Repository());
+            var client = new Repository().Insert(new User { Login = "details@example.test", FirstName = "Di", LastName = "Tail", Height = 174, Weight = 66 });
+            var units = new ProfileUnits { DistanceUnit = DistanceUnit.Inches, ForceUnit = ForceUnit.Pounds };
+            typeof(AuthenticatableUser).GetField("_settings", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(_user, new LocalSettings { ProfileUnits = units });
+
+            // Under Mono the program's bindings stop at the first view model holding WPF types.
+            TinyMapper.Bind<User, UserDetailsViewModel>();
+            var details = new UserDetailsViewModel(client.Id);
+
+            Assert.Equal(68.5, details.Height, 1);
+            Assert.Equal(145.5, details.Weight, 1);
+            // The edit form converts the client itself, so it gets it as stored.
+            Assert.Equal(new[] { 174.0, 66 }, new[] { details.UserDetails.Height, details.UserDetails.Weight });
+        }
+
+        [Fact]
         public void SenderAwareEvent_ReachesEveryOtherViewModelOnce()
         {
             var sender = new Receiver();
@@ -89,22 +111,18 @@ namespace ValnoDor.Tests.ViewModels
         }
 
         [Fact]
-        public void QuadrantMenu_KeepsOneChartChoiceActive()
+        public void QuadrantMenu_EachClickShowsItsChoice()
         {
             var menu = new QuadrantMenu(1, true);
-            var seen = new List<string>();
+            var shown = new List<string>();
             foreach (string name in new[] { "Camera", "2D Chart", "3D Chart", "Syvatro" })
-                menu.GetDescendants(name).Single().Triggered += (s, on) => seen.Add(name + " " + on);
-            var chart2d = menu.GetDescendants(QuadrantTypes.FeetPosition).Single();
-            var chart3d = menu.GetDescendants(QuadrantTypes.Overview3D).Single();
+                menu.GetDescendants(name).Single().Triggered += (s, on) => { if (on) shown.Add(name); };
+            var clicks = new[] { "2D Chart", "3D Chart", "Camera", "3D Chart", "Syvatro", "Camera", "Syvatro", "Syvatro" };
 
-            chart2d.OnTriggered();
-            chart3d.OnTriggered();
-            chart3d.OnTriggered();
-            menu.GetDescendants("Syvatro").Single().OnTriggered();
+            foreach (var name in clicks)
+                menu.GetDescendants(name).Single().OnTriggered();
 
-            Assert.Equal(new[] { "2D Chart True", "3D Chart True", "Syvatro True" }, seen);
-            Assert.False(chart2d.IsSelected);
+            Assert.Equal(clicks.Take(7), shown);
             Assert.False(new QuadrantMenu(1).GetDescendants("Syvatro").Single().IsEnabled);
         }
     }

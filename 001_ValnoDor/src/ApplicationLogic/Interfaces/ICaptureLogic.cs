@@ -17,7 +17,7 @@ namespace ValnoDor.ApplicationLogic.Interfaces
         void DeleteCapture(int id);
         void UpdateComment(int id, string comment);
         void UpdateClub(int id, string club);
-        void ExportCapture(string filename, int captureId);
+        void ExportCapture(string filename, int captureId, bool includePlayerProfile = true);
         /// <summary>
         /// vid holds raw frames and bitmapFrames holds decoded ones, and both are optional. The
         /// video size defaults to 800×400 when not given.

@@ -1201,10 +1201,10 @@ namespace ValnoDor.ViewModels.Replay
                          if (result == true)
                              {
                              // A capture saved in this replay holds its video only in its stored
-                             // copy, so that copy is exported. Otherwise the player id is passed
-                             // only when the profile is to be included.
+                             // copy, so that copy is exported. Either way the profile goes only
+                             // when it is to be included.
                              if (_savedCaptureId != null)
-                                 CaptureLogic.ExportCapture(dialog.FileName, _savedCaptureId.Value);
+                                 CaptureLogic.ExportCapture(dialog.FileName, _savedCaptureId.Value, includePlayerProfile);
                              else
                                  Capture.ExportCaldavik(dialog.FileName, includePlayerProfile ? PlayerId : null);
                              }
@@ -1310,6 +1310,7 @@ namespace ValnoDor.ViewModels.Replay
                 NotifyOfPropertyChange(() => IsSaved);
                 NotifyOfPropertyChange(() => CanShowSavingPopup);
                 NotifyOfPropertyChange(() => CanDelete);
+                NotifyOfPropertyChange(() => CanExport);
                 }
             }
 

@@ -74,7 +74,7 @@ namespace ValnoDor.ViewModels.Library.Controls
                     // OnLoad reads the whole file during EndInit, so the image does not keep the
                     // file open.
                     _thumbnailImage.CacheOption = BitmapCacheOption.OnLoad;
-                    _thumbnailImage.UriSource = new Uri(Thumbnail);
+                    _thumbnailImage.UriSource = new Uri(Path.GetFullPath(Thumbnail));
                     _thumbnailImage.EndInit();
                 }
                 return _thumbnailImage;

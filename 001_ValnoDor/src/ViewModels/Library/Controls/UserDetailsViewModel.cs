@@ -6,22 +6,14 @@ namespace ValnoDor.ViewModels.Library.Controls
 	public class UserDetailsViewModel : CoreViewModel
 	{
         /// <summary>
-        /// Loads one client and converts stored weight, height and shoe size into the user's
-        /// current profile units before mapping them onto this view model.
+        /// Loads one client and shows its stored weight, height and shoe size in the user's
+        /// current profile units; the entity itself stays metric.
         /// </summary>
         public UserDetailsViewModel(int userId)
             : base(false)
         {
             UserDetails = UserLogic.GetPlayer(userId);
-            var currentUnitSystem = User.Settings.ProfileUnits;
-            UserDetails.Weight = Models.Helpers.UnitsSystemsConverter.GetWeight(UserDetails.Weight, currentUnitSystem.ForceUnit);
-            UserDetails.Height = Models.Helpers.UnitsSystemsConverter.GetMetricHeight(UserDetails.Height, currentUnitSystem.DistanceUnit);
-            // Reads the stored shoe size unit, so it must run before that unit is overwritten
-            // below.
-            UserDetails.ShoeSize = Models.Helpers.ShoeSizeExt.ConvertShoeSize(UserDetails.ShoeSize, UserDetails.Gender == Models.Entities.Gender.Male, UserDetails.ShoeSizeUnit.GetValueOrDefault(), currentUnitSystem.ShoeSizeUnit);
-            // After conversion the entity states the unit its shoe size now uses.
-            UserDetails.ShoeSizeUnit = currentUnitSystem.ShoeSizeUnit;
-            ApplicationLogic.Mapping.ExtendedMapper.Map(UserDetails, this);
+            ShowDetails();
             // Opening details also makes this client the current profile, the same as Capture
             // does.
             CurrentProfile = UserDetails;
@@ -66,7 +58,17 @@ namespace ValnoDor.ViewModels.Library.Controls
 
             // Reloads after Show returns. A null reload leaves the mapped fields unchanged.
             UserDetails = UserLogic.GetPlayer(UserDetails.Id);
-            if(UserDetails != null) ApplicationLogic.Mapping.ExtendedMapper.Map(UserDetails, this);
+            if(UserDetails != null) ShowDetails();
+        }
+
+        private void ShowDetails()
+        {
+            ApplicationLogic.Mapping.ExtendedMapper.Map(UserDetails, this);
+            var currentUnitSystem = User.Settings.ProfileUnits;
+            Weight = Models.Helpers.UnitsSystemsConverter.GetWeight(UserDetails.Weight, currentUnitSystem.ForceUnit);
+            // Centimetres divided by the centimetres in one unit.
+            Height = UserDetails.Height / Models.Helpers.UnitsSystemsConverter.GetMetricHeight(1, currentUnitSystem.DistanceUnit);
+            ShoeSize = Models.Helpers.ShoeSizeExt.ConvertShoeSize(UserDetails.ShoeSize, UserDetails.Gender == Models.Entities.Gender.Male, UserDetails.ShoeSizeUnit.GetValueOrDefault(), currentUnitSystem.ShoeSizeUnit);
         }
 
         public string FullName { get; set; }

@@ -17,21 +17,6 @@ namespace ValnoDor.ViewModels.Shared.Controls.Menu
         }
 
         /// <summary>
-        /// Also makes this item the child's parent, as IMenuItem.AddChild describes.
-        /// </summary>
-        public override void AddChild(IMenuItem child)
-        {
-            base.AddChild(child);
-            ((MenuItem)child).Parent = this;
-        }
-
-        public override void AddChildren(IEnumerable<IMenuItem> children)
-        {
-            foreach (IMenuItem child in children)
-                AddChild(child);
-        }
-
-        /// <summary>
         /// Items whose ItemType has the same member name, e.g. AllTypes.Fx finds Forces.Fx.
         /// </summary>
         public IEnumerable<MenuViewModel> GetDescendants(object itemType) => GetDescendants(x => x.ItemType?.ToString() == itemType.ToString());
