@@ -37,6 +37,7 @@ namespace SelviVel
         private LicenseStatus _licenseStatus;
         private FirmwareStatus _firmwareStatus;
         private bool _logoutRequested;
+        private WebSocket _webSocket;
         private CameraSetup _cameraSetup;
         private CameraStatus _cameraStatus;
 
@@ -330,6 +331,7 @@ namespace SelviVel
             if (IsLoggedIn)
             {
                 var logout = new LogoutRequest(SessionId, ApiBaseUrl, _serializer);
+                var webSocket = _webSocket;
                 SessionId = null;
                 IsLoggedIn = false;
                 _status.Stop();
@@ -341,6 +343,7 @@ namespace SelviVel
                 await Task.Run(() => {
                     logout.Execute<object>();
                     _logoutRequested = true;
+                    webSocket.Close();
                 });
             }
         }
@@ -512,7 +515,7 @@ namespace SelviVel
 
         protected async Task OpenWebSocket()
         {
-            using (var ws = new WebSocket(DeviceInfo?.Device.WebSocket))
+            using (var ws = _webSocket = new WebSocket(DeviceInfo?.Device.WebSocket))
             {
                 var cts = new CancellationTokenSource();
                 var wait = new TimeSpan(0, 0, 0, 2);
@@ -658,6 +661,8 @@ namespace SelviVel
         {
             var lvls = new[] { 20, 15, 10, 5, 3 };
             var i = 0;
+            _status?.Stop();
+            _sessionStatus?.Stop();
             _status = new Refreshable<Status>
             {
                 RefreshFrequency = 20,

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -169,6 +170,22 @@ namespace ValnoDor.Tests.SelviVel
             _device.Ping();
             Until(() => _device.Received.Any(m => m["Payload"].ToString() == "Pong"));
             Assert.Equal("ALL", (string)_device.Received.First()["Payload"]["Events"][0]);
+        }
+
+        [Fact]
+        public async Task Logout_EndsEventSocket_NextLoginGetsEachShotOnce()
+        {
+            var monitor = await LoggedIn();
+            var received = new ConcurrentQueue<Guid>();
+            monitor.MeasurementReceived += (s, e) => received.Enqueue(e.Id);
+            await monitor.Logout();
+            _device.Shoot(60m, 0m);
+
+            await monitor.Login("Coach");
+            var shot = _device.Shoot(61m, 0m);
+            Until(() => received.Contains(shot));
+            Thread.Sleep(300);
+            Assert.Equal(new[] { shot }, received);
         }
     }
 
