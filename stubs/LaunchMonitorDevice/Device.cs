@@ -2,6 +2,8 @@
 // serving on 127.0.0.1 what SelviVel's request and message classes ask for.
 using System;
 using System.Collections.Concurrent;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -209,8 +211,10 @@ namespace LaunchMonitorDevice
 
         private void _snapshot(WebSocketSharp.Net.HttpListenerResponse res)
         {
-            // A 4x3 grey ramp as a binary PPM image, then the camera metadata
-            var image = Encoding.ASCII.GetBytes("P6\n4 3\n255\n").Concat(Enumerable.Range(0, 36).Select(i => (byte)(i * 7))).ToArray();
+            // A blank 4x3 PNG image, then the camera metadata
+            var image = new MemoryStream();
+            using (var bitmap = new Bitmap(4, 3))
+                bitmap.Save(image, ImageFormat.Png);
             var metadata = JsonConvert.SerializeObject(new
             {
                 ActualSize = new { Width = 4, Height = 3 },
@@ -222,8 +226,8 @@ namespace LaunchMonitorDevice
             const string boundary = "snapshot-boundary";
             var body = new MemoryStream();
             void write(string text) { var b = Encoding.UTF8.GetBytes(text); body.Write(b, 0, b.Length); }
-            write($"--{boundary}\r\nContent-Type: image/x-portable-pixmap\r\n\r\n");
-            body.Write(image, 0, image.Length);
+            write($"--{boundary}\r\nContent-Type: image/png\r\n\r\n");
+            image.WriteTo(body);
             write($"\r\n--{boundary}\r\nContent-Type: application/json\r\n\r\n{metadata}\r\n--{boundary}--\r\n");
 
             _reply(res, $"multipart/mixed; boundary={boundary}", body.ToArray());
@@ -231,12 +235,13 @@ namespace LaunchMonitorDevice
 
         public void Ping() => _send("Ping", null, null);
 
-        /// <summary>Sends a shot as the device does: tracker state, then the full measurement.</summary>
+        /// <summary>Sends a shot as the device does: Idle with the shot's id, its tracker state, then the full measurement.</summary>
         public Guid Shoot(decimal ballSpeed, decimal launchDirection)
         {
             var id = Guid.NewGuid();
             lock (Setup)
                 _trackerState = "TrackComplete";
+            _send("TrackerState", null, new { TrackerState = "Idle" }, id.ToString());
             _send("TrackerState", null, new { TrackerState = _trackerState }, id.ToString());
             _send("Measurement", "Golf", new { Id = id, Time = DateTime.UtcNow, Kind = "Measurement", BallSpeed = ballSpeed, LaunchDirection = launchDirection, ReducedAccuracy = new string[0] });
             return id;
