@@ -1,5 +1,4 @@
 using ValnoDor.ApplicationLogic;
-using ValnoDor.ApplicationLogic.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;
