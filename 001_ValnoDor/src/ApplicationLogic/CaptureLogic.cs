@@ -170,7 +170,7 @@ namespace ValnoDor.ApplicationLogic
         }
 
         /// <summary>
-        /// Gets the capture creation date relative to the captures created by the user.
+        /// Gets the capture creation date relative to the captures of the player.
         /// The captureNumber = 1 returns the last capture that was taken by the selected user.
         /// </summary>
         /// <param name="userId">The user identifier.</param>
@@ -178,10 +178,9 @@ namespace ValnoDor.ApplicationLogic
         /// <returns>The creation date of the capture</returns>
         public DateTime? GetRangeForUser(int userId, int captureNumber)
         {
-            // The sort is ascending by creation date, so taking N and keeping the last one gives
-            // the Nth-oldest capture of the user. For example, captureNumber 3 with five captures
-            // gives the third-oldest date. An empty result gives null.
-            return _repository.Get<Capture, DateTime>(filter: x => x.UserId == userId, orderBy: x => x.CreationDate, desc: false, take: captureNumber)
+            // The sort is newest first, so taking N and keeping the last one gives the Nth-newest
+            // capture of the player, or the oldest when there are fewer. An empty result gives null.
+            return _repository.Get<Capture, DateTime>(filter: x => x.PlayerId == userId, orderBy: x => x.CreationDate, desc: true, take: captureNumber)
                 .LastOrDefault()?
                 .CreationDate;
         }

@@ -82,18 +82,18 @@ namespace ValnoDor.ApplicationLogic
         /// <summary>
         /// Syncs a capture's markers with the list, one marker per type: missing types are deleted,
         /// new ones inserted, changed frame indexes updated, and a null or empty list removes all.
-        /// Markers of disabled types are not in the list and stay stored.
+        /// Only markers of enabled types are deleted: those of disabled types stay stored.
         /// Each marker's CaptureId must equal captureId, since inserts keep it and the update
         /// lookup filters on it.
         /// </summary>
         public void UpdateCaptureMarkers(List<Marker> markers, int captureId)
         {
             markers = markers ?? new List<Marker>();
-            var existingMarkers = _repository.Get<Marker>(x => x.CaptureId == captureId && x.MarkerType.IsEnabled);
-            var deleted = existingMarkers.Where(x => !markers.Any(y => x.MarkerTypeId == y.MarkerTypeId)).ToList();
+            var existingMarkers = _repository.Get<Marker>(x => x.CaptureId == captureId, "MarkerType");
+            var deleted = existingMarkers.Where(x => x.MarkerType.IsEnabled && !markers.Any(y => x.MarkerTypeId == y.MarkerTypeId)).ToList();
             if (markers == null || markers.Count == 0)
             {
-                foreach (var marker in existingMarkers)
+                foreach (var marker in deleted)
                     _repository.Delete<Marker>(marker.Id);
             }
             else

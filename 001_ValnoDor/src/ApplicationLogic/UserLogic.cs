@@ -521,7 +521,7 @@ namespace ValnoDor.ApplicationLogic
                 localUser.Players.FirstOrDefault(local => local.Login == online.Email)?.ToDelete != true &&
                 (localUser.Players.Any(local => local.Login == online.Email) && 
                     (localUser.Players.FirstOrDefault(local => local.Login==online.Email)?.LastCloudDownload <= online.UpdatedAt)
-                || !localUser.Players.Any(local => local.Login == online.Email)
+                || !localUser.Players.Any(local => local.Login == online.Email || local.CALDAVIKApiPlayerId == online.Id)
                 )).ToArray();
 
             AddOrUpdatePlayerLocal(localUser.Id, playerToDownload);

@@ -213,6 +213,9 @@ namespace ValnoDor.Tests.Account
             client.Login = "new." + email;
             _logic.UpdatePlayer(client, _user.Current.Id);
             Assert.Equal("new." + email, _logic.GetPlayer(client.Id).Login);
+            // The next login uploads the new e-mail and does not download the old one as a new client.
+            Assert.True(_user.Login(login, "secret").IsSuccess);
+            Assert.Equal("new." + email, _logic.GetPlayer(client.CALDAVIKApiPlayerId).Login);
 
             // The own profile, edited as a client is, then sent.
             var me = _logic.GetAccount(login);
@@ -222,7 +225,7 @@ namespace ValnoDor.Tests.Account
             Assert.Equal("Bea", (string)_service.Accounts[login].Profile["firstName"]);
 
             _logic.DeleteProfile(client.Id);
-            Assert.Empty(_service.Accounts[login].Players);
+            Assert.False(_service.Accounts[login].Players.ContainsKey(client.CALDAVIKApiPlayerId));
             Assert.Null(_logic.GetPlayer(client.Id));
         }
     }

@@ -125,6 +125,8 @@ namespace ValnoDor.Tests.Logic
             Assert.Equal(20, logic.GetMarkersForCapture(capture.Id).Single().FrameIndex);
             logic.ToggleMarkerType(type.Name, false);
             Assert.Empty(logic.GetMarkersForCapture(capture.Id));
+            // A replay opened before the type was switched off still sends its marker.
+            logic.UpdateCaptureMarkers(At(20), capture.Id);
             logic.UpdateCaptureMarkers(null, capture.Id);
             logic.ToggleMarkerType(type.Name, true);
             Assert.Equal(20, logic.GetMarkersForCapture(capture.Id).Single().FrameIndex);
