@@ -91,16 +91,8 @@ namespace ValnoDor.ApplicationLogic
             markers = markers ?? new List<Marker>();
             var existingMarkers = _repository.Get<Marker>(x => x.CaptureId == captureId, "MarkerType");
             var deleted = existingMarkers.Where(x => x.MarkerType.IsEnabled && !markers.Any(y => x.MarkerTypeId == y.MarkerTypeId)).ToList();
-            if (markers == null || markers.Count == 0)
-            {
-                foreach (var marker in deleted)
-                    _repository.Delete<Marker>(marker.Id);
-            }
-            else
-            {
-                foreach (var marker in deleted)
-                    _repository.Delete<Marker>(marker.Id);
-            }
+            foreach (var marker in deleted)
+                _repository.Delete<Marker>(marker.Id);
             var inserted =  markers.Where(x => !existingMarkers.Any(y => x.MarkerTypeId == y.MarkerTypeId)).ToList();
             // Markers whose frame index is unchanged are not written.
             var updated =  markers.Where(x => existingMarkers.Any(y => x.MarkerTypeId == y.MarkerTypeId && x.FrameIndex!=y.FrameIndex)).ToList();
