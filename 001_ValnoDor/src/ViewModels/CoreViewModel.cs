@@ -270,7 +270,7 @@ namespace ValnoDor.ViewModels
                 else
                 {
                     // Asks only when neither the profile nor the default gives a side. Otherwise
-                    // the profile decides when present, and the default decides without one.
+                    // a profile with a known side decides, and the default decides without one.
                     if (CurrentProfile == null || CurrentProfile.GolfLaterality == LeftRight.Unknown)
                     {
 
@@ -282,7 +282,7 @@ namespace ValnoDor.ViewModels
                         }
                     }
 
-                    ReversePlates = CurrentProfile != null ? CurrentProfile.GolfLaterality == LeftRight.Left :
+                    ReversePlates = CurrentProfile != null && CurrentProfile.GolfLaterality != LeftRight.Unknown ? CurrentProfile.GolfLaterality == LeftRight.Left :
                                 User.Settings.DefaultLaterality == LeftRight.Left;
                 }
             }

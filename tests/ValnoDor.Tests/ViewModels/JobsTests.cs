@@ -54,6 +54,7 @@ namespace ValnoDor.Tests.ViewModels
             Assert.True(Reversed(true, true, LeftRight.Left, LeftRight.Right));
             Assert.True(Reversed(true, false, LeftRight.Right, LeftRight.Left));
             Assert.False(Reversed(true, false, LeftRight.Right, LeftRight.Unknown));
+            Assert.True(Reversed(true, false, LeftRight.Left, LeftRight.Unknown));
             Assert.True(Reversed(true, false, LeftRight.Left, null));
             Assert.False(Reversed(false, true, LeftRight.Left, LeftRight.Left));
         }
