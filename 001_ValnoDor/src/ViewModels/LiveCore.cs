@@ -470,7 +470,7 @@ namespace ValnoDor.ViewModels
                 // With SwapXY3d set, (x, y) becomes (-y, x), a quarter turn, and the angles are
                 // offset by +90 (left) and -90 (right). A null synchronizer makes each lifted
                 // expression null, so the ?? fallbacks apply.
-                content.SynchronizeFeet(lX: SwapXY3d ? -_feetSynchronizer?.CopYLeft ?? 0 : _feetSynchronizer?.CopXLeft ?? 0, lY: SwapXY3d ? _feetSynchronizer?.CopXLeft ?? 0 : _feetSynchronizer?.CopYLeft ?? 0, rX: SwapXY3d ? -_feetSynchronizer?.CopYRight ?? 0 : _feetSynchronizer?.CopXRight ?? 0, rY: SwapXY3d ? _feetSynchronizer?.CopXRight ?? 0 : _feetSynchronizer?.CopYRight ?? 0, leftAngle: SwapXY3d ? 90 + _feetSynchronizer?.AngleLeft ?? 90 : _feetSynchronizer?.AngleLeft ?? 0, rightAngle: SwapXY3d ? -90 + _feetSynchronizer?.AngleRight ?? 90 : _feetSynchronizer?.AngleRight ?? 0);
+                content.SynchronizeFeet(lX: SwapXY3d ? -_feetSynchronizer?.CopYLeft ?? 0 : _feetSynchronizer?.CopXLeft ?? 0, lY: SwapXY3d ? _feetSynchronizer?.CopXLeft ?? 0 : _feetSynchronizer?.CopYLeft ?? 0, rX: SwapXY3d ? -_feetSynchronizer?.CopYRight ?? 0 : _feetSynchronizer?.CopXRight ?? 0, rY: SwapXY3d ? _feetSynchronizer?.CopXRight ?? 0 : _feetSynchronizer?.CopYRight ?? 0, leftAngle: SwapXY3d ? 90 + _feetSynchronizer?.AngleLeft ?? 90 : _feetSynchronizer?.AngleLeft ?? 0, rightAngle: SwapXY3d ? -90 + _feetSynchronizer?.AngleRight ?? -90 : _feetSynchronizer?.AngleRight ?? 0);
             }
         }
 
@@ -479,7 +479,7 @@ namespace ValnoDor.ViewModels
             foreach (LayoutSegmentViewModel<QuadrantViewModel> quadrant in QuadrantTypes[Models.Chart.Enums.QuadrantTypes.Overview3D])
             {
                 ForceChart3dViewModel content = quadrant.Content.ForceChart3d;
-                content.SynchronizeFeet(lX: SwapXY3d ? -_feetSynchronizer?.CopYLeft ?? 0 : _feetSynchronizer?.CopXLeft ?? 0, lY: SwapXY3d ? _feetSynchronizer?.CopXLeft ?? 0 : _feetSynchronizer?.CopYLeft ?? 0, rX: SwapXY3d ? -_feetSynchronizer?.CopYRight ?? 0 : _feetSynchronizer?.CopXRight ?? 0, rY: SwapXY3d ? _feetSynchronizer?.CopXRight ?? 0 : _feetSynchronizer?.CopYRight ?? 0, leftAngle: SwapXY3d ? 90 + _feetSynchronizer?.AngleLeft ?? 90 : _feetSynchronizer?.AngleLeft ?? 0, rightAngle: SwapXY3d ? -90 + _feetSynchronizer?.AngleRight ?? 90 : _feetSynchronizer?.AngleRight ?? 0);
+                content.SynchronizeFeet(lX: SwapXY3d ? -_feetSynchronizer?.CopYLeft ?? 0 : _feetSynchronizer?.CopXLeft ?? 0, lY: SwapXY3d ? _feetSynchronizer?.CopXLeft ?? 0 : _feetSynchronizer?.CopYLeft ?? 0, rX: SwapXY3d ? -_feetSynchronizer?.CopYRight ?? 0 : _feetSynchronizer?.CopXRight ?? 0, rY: SwapXY3d ? _feetSynchronizer?.CopXRight ?? 0 : _feetSynchronizer?.CopYRight ?? 0, leftAngle: SwapXY3d ? 90 + _feetSynchronizer?.AngleLeft ?? 90 : _feetSynchronizer?.AngleLeft ?? 0, rightAngle: SwapXY3d ? -90 + _feetSynchronizer?.AngleRight ?? -90 : _feetSynchronizer?.AngleRight ?? 0);
             }
         }
 
@@ -859,7 +859,8 @@ namespace ValnoDor.ViewModels
             }
             byte[] pixelData = cameraFrame.PixelData.ToArray();
 
-            foreach (LayoutSegmentViewModel<QuadrantViewModel> quadrant in QuadrantTypes[Models.Chart.Enums.QuadrantTypes.Camera])
+            // A copy, because a quadrant's mode may change on the UI thread meanwhile.
+            foreach (LayoutSegmentViewModel<QuadrantViewModel> quadrant in QuadrantTypes[Models.Chart.Enums.QuadrantTypes.Camera].ToList())
             {
                 quadrant.Content.CameraScreen.Synchronizer.NextCallbackArg = pixelData;
             }
@@ -888,11 +889,12 @@ namespace ValnoDor.ViewModels
         {
             _cancellationTokenSorce.Cancel();
             _cancellationTokenSorce = new CancellationTokenSource();
-            // Writes the changed live layout about 3 s after the call, on a pool thread.
+            // Writes the changed live layout about 3 s after the last call, on a pool thread.
+            var token = _cancellationTokenSorce.Token;
             Task.Run(async () =>
             {
                 await Task.Delay(3000);
-                if (!_cancellationTokenSorce.IsCancellationRequested)
+                if (!token.IsCancellationRequested)
                 {
                     UserSettingsLogic.UpdateSeries(User.Settings);
                     User.RefreshSettings();

@@ -217,6 +217,8 @@ namespace ValnoDor.ViewModels.Replay
             // Drops every handler this class added, including itself, so a later deactivation does
             // not run it again.
             ClubSelector.ClubSelected -= ClubSelector_ClubSelected;
+            LaunchMonitorManager.MeasurementUpdated -= LaunchMonitorManager_MeasurementUpdated;
+            LaunchMonitorManager.TrackerStateUpdated -= LaunchMonitorManager_TrackerStateUpdated;
             _markersManagerView?.Close(true);
             _clubSelectorView?.Close(true);
             AttemptingDeactivation -= ReplayCore_AttemptingDeactivation;

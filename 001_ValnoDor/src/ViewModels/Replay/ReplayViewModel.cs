@@ -421,12 +421,12 @@ namespace ValnoDor.ViewModels.Replay
 
         private double ReversedCoFy1(SingleScanReadouts x)
         {
-            return XReversal2d * x.CoFy1;
+            return YReversal2d * x.CoFy1;
         }
 
         private double ReversedCoFy2(SingleScanReadouts x)
         {
-            return XReversal2d * x.CoFy2;
+            return YReversal2d * x.CoFy2;
         }
 
         private double ReversedCoFxy1(SingleScanReadouts x)

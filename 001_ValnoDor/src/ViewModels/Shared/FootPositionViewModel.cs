@@ -261,7 +261,7 @@ namespace ValnoDor.ViewModels.Shared
 
         public double FeetDistanceX => Math.Round((Math.Abs(
             UnitCoefficientDictionary.DistanceUnitCoefficient[User.Settings.ChartsUnits.DistanceUnit] *
-            ((CalcRightOffset + RightFoot.X) - (CalcLeftOffset + LeftFoot.X) + CalcDistance))), 1);
+            ((CalcRightOffset + RightFoot.X) - (CalcLeftOffset + LeftFoot.X)))), 1);
 
 
         public double LeftFootAngle
@@ -336,7 +336,7 @@ namespace ValnoDor.ViewModels.Shared
                 // For this plate type the plate's Y size is used in place of its X size.
                 var sz = (User.Settings.ForcePlateType == ForcePlateType.Kistler9260AA3 ? sizeY : sizeX);
                 // The left plate centre is half a plate plus half the gap left of the origin.
-                return -sz / 2 - _distance / 2; 
+                return -sz / 2 - CalcDistance / 2; 
             }
         }
 
@@ -347,7 +347,7 @@ namespace ValnoDor.ViewModels.Shared
             {
                 ForcePlateTypeHelper.GetSize(User.Settings.ForcePlateType, out var sizeX, out var sizeY);
                 var sz = (User.Settings.ForcePlateType == ForcePlateType.Kistler9260AA3 ? sizeY : sizeX);
-                return sz/2 + _distance / 2;
+                return sz/2 + CalcDistance / 2;
             }
         }
 

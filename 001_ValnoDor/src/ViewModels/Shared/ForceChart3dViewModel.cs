@@ -153,7 +153,8 @@ namespace ValnoDor.ViewModels.Shared {
                 // The total centre of pressure is the two plate points weighted by vertical force.
                 // Only X carries the plate offsets, because the plates differ only in X. E.g. both
                 // CoPs at 0, lz 300, rz 100, Distance 5: (-252.5·300 + 252.5·100) / 400 = -126.25.
-                var newVector = VectorTotalOffset.Add(((_lCopX + LeftOffset) * _lz + (_rCopX + RightOffset) * _rz) / (_lz + _rz),
+                // With no vertical force on either plate it stays at the centre, where it starts.
+                var newVector = _lz + _rz == 0 ? VectorTotalOffset : VectorTotalOffset.Add(((_lCopX + LeftOffset) * _lz + (_rCopX + RightOffset) * _rz) / (_lz + _rz),
                     (_lCopY * _lz + _rCopY * _rz) / (_lz + _rz), 0);
                 Model.Children[4] = new Vector3dModel(newVector, new Point3D( _lx + _rx, _ly + _ry, _lz + _rz),
                     "#e7e22f").Model;

@@ -203,8 +203,8 @@ namespace ValnoDor.ViewModels.Replay.Controls
         }
 
         /// <summary>
-        /// Each assignment swaps the main and secondary colours whatever the value. Assign only the
-        /// opposite of the current value, or the colours stop matching IsActivated.
+        /// An assignment that changes the value swaps the main and secondary colours, so they
+        /// keep matching IsActivated.
         /// </summary>
         public bool IsActivated
         {
@@ -215,12 +215,14 @@ namespace ValnoDor.ViewModels.Replay.Controls
 
             set
             {
+                if (_isActivated != value)
+                {
+                    var tempColor = MainColor;
+                    MainColor = SecondaryColor;
+                    SecondaryColor = tempColor;
+                    HoverColor = ColorHelpers.MixColors(MainColor, SecondaryColor, 0.25);
+                }
                 _isActivated = value;
-
-                var tempColor = MainColor;
-                MainColor = SecondaryColor;
-                SecondaryColor = tempColor;
-                HoverColor = ColorHelpers.MixColors(MainColor, SecondaryColor, 0.25);
 
                 NotifyOfPropertyChange(nameof(IsActivated));
                 // Raised after the colour swap with null args. MarkersManagerViewModel handles it

@@ -31,9 +31,9 @@ namespace ValnoDor.ViewModels.Shared.Controls
             // ToggleFullscreen works on this captured view, so it can only run after the view has
             // been attached.
             ViewAttached += (s, e) => _view = GetView() as LayoutSegmentView;
-            // Deactivation only drops the window reference, which makes IsFullscreen read false;
-            // the window itself is not closed here.
-            this.Deactivated += (s, e) => _fullScreenWindow = null;
+            // Deactivation leaves full screen: the window is closed and the view goes back to its
+            // original parent, so IsFullscreen reads false.
+            this.Deactivated += (s, e) => { if (_fullScreenWindow != null) ToggleFullscreen(); };
         }
 
         public T Content { get; protected set; }

@@ -201,7 +201,8 @@ namespace ValnoDor.ViewModels.Shared.Controls.Chart
 
             foreach (var series in _allSeries)
             {
-                CurrentValues.Add(series.SelectedValue);
+                if (!CurrentValues.Contains(series.SelectedValue))
+                    CurrentValues.Add(series.SelectedValue);
                 series.IsVisible = series.IsVisible;
             }
 
