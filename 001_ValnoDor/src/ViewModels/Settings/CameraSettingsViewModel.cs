@@ -80,14 +80,15 @@ namespace ValnoDor.ViewModels.Settings
 
             try
             {
-                // A throw here skips the change notification and shows a message, but the flag is
-                // still cleared and SaveAll still published below.
+                // A throw here skips the change notification, shows a message and returns, so the
+                // flag stays set and SaveAll is not published.
                 UserSettingsLogic.UpdateCameraSettings(User.Settings.Id, SwapCameraX, SwapCameraY, SwapVideoX, SwapVideoY);
                 User.Settings.TriggerCameraSettingsChanged();
             }
             catch (System.Exception)
             {
                 System.Windows.MessageBox.Show("Saving settings error");
+                return;
             }
 
             IsChanged = false;

@@ -246,6 +246,7 @@ namespace ValnoDor.ViewModels.Settings
                 MessageBox.Show("Saving settings error");
                 this.IsChanged = true;
                 this.IsSaving = false;
+                return;
             }
 
             this.IsChanged = false;

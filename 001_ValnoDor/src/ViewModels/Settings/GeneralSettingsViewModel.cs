@@ -215,6 +215,7 @@ namespace ValnoDor.ViewModels.Settings
             catch (Exception)
             {
                 MessageBox.Show("Saving settings error");
+                return;
             }
 
             IsChanged = false;

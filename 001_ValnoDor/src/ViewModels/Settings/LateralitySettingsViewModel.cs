@@ -95,6 +95,7 @@ namespace ValnoDor.ViewModels.Settings
             catch (System.Exception)
             {
                 System.Windows.MessageBox.Show("Saving settings error");
+                return;
             }
 
             IsChanged = false;

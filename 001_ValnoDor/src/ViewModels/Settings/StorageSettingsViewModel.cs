@@ -161,16 +161,23 @@ namespace ValnoDor.ViewModels.Settings
             {
                 // InvalidOperationException is treated as an existing archive at the target. A
                 // confirmed retry passes true to overwrite it. The retry runs inside this catch,
-                // so its exceptions are not handled by the sibling catches.
+                // so the sibling catches do not see its exceptions; its own catch shows them.
                 if (MessageBox.Show("Another archive already exists in that directory. Do you want to override this archive?",
                         "Override archives", MessageBoxButton.YesNoCancel) == MessageBoxResult.Yes)
                 {
-                    WaitFor(() =>
+                    try
                     {
-                        ArchiveLogic.SetArchiveStorageFolder(ArchivePath, true);
-                    }, "Applying changes...", "Please wait");
+                        WaitFor(() =>
+                        {
+                            ArchiveLogic.SetArchiveStorageFolder(ArchivePath, true);
+                        }, "Applying changes...", "Please wait");
 
-                    _archiveChanged = false;
+                        _archiveChanged = false;
+                    }
+                    catch (Exception)
+                    {
+                        MessageBox.Show($"Saving settings error.");
+                    }
                 }
             }
             catch (Exception)

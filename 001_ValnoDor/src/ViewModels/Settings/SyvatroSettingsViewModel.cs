@@ -187,10 +187,16 @@ namespace ValnoDor.ViewModels.Settings
             _version = LaunchMonitor.IsLoggedIn ? LaunchMonitor.FirmwareStatus?.FirmwareInfo?.Version + $" ({LaunchMonitor.FirmwareStatus?.FirmwareInfo?.Date:yyyy\\/MM\\/dd})" : "N/A";
             // Null when logged in but device info is missing.
             _deviceName = LaunchMonitor.IsLoggedIn ? LaunchMonitor.DeviceInfo?.Device?.FriendlyName : "N/A";
-            // Detaches the renumbering handler when the screen is deactivated.
+            // Detaches the renumbering handler when the screen is deactivated and attaches it
+            // again, once, when the screen is activated.
             this.Deactivated += (_, _1) =>
             {
                 ActiveItems.CollectionChanged -= ActiveItems_CollectionChanged;
+            };
+            this.Activated += (_, _1) =>
+            {
+                ActiveItems.CollectionChanged -= ActiveItems_CollectionChanged;
+                ActiveItems.CollectionChanged += ActiveItems_CollectionChanged;
             };
             // Every Init step and the AllowAutoTrigger setter mark the screen changed, so clear it
             // after loading.
