@@ -70,6 +70,12 @@ namespace ValnoDor.Tests.ViewModels
             syvatro.AllClubs.First(x => x.Name == "Iron 7").IsSelected = true;
             syvatro.AllClubs.First(x => x.Name == "Driver").IsSelected = true;
             syvatro.BallTypes.ForEach(x => x.IsSelected = true);
+            // Back on the page after another one, the last measurement is moved to the top.
+            ((IActivate)syvatro).Activate();
+            ((IDeactivate)syvatro).Deactivate(true);
+            ((IActivate)syvatro).Activate();
+            var moved = syvatro.ActiveItems.Last().Item;
+            syvatro.ActiveItems.Move(syvatro.ActiveItems.Count - 1, 0);
 
             syvatro.Save();
 
@@ -78,6 +84,7 @@ namespace ValnoDor.Tests.ViewModels
             var kept = new UserSettingsLogic(new Repository()).GetOrCreateForUser(player.Id);
             Assert.Equal(ClubTypeExt.GetClubByName("Driver"), kept.ClubType);
             Assert.Equal(BallTypeExt.GetBallByName(syvatro.BallTypes.Last().Name), kept.BallType);
+            Assert.Equal(moved, kept.ActiveMeasurementDataSplit.First());
         }
 
         [Fact]
@@ -96,6 +103,18 @@ namespace ValnoDor.Tests.ViewModels
             Assert.Equal(145.5, details.Weight, 1);
             // The edit form converts the client itself, so it gets it as stored.
             Assert.Equal(new[] { 174.0, 66 }, new[] { details.UserDetails.Height, details.UserDetails.Weight });
+        }
+
+        [Fact]
+        public void TypedReadout_ShowsItsValueThroughItsFormatter()
+        {
+            var readout = new SyvatroValueViewModel<double> { Value = 12.5 };
+            Assert.True(readout.HasValue);
+            Assert.Equal(12.5.ToString(), readout.DisplayValue);
+
+            readout.ValueFormatter = v => v.ToString("0.0") + " m";
+
+            Assert.Equal(12.5.ToString("0.0") + " m", readout.DisplayValue);
         }
 
         [Fact]

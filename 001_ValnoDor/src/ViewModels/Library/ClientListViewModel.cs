@@ -35,10 +35,11 @@ namespace ValnoDor.ViewModels.Library
                 // cancel during the delay ends the task inside Task.Delay.
                 _cancellationTokenSorce.Cancel();
                 _cancellationTokenSorce = new CancellationTokenSource();
+                var token = _cancellationTokenSorce.Token;
                 Task.Run(async () =>
                 {
-                    await Task.Delay(400, _cancellationTokenSorce.Token);
-                    if (!_cancellationTokenSorce.Token.IsCancellationRequested)
+                    await Task.Delay(400, token);
+                    if (!token.IsCancellationRequested)
                         Search();
                 });
             }

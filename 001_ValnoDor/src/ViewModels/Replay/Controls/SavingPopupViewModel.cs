@@ -42,10 +42,11 @@ namespace ValnoDor.ViewModels.Replay.Controls
                 // and SelectedUserId from there.
                 _cancellationTokenSorce.Cancel();
                 _cancellationTokenSorce = new CancellationTokenSource();
+                var token = _cancellationTokenSorce.Token;
                 Task.Run(async () =>
                 {
-                    await Task.Delay(400, _cancellationTokenSorce.Token);
-                    if (!_cancellationTokenSorce.Token.IsCancellationRequested)
+                    await Task.Delay(400, token);
+                    if (!token.IsCancellationRequested)
                         Search();
                 });
             }

@@ -36,9 +36,10 @@ namespace ValnoDor.ViewModels.Shared.ClubSelector
         {            
             _cancellationTokenSorce_Club.Cancel();
             _cancellationTokenSorce_Club = new CancellationTokenSource();
+            var token = _cancellationTokenSorce_Club.Token;
             Task.Run(async () => {
-                await Task.Delay(3000, _cancellationTokenSorce_Club.Token);
-                if (!_cancellationTokenSorce_Club.IsCancellationRequested)
+                await Task.Delay(3000, token);
+                if (!token.IsCancellationRequested)
                 {
                     UserSettingsLogic.UpdateLastSelectedClub(this.User.Settings.Id, CurrentClub);
                     this.User.RefreshSettings();

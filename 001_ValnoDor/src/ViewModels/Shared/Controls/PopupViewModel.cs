@@ -135,20 +135,20 @@ namespace ValnoDor.ViewModels.Shared.Controls
 
             double mainWindowLeft = mainWindow.Left;
             double mainWindowTop = mainWindow.Top;
-            double mainWindowWidth = System.Math.Floor(mainWindow.ActualWidth * dpi);
-            double mainWindowHeight = System.Math.Floor(mainWindow.ActualHeight * dpi);
+            double mainWindowWidth = System.Math.Floor(mainWindow.ActualWidth);
+            double mainWindowHeight = System.Math.Floor(mainWindow.ActualHeight);
 
             // A maximized window does not report a usable Left and Top, so the working area of the
-            // screen is used instead.
+            // screen is used instead, converted from device pixels to WPF units.
             if (mainWindow.WindowState == WindowState.Maximized)
             {
                 var currentScreen = System.Windows.Forms.Screen.FromHandle(new System.Windows.Interop.WindowInteropHelper(_window).Handle);
-                mainWindowLeft = currentScreen.WorkingArea.Left;
-                mainWindowTop = currentScreen.WorkingArea.Top;
+                mainWindowLeft = currentScreen.WorkingArea.Left * dpi;
+                mainWindowTop = currentScreen.WorkingArea.Top * dpi;
             }
 
-            _window.Left = ((mainWindowWidth - eventArgs.NewSize.Width) / 2 + mainWindowLeft) * dpi;
-            _window.Top = ((mainWindowHeight - eventArgs.NewSize.Height) / 2 + mainWindowTop) * dpi;
+            _window.Left = (mainWindowWidth - eventArgs.NewSize.Width) / 2 + mainWindowLeft;
+            _window.Top = (mainWindowHeight - eventArgs.NewSize.Height) / 2 + mainWindowTop;
         }
 
         private void rc(bool x, IEnumerable<object> y)

@@ -150,8 +150,11 @@ namespace ValnoDor.ViewModels.Shared.Controls
 
                 _imageControl.MouseMove += MouseMoved;
                 _imageControl.MouseLeftButtonDown += ImageClicked;
-                if (SelectedSyvatroTarget.HasValue)
+                // Before the control has a size there is no ratio; its first size change places
+                // the stored target then.
+                if (SelectedSyvatroTarget.HasValue && _imageControl.ActualHeight > 0)
                 {
+                    _ratio = Image.Height / _imageControl.ActualHeight;
                     SetPosition(SelectedSyvatroTarget.Value);
                 }
 
@@ -159,13 +162,13 @@ namespace ValnoDor.ViewModels.Shared.Controls
                 {
                     // A new size forces the tee area to be converted again on the next snapshot.
                     _gotArea = false;
+                    // Ratio of bitmap height to displayed height. For example, a 960-high picture
+                    // shown 480 high gives 2, so a click 240 down maps to 480.
+                    _ratio = Image.Height / _imageControl.ActualHeight;
                     if (SelectedSyvatroTarget.HasValue)
                     {
                         SetPosition(SelectedSyvatroTarget.Value);
                     }
-                    // Ratio of bitmap height to displayed height. For example, a 960-high picture
-                    // shown 480 high gives 2, so a click 240 down maps to 480.
-                    _ratio = Image.Height / _imageControl.ActualHeight;
 
                     SetOptimalTeeArea();
                 };
@@ -341,7 +344,8 @@ namespace ValnoDor.ViewModels.Shared.Controls
                     await Task.WhenAny(task);
 
                 }
-                if (!success)
+                // A newer request cancels this token; it then reports its own result.
+                if (!success && !token.IsCancellationRequested)
                 {
                     ErrorOccured = true;
                     ApplyingInProgress = false;

@@ -121,7 +121,7 @@ namespace ValnoDor.ViewModels.Shared.Controls
 
     /// <summary>
     /// Typed variant. Value and ValueFormatter here hide the base members rather than override
-    /// them, so base members, including the DisplayValue getter, keep reading the base fields.
+    /// them, so their setters also fill the base members, which DisplayValue and HasValue read.
     /// </summary>
     public class SyvatroValueViewModel<T> : SyvatroValueViewModel
     {
@@ -134,6 +134,7 @@ namespace ValnoDor.ViewModels.Shared.Controls
             set
             {
                 _value = value;
+                base.Value = value;
                 NotifyOfPropertyChange(nameof(Value));
                 NotifyOfPropertyChange(nameof(DisplayValue));
             }
@@ -145,6 +146,7 @@ namespace ValnoDor.ViewModels.Shared.Controls
             set
             {
                 _valueFormatter = value;
+                base.ValueFormatter = value == null ? (Func<object, string>)null : _ => value(Value);
                 NotifyOfPropertyChange(nameof(DisplayValue));
             }
         }
