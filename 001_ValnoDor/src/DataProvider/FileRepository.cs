@@ -123,8 +123,8 @@ namespace ValnoDor.DataProvider
         }
         /// <summary>
         /// Both names share one timestamp so the data file and its video stay paired for
-        /// DeleteCapture. Two saves within the same second overwrite each other. The path is
-        /// returned even if a write fails.
+        /// DeleteCapture. Two saves within the same second overwrite each other. A failed write
+        /// throws, so a returned path names a written file.
         /// </summary>
         private string SaveCapture(string content, byte[] vid = null)
         {
@@ -158,28 +158,16 @@ namespace ValnoDor.DataProvider
         }
 
         /// <summary>
-        /// Write errors are swallowed, and the caller gets no signal.
+        /// Write errors reach the caller, so a failed save is not taken for a saved file.
         /// </summary>
         public void SaveFile(string fileName, byte[] content)
         {
-            try
-            {
-                File.WriteAllBytes(fileName, content);
-            }
-            catch
-            {
-            }
+            File.WriteAllBytes(fileName, content);
         }
 
         public void SaveFile(string fileName, string content)
         {
-            try
-            {
-                File.WriteAllText(fileName, content);
-            }
-            catch
-            {
-            }
+            File.WriteAllText(fileName, content);
         }
 
         /// <summary>

@@ -190,8 +190,9 @@ namespace ValnoDor.DataProvider
             if (_daq.Running)
             {
                 _daq.Stop();
-                _daq.MeasureOff();
             }
+            // Measuring is switched off also after an acquisition that ended by itself.
+            _daq.MeasureOff();
 
             // Abort runs even when the hardware was already stopped. Called from the worker, it
             // ends that thread at once.

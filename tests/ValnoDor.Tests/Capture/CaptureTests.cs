@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Web.Script.Serialization;
 using ValnoDor.ApplicationLogic.Helpers;
@@ -37,6 +38,20 @@ namespace ValnoDor.Tests.Capture
                 Assert.Equal((i + 1) / 200f, r.TimeStamp[i], 4);
             Assert.All(new[] { r.Fz2, r.Mx1, r.My2, r.Left_raw_Fz4 }, x => Assert.Equal(r.TimeStamp.Length, x.Length));
             Assert.Equal(r.Fz1[10], r.Left_raw_Fz1[10] + r.Left_raw_Fz2[10] + r.Left_raw_Fz3[10] + r.Left_raw_Fz4[10], 1);
+            // A single sample has no slope, and no sample gives none.
+            Assert.Equal(new[] { 0f }, r.Fz1.Take(1).ToArray().Differentiate());
+            Assert.Empty(new float[0].Differentiate(10));
+
+            // An acquisition that ends by itself switches the plates' measuring off.
+            var ended = new KistlerDataProvider { RefreshRate = 50, NewData = x => { } };
+            var daq = typeof(KistlerDataProvider).GetField("_daq", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ended);
+            bool Measuring() => (bool)daq.GetType().GetProperty("Measuring", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(daq);
+            ended.Init(1);
+            ended.Start();
+            sw.Restart();
+            while (Measuring() && sw.ElapsedMilliseconds < 3000)
+                Thread.Sleep(50);
+            Assert.False(Measuring());
         }
 
         [Fact]
@@ -51,6 +66,8 @@ namespace ValnoDor.Tests.Capture
                 writer.Write(new JsonSerializer().Serialize(readouts));
 
             var repo = new FileRepository();
+            // A write that fails is not taken for a saved file.
+            Assert.ThrowsAny<IOException>(() => repo.SaveFile(Path.Combine(dir, "missing", "a.json"), "{}"));
             repo.EncryptFile(zip, file);
             Assert.True(repo.CheckSignature(file));
             Assert.False(repo.CheckSignature(zip));

@@ -124,6 +124,8 @@ namespace ValnoDor.Tests.ViewModels
 
             Assert.Equal(clicks.Take(7), shown);
             Assert.False(new QuadrantMenu(1).GetDescendants("Syvatro").Single().IsEnabled);
+            // The chart menu names each moment as its chart does.
+            Assert.Equal(new[] { "Mx (Ant.-Pos.)", "My (Lateral)" }, new[] { Momentum.Mx, Momentum.My }.Select(x => new ValnoDor.ViewModels.Shared.Controls.Menu.Chart.Momentum(x).Name));
         }
     }
 }

@@ -53,7 +53,9 @@ namespace ValnoDor.ApplicationLogic.Helpers
                     output[j] = input[j + 1] - input[j];
 
                 // This is non-skewing front-ward equation, last sample is not to be skewed by zero-ed array indexing
-                output[length - 1] = output[length - 2];
+                // A single sample keeps 0, and an empty input gives an empty output.
+                if (length > 1)
+                    output[length - 1] = output[length - 2];
 
                 return output;
             }

@@ -65,9 +65,9 @@ namespace ValnoDor.Models.Chart
         }
         public enum Momentum
         {
-            [Description("My (Lateral)")]
-            Mx = 4,
             [Description("Mx (Ant.-Pos.)")]
+            Mx = 4,
+            [Description("My (Lateral)")]
             My = 5,
             [Description("Mz (Vertical)")]
             Mz = 6
