@@ -190,7 +190,7 @@ namespace ValnoDor.ApplicationLogic
                     
             }
 
-            if (allowInserts)
+            if (allowInserts && result != null)
             {
                 repo.Insert(result);
             }

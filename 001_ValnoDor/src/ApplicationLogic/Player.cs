@@ -12,6 +12,10 @@ namespace ValnoDor.ApplicationLogic
     public class Player<T>
     {
         private double _fps;
+        // Each Play starts a new run; a task whose run is no longer the latest leaves the flag
+        // and the index to the newer one.
+        private int _run;
+        private readonly object _runLock = new object();
         
         public T CurrentFrame => Capture.GetSingularByIndex(CurrentFrameIndex);
 
@@ -105,7 +109,12 @@ namespace ValnoDor.ApplicationLogic
                 CurrentFrameIndex = 0;
             }
 
-            IsPlaying = true;
+            int run;
+            lock (_runLock)
+            {
+                IsPlaying = true;
+                run = ++_run;
+            }
 
             // With Frequency 1000 and FPS 60: 1 frame per ms, 1 ms per frame, and about 16.7
             // frames between callbacks.
@@ -135,8 +144,14 @@ namespace ValnoDor.ApplicationLogic
                     }
 
                     // The index is recomputed from elapsed time, so slow callbacks skip frames
-                    // instead of slowing playback.
-                    CurrentFrameIndex = (int)((ms + timeOffset) * currentFrameCoefficient);
+                    // instead of slowing playback. A Stop, JumpTo or newer Play since the check
+                    // above wins, and this run ends without touching the index.
+                    lock (_runLock)
+                    {
+                        if (!IsPlaying || run != _run)
+                            break;
+                        CurrentFrameIndex = (int)((ms + timeOffset) * currentFrameCoefficient);
+                    }
                     nextTimeToProcess = (CurrentFrameIndex + frameJump) * newFrameTimeCoefficient;
                     try
                     {
@@ -154,15 +169,21 @@ namespace ValnoDor.ApplicationLogic
                 }
 
                 sw.Stop();
-                IsPlaying = false;
+                lock (_runLock)
+                {
+                    if (run == _run)
+                        IsPlaying = false;
+                }
             });
         }
 
         public void Stop()
         {
-            // The loop notices the cleared flag on its next pass.
+            // The loop notices the cleared flag on its next pass. Taking the lock waits for an
+            // index the loop is setting, so nothing set after Stop returns is overwritten.
             OnPause?.Invoke();
-            IsPlaying = false;
+            lock (_runLock)
+                IsPlaying = false;
         }
     }
 }

@@ -177,13 +177,15 @@ namespace ValnoDor.ApplicationLogic
             }
             else if (settings.ReplayLayout.Charts.Any(x => x.LiveLayoutId != null && x.ReplayLayoutId != null))
             {
+                // Replay-only charts go as well, each chart once.
+                var charts = settings.LiveLayout.Charts.Concat(settings.ReplayLayout.Charts.Where(r => settings.LiveLayout.Charts.All(l => l.Id != r.Id))).ToList();
 
-                foreach (var x in settings.LiveLayout.Charts.SelectMany(x => x.ChartSeries))
+                foreach (var x in charts.SelectMany(x => x.ChartSeries))
                 {
                     _repository.Delete<ChartSeries>(x.Id);
                 }
 
-                foreach (var x in settings.LiveLayout.Charts)
+                foreach (var x in charts)
                 {
                     _repository.Delete<Chart>(x.Id);
                 }

@@ -70,9 +70,10 @@ namespace ValnoDor.DataProvider
             _camera.Parameters[PLGigECamera.SyncFreeRunTimerUpdate].Execute();
 
             // Chunk mode attaches the camera timestamp to each image. Start resets that counter.
+            // ChunkEnable applies to the selected chunk, so the timestamp is selected first.
             _camera.Parameters[PLGigECamera.ChunkModeActive].SetValue(true);
-            _camera.Parameters[PLGigECamera.ChunkEnable].SetValue(true);
             _camera.Parameters[PLGigECamera.ChunkSelector].SetValue(PLGigECamera.ChunkSelector.Timestamp);
+            _camera.Parameters[PLGigECamera.ChunkEnable].SetValue(true);
 
             // Set camera format.
             _camera.Parameters[PLGigECamera.PixelFormat].TrySetValue(PLCamera.PixelFormat.BayerBG8);

@@ -16,7 +16,7 @@ namespace ValnoDor.Models.Chart
         public Ellipse BottomEnd { get; private set; }
         public Line Line { get; private set; }
         /// <summary>
-        /// Setting the brush re-strokes all three shapes at once.
+        /// Setting the brush re-strokes all three shapes and refills both dots at once.
         /// </summary>
         public SolidColorBrush Brush
         {
@@ -102,6 +102,8 @@ namespace ValnoDor.Models.Chart
         {
             TopEnd.Stroke = _brush;
             BottomEnd.Stroke = _brush;
+            TopEnd.Fill = _brush;
+            BottomEnd.Fill = _brush;
             Line.Stroke = _brush;
         }
 

@@ -160,9 +160,8 @@ namespace ValnoDor.Models.Entities
         public string[] ActiveMeasurementDataSplit
         {
             get => ActiveMeasurementData?.Split(';') ?? new string[] { };
-            // Joins with ';'. Aggregate without a seed needs at least one element, and a null
-            // array throws.
-            set => ActiveMeasurementData = value.Aggregate((x, y) => x + ";" + y);
+            // Joins with ';'. An empty array gives an empty string, and a null array throws.
+            set => ActiveMeasurementData = string.Join(";", value);
         }
 
         /// <summary>
