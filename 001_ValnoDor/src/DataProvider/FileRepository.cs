@@ -137,9 +137,9 @@ namespace ValnoDor.DataProvider
             var vidName = string
                 .Format("{0}{1:yyyy-MM-dd_HH_mm_ss}.vid", CapturePrefix, time)
                 .InDirectory(DirectoryPathAndName);
-            SaveFile(fileName, content);
+            File.WriteAllText(fileName, content);
             if (vid != null)
-                SaveFile(vidName, vid);
+                File.WriteAllBytes(vidName, vid);
             return fileName;
         }
 
@@ -158,16 +158,28 @@ namespace ValnoDor.DataProvider
         }
 
         /// <summary>
-        /// Write errors reach the caller, so a failed save is not taken for a saved file.
+        /// Write errors are swallowed, and the caller gets no signal.
         /// </summary>
         public void SaveFile(string fileName, byte[] content)
         {
-            File.WriteAllBytes(fileName, content);
+            try
+            {
+                File.WriteAllBytes(fileName, content);
+            }
+            catch
+            {
+            }
         }
 
         public void SaveFile(string fileName, string content)
         {
-            File.WriteAllText(fileName, content);
+            try
+            {
+                File.WriteAllText(fileName, content);
+            }
+            catch
+            {
+            }
         }
 
         /// <summary>

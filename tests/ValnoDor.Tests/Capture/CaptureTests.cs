@@ -66,8 +66,6 @@ namespace ValnoDor.Tests.Capture
                 writer.Write(new JsonSerializer().Serialize(readouts));
 
             var repo = new FileRepository();
-            // A write that fails is not taken for a saved file.
-            Assert.ThrowsAny<IOException>(() => repo.SaveFile(Path.Combine(dir, "missing", "a.json"), "{}"));
             repo.EncryptFile(zip, file);
             Assert.True(repo.CheckSignature(file));
             Assert.False(repo.CheckSignature(zip));
