@@ -123,8 +123,8 @@ namespace ValnoDor.DataProvider
         }
         /// <summary>
         /// Both names share one timestamp so the data file and its video stay paired for
-        /// DeleteCapture. Two saves within the same second overwrite each other. The path is
-        /// returned even if a write fails.
+        /// DeleteCapture. Two saves within the same second overwrite each other. A failed write
+        /// throws, so a returned path names a written file.
         /// </summary>
         private string SaveCapture(string content, byte[] vid = null)
         {
@@ -137,9 +137,9 @@ namespace ValnoDor.DataProvider
             var vidName = string
                 .Format("{0}{1:yyyy-MM-dd_HH_mm_ss}.vid", CapturePrefix, time)
                 .InDirectory(DirectoryPathAndName);
-            SaveFile(fileName, content);
+            File.WriteAllText(fileName, content);
             if (vid != null)
-                SaveFile(vidName, vid);
+                File.WriteAllBytes(vidName, vid);
             return fileName;
         }
 
