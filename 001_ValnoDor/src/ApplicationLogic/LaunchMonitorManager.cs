@@ -112,12 +112,12 @@ namespace ValnoDor.ApplicationLogic
 		}
 		/// <summary>
 		/// Raises TrackStarted at most once per shot, the first time its state is other than Idle,
-		/// TrackAborted or Undefined. Needs a stored state for the id, as the indexer throws
-		/// KeyNotFoundException otherwise.
+		/// TrackAborted or Undefined. Data that comes before any state of its shot waits for that
+		/// state.
 		/// </summary>
 		protected void CheckStrikeStarted(Guid measurementId)
 		{
-			if (StartedStrikes.Contains(measurementId)) return;
+			if (StartedStrikes.Contains(measurementId) || !MeasurementStates.ContainsKey(measurementId)) return;
 			if (MeasurementStates[measurementId] == TrackerState.Idle ||
 				MeasurementStates[measurementId] == TrackerState.TrackAborted ||
 				MeasurementStates[measurementId] == TrackerState.Undefined
@@ -161,9 +161,9 @@ namespace ValnoDor.ApplicationLogic
 
 		public LaunchData GetLatestMeasurement()
 		{
-			// Newest Complete shot by last state change, or null when none is Complete.
+			// Newest Complete shot with data by last state change, or null when there is none.
 			return MeasurementStates
-				.Where(state => state.Value == TrackerState.TrackComplete)
+				.Where(state => state.Value == TrackerState.TrackComplete && Measurements.ContainsKey(state.Key))
 				.OrderByDescending(state => MeasurementTimestamps[state.Key])
 				.Select(state => Measurements[state.Key])
 				.FirstOrDefault();

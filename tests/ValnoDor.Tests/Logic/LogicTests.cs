@@ -255,6 +255,12 @@ namespace ValnoDor.Tests.Logic
                 Assert.Equal(new[] { shot }, completed);
                 Assert.True(manager.IsComplete(shot));
                 Assert.Equal(global::SelviVel.Dictionaries.BallType.Soft, monitor.SetupStatus.Conditions.BallType);
+
+                // Data before any state of its shot, then a newer Complete shot whose data has not come yet
+                var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+                typeof(LaunchMonitorManager).GetMethod("SetMeasurement", flags).Invoke(manager, new object[] { new global::SelviVel.Models.Measurement.LaunchData { Id = Guid.NewGuid() } });
+                typeof(LaunchMonitorManager).GetMethod("SetTrackerState", flags).Invoke(manager, new object[] { Guid.NewGuid(), global::SelviVel.Dictionaries.TrackerState.TrackComplete });
+                Assert.Same(manager.GetMeasurement(shot), manager.GetLatestMeasurement());
                 await monitor.Logout();
             }
         }
