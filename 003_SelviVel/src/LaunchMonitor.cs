@@ -341,8 +341,8 @@ namespace SelviVel
                 _setupStatus = null;
                 _systemInfo = null;
                 await Task.Run(() => {
-                    logout.Execute<object>();
                     _logoutRequested = true;
+                    logout.Execute<object>();
                     webSocket.Close();
                 });
             }

@@ -41,6 +41,8 @@ namespace LaunchMonitorDevice
 
         public double BatteryPercent { get; set; } = 80;
 
+        public string ApiVersion { get; set; } = "3.1.0";
+
         /// <summary>Messages the clients sent over the WebSocket.</summary>
         public ConcurrentQueue<JObject> Received { get; } = new ConcurrentQueue<JObject>();
 
@@ -96,7 +98,7 @@ namespace LaunchMonitorDevice
                     _reply(res, "text/xml", Encoding.UTF8.GetBytes(_description()));
                     return;
                 case "GET /":
-                    answer = new { Version = "3.1.0" };
+                    answer = new { Version = ApiVersion };
                     break;
                 case "POST /Login":
                     if ((string)json["Username"] != "admin" || (string)json["Password"] != "")
@@ -115,7 +117,13 @@ namespace LaunchMonitorDevice
                     break;
                 case "POST /Logout":
                     if (authorized)
+                    {
+                        // The session's event socket is closed before the reply
+                        var events = _http.WebSocketServices["/ws"].Sessions;
+                        foreach (var ws in events.Sessions.Where(x => x.Context.CookieCollection["Session-Id"]?.Value == _sessionId).ToList())
+                            events.CloseSession(ws.ID);
                         _sessionId = null;
+                    }
                     (status, answer) = authorized ? (200, (object)new { }) : (401, _error("Not logged in"));
                     break;
                 case "GET /Status":

@@ -78,6 +78,15 @@ namespace ValnoDor.Tests.SelviVel
             Assert.False(second.IsLoggedIn);
             await first.Login("Coach");
             Assert.True(first.IsLoggedIn);
+
+            // An unsupported API version is refused unless ignored; ignored, the status is read
+            await first.Logout();
+            _device.ApiVersion = "2.0";
+            var old = new LaunchMonitor();
+            await Assert.ThrowsAsync<NotSupportedException>(() => old.Login("Old"));
+            await old.Login("Old", ignoreApiVersion: true);
+            Assert.True(old.IsLoggedIn && old.IsConnected);
+            Until(() => old.Status != null);
         }
 
         [Fact]
@@ -178,7 +187,13 @@ namespace ValnoDor.Tests.SelviVel
             var monitor = await LoggedIn();
             var received = new ConcurrentQueue<Guid>();
             monitor.MeasurementReceived += (s, e) => received.Enqueue(e.Id);
+            var closed = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var lost = false;
+            monitor.WebSocketClosed += (s, wasExpected) => closed.TrySetResult(wasExpected);
+            monitor.ControlLost += (s, e) => lost = true;
             await monitor.Logout();
+            Assert.True(await Within(closed.Task));
+            Assert.False(lost);
             _device.Shoot(60m, 0m);
 
             await monitor.Login("Coach");
