@@ -222,6 +222,8 @@ namespace ValnoDor.Tests.SelviVel
             Assert.Equal(5m, lowPoint.Value);
             Assert.False(lowPoint.IsReducedAccuracy);
             Assert.Null(values.Single(v => v.Name == "Club speed").Value);
+            Assert.True(data.IsReducedAccuracy(d => (int)d.BallSpeed));
+            Assert.False(data.IsReducedAccuracy(d => (int)d.LowPoint));
         }
     }
 }

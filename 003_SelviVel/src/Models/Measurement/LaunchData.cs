@@ -180,7 +180,8 @@ namespace SelviVel.Models.Measurement
 
         public bool IsReducedAccuracy(Expression<Func<LaunchData, int>> selector)
         {
-            MemberExpression member = selector.Body as MemberExpression;
+            // No property is an int, so the selector's member sits under a cast
+            MemberExpression member = ((selector.Body as UnaryExpression)?.Operand ?? selector.Body) as MemberExpression;
             var name = member.Member.Name;
             var any = ReducedAccuracy;
             if (any == null) return false;
