@@ -7,7 +7,7 @@ namespace SelviVel
     {
         public static string TryGetLocation(this string packetResponse)
         {
-            var locationRegex = new Regex(@"^LOCATION\:\s*((https?).*)", RegexOptions.Multiline | RegexOptions.CultureInvariant);
+            var locationRegex = new Regex(@"^LOCATION\:\s*((https?).*)", RegexOptions.Multiline | RegexOptions.CultureInvariant | RegexOptions.IgnoreCase);
 
             string out1 = null;
 

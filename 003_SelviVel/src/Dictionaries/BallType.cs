@@ -37,7 +37,7 @@ namespace SelviVel.Dictionaries
 
         public static BallType GetBallByName(string name)
         {
-            return (BallType)BallType.Parse(typeof(BallType), typeof(BallType).GetMembers().FirstOrDefault(m => m.GetCustomAttributes(true).OfType<DescriptionAttribute>().Any(attr => attr.Description == name)).Name);
+            return (BallType)BallType.Parse(typeof(BallType), typeof(BallType).GetMembers().FirstOrDefault(m => m.GetCustomAttributes(true).OfType<DescriptionAttribute>().Any(attr => attr.Description == name))?.Name ?? name);
         }
     }
 }

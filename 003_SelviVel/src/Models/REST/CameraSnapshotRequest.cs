@@ -53,8 +53,10 @@ namespace SelviVel.Models.REST
             toParse += "\r\n\r\n";
 
             var parser = new MultipartMessageParser(Encoding.UTF8.GetBytes(toParse).Concat(response.RawBytes).ToArray(), response.Headers.Where(x => x.Name == "Content-Type").Select(x => $"{x.Name}: {x.Value}").FirstOrDefault());
-            var imagePart = parser.ParsedParts.FirstOrDefault(part => part.IsText == false && part.ContentType.Contains("image")).Content;
-            var metadataPart = parser.ParsedParts.FirstOrDefault(part => part.IsText == true && part.ContentType.Contains("json")).ContentText;
+            var imagePart = parser.ParsedParts.FirstOrDefault(part => part.IsText == false && part.ContentType.Contains("image"))?.Content
+                ?? throw new InvalidOperationException($"Snapshot request failed ({(int)response.StatusCode}): no image part");
+            var metadataPart = parser.ParsedParts.FirstOrDefault(part => part.IsText == true && part.ContentType.Contains("json"))?.ContentText
+                ?? throw new InvalidOperationException($"Snapshot request failed ({(int)response.StatusCode}): no metadata part");
 
             var tagged = new CameraSnapshotTagged
             {
