@@ -307,8 +307,8 @@ namespace ValnoDor.Imaging {
         }
 
         // -----------------------------------------------------------------------------------------
-        // Used by slow method.
-        private unsafe void _interpolateG_at_RB( int rowStart, int columnStart, byte* res, byte* data ) {
+        // Used by slow method. The starts come as _setColorOffsets gives them, the column (x) one first.
+        private unsafe void _interpolateG_at_RB( int columnStart, int rowStart, byte* res, byte* data ) {
             var greenOffset        = 1;
             var rowSkipWidthPixels = 2 * SourceWidth;
             var rowSkipWidth3Pixels = 3 * SourceWidth;
@@ -337,13 +337,13 @@ namespace ValnoDor.Imaging {
 
                     var offsetPlusOne = offset + 1;
                     var rightPixel    =
-                        ( deltaX ^ ( deltaX >> 31 ) ) - ( deltaX >> 31 ) + leftPixel > data[ offsetPlusOne ] ?
-                            leftPixel - data[ offsetPlusOne ] : data[ offsetPlusOne ] - leftPixel;
+                        ( deltaX ^ ( deltaX >> 31 ) ) - ( deltaX >> 31 ) + ( leftPixel > data[ offsetPlusOne ] ?
+                            leftPixel - data[ offsetPlusOne ] : data[ offsetPlusOne ] - leftPixel );
 
                     var offsetPlusWidth = offset + SourceWidth;
                     var bottomPixel     =
-                        ( deltaY ^ ( deltaY >> 31 ) ) - ( deltaY >> 31 ) + topPixel > data[ offsetPlusWidth ] ?
-                            topPixel - data[ offsetPlusWidth ] : data[ offsetPlusWidth ] - topPixel;
+                        ( deltaY ^ ( deltaY >> 31 ) ) - ( deltaY >> 31 ) + ( topPixel > data[ offsetPlusWidth ] ?
+                            topPixel - data[ offsetPlusWidth ] : data[ offsetPlusWidth ] - topPixel );
 
                     var greenPixel = 0;
                     if( bottomPixel > rightPixel ) {
@@ -361,8 +361,8 @@ namespace ValnoDor.Imaging {
         }
 
         // -----------------------------------------------------------------------------------------
-        // Used by slow method.
-        private unsafe void _interpolateRB_at_BR( int rowStart, int columnStart, byte* res, byte* data, int colorOffset ) {
+        // Used by slow method. The starts come as _setColorOffsets gives them, the column (x) one first.
+        private unsafe void _interpolateRB_at_BR( int columnStart, int rowStart, byte* res, byte* data, int colorOffset ) {
             var targetWidth        = SourceWidth;
             var bytePerPixelN      = ( byte ) System.Math.Ceiling( ( double ) BPPTarget / BPPSource );
             var rowSkipWidthPixels = bytePerPixelN * targetWidth;
