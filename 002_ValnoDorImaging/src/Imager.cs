@@ -170,8 +170,14 @@ namespace ValnoDor.Imaging {
 
     public abstract class JpegMaker {
         public static Bitmap CreateJpeg( byte[] rawData, int width, int height, int stride ) {
-            return new Bitmap( width, height, stride, PixelFormat.Format24bppRgb,
-                System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement( rawData, 0 ) );
+            // The rows are copied into the bitmap's own memory, as the array may move once this returns.
+            var bitmap = new Bitmap( width, height, PixelFormat.Format24bppRgb );
+            var bits   = bitmap.LockBits( new Rectangle( 0, 0, width, height ), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb );
+            for( var y = 0; y < height; y++ ) {
+                System.Runtime.InteropServices.Marshal.Copy( rawData, y * stride, bits.Scan0 + y * bits.Stride, width * 3 );
+            }
+            bitmap.UnlockBits( bits );
+            return bitmap;
         }
 
         public static BitmapFrame CreateBitmapFrame( byte[] rawData, int width, int height, int stride ) {
