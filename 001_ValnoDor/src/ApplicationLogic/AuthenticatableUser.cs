@@ -110,6 +110,7 @@ namespace ValnoDor.ApplicationLogic
                     _settings = _userSettingsLogic.GetOrCreateForUser(_user.Id);
                     
                     status.IsSuccess = true;
+                    IsConnectedChanged?.Invoke(this, null);
                     return status;
                 }
 
@@ -165,6 +166,7 @@ namespace ValnoDor.ApplicationLogic
             XAuthToken = null;
             ServerUserId = null;
             _settings = null;
+            IsConnectedChanged?.Invoke(this, null);
             // Forces a full collection after the user, token and settings references are dropped.
             GC.Collect();
         }

@@ -40,7 +40,7 @@ namespace ValnoDor.ApplicationLogic
             ERROR_INVALID_FLAGS = 1004,
             ERROR_BAD_ARGUMENTS = 160,
             ERROR_ACCESS_DENIED = 5,
-            ERROR_INVALID_PASSWORD = 51
+            ERROR_INVALID_PASSWORD = 86
 #pragma warning restore SA1602 // Enumeration items must be documented
         }
 

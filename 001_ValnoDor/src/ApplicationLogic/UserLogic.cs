@@ -306,7 +306,7 @@ namespace ValnoDor.ApplicationLogic
             
             var localAccount = GetAccount(login);
 
-            if (localAccount != null && localAccount.IsValidated)
+            if (localAccount != null)
                 localAccount = _tryLocalLogin(password, localAccount);
 
             if (localAccount != null)

@@ -140,8 +140,9 @@ namespace ValnoDor.DAL
 
         public virtual void Delete<TEntity>(int id) where TEntity : class
         {
-            // Find returns null for a missing id.
+            // Find returns null for a missing id, which leaves nothing to delete.
             TEntity entityToDelete = _context.Set<TEntity>().Find(id);
+            if (entityToDelete == null) return;
             Delete(entityToDelete);
             _context.SaveChanges();
         }
@@ -173,8 +174,9 @@ namespace ValnoDor.DAL
         public virtual void Update<TEntity>(object dto, Expression<Func<TEntity, bool>> currentEntityFilter) where TEntity : class
         {
             var old = _context.Set<TEntity>().FirstOrDefault(currentEntityFilter);
-            // Copies only properties whose names match onto the tracked row. Returns no row if the
+            // Copies only properties whose names match onto the tracked row. Does nothing if the
             // filter matches nothing.
+            if (old == null) return;
             _context.Entry(old).CurrentValues.SetValues(dto);
             _context.SaveChanges();
         }

@@ -106,6 +106,9 @@ namespace ValnoDor.Tests.Account
             // Registered offline: the first server login signs it up.
             GoOffline();
             var account = NewAccount();
+            account.Phone = null;
+            Assert.False(_logic.AddAccount(account));
+            account.Phone = "+33 612345678";
             Assert.True(_logic.AddAccount(account));
             var login = account.Login;
             _client = new RestClient(_service.BaseUrl);
@@ -132,6 +135,15 @@ namespace ValnoDor.Tests.Account
             Assert.False(status.IsSuccess);
             Assert.Equal("Your password has changed on the server. Please try again.", status.ErrorMessage);
             Assert.False(_user.IsLoggedIn);
+
+            // A reply without a body is refused as any unknown answer is.
+            GoOffline();
+            using (var empty = new HttpListener { Prefixes = { _client.BaseUrl.ToString() } })
+            {
+                empty.Start();
+                empty.BeginGetContext(ar => { var reply = empty.EndGetContext(ar).Response; reply.StatusCode = 502; reply.Close(); }, null);
+                Assert.Equal("Unknown error encountered. Please try again.", _user.Login(login, "secret").ErrorMessage);
+            }
         }
 
         [Fact]
@@ -141,8 +153,11 @@ namespace ValnoDor.Tests.Account
             var login = NewAccount().Login;
             Assert.True(_logic.ServerRegister(NewAccount(login)).Success);
             Subscribe(login);
+            var signals = 0;
+            _user.IsConnectedChanged += (s, e) => signals++;
             Assert.True(_user.Login(login, "secret").IsSuccess);
             _user.Logout();
+            Assert.Equal(2, signals);
             GoOffline();
 
             Assert.False(_user.Login(login, "wrong").IsSuccess);
@@ -167,6 +182,7 @@ namespace ValnoDor.Tests.Account
             Assert.Equal("Validation pending", _user.Login(login, "secret").ErrorMessage);
             GoOffline();
 
+            Assert.Null(_logic.Authenticate(login, "wrong"));
             Assert.Equal("Please connect to the Internet to validate your account.", _user.Login(login, "secret").ErrorMessage);
         }
 
@@ -207,6 +223,9 @@ namespace ValnoDor.Tests.Account
 
             Assert.True(_logic.AddPlayer(new User { Login = email, FirstName = "Cy", LastName = "Dee", Height = 180, OwnerId = _user.Current.Id }));
             var client = _logic.GetPlayer(email, _user.Current.Id);
+            // The search passes over a client without names.
+            var search = new User { Players = new List<User> { new User { Login = "bo@client.example" }, client } };
+            Assert.Equal(client.Id, search.FindPlayer("Cy Dee").Id);
             var online = _service.Accounts[login].Players[client.CALDAVIKApiPlayerId];
             Assert.Equal(email, (string)online["email"]);
             Assert.Equal(180, (double)online["height"]);

@@ -103,10 +103,10 @@ namespace ValnoDor.Models.CALDAVIKApi
 
             var result = new CALDAVIKApiResult<T>();
             // A body that is not valid JSON is logged, and an empty result is returned whose
-            // Success is false.
+            // Success is false; so is an empty body, which deserializes to null.
             try
             {
-                result = JsonConvert.DeserializeObject<CALDAVIKApiResult<T>>(response.Content);
+                result = JsonConvert.DeserializeObject<CALDAVIKApiResult<T>>(response.Content) ?? result;
             }
             catch (Exception)
             {

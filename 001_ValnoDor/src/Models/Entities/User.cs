@@ -80,7 +80,7 @@ namespace ValnoDor.Models.Entities
                 return !(string.IsNullOrWhiteSpace(FirstName) ||
                          string.IsNullOrWhiteSpace(LastName) ||
                          string.IsNullOrWhiteSpace(Address) ||
-                         !Regex.IsMatch(Phone, @"^(\+?|\d)[\d -]+$"));
+                         !Regex.IsMatch(Phone ?? "", @"^(\+?|\d)[\d -]+$"));
             }
 
             return false;
@@ -137,9 +137,9 @@ namespace ValnoDor.Models.Entities
                                                                                        // against Phone, which is matched as typed. For
                                                                                        // example, "jo 55" matches a player named Jo whose
                                                                                        // phone contains 55.
-                                                                                       if (user.Login.ToLower().Contains(word.ToLower())) return true;
-                                                                                       if (user.FirstName.ToLower().Contains(word.ToLower())) return true;
-                                                                                       if (user.LastName.ToLower().Contains(word.ToLower())) return true;
+                                                                                       if (user.Login?.ToLower().Contains(word.ToLower()) ?? false) return true;
+                                                                                       if (user.FirstName?.ToLower().Contains(word.ToLower()) ?? false) return true;
+                                                                                       if (user.LastName?.ToLower().Contains(word.ToLower()) ?? false) return true;
                                                                                        if (user.Phone?.Contains(word) ?? false) return true;
                                                                                        if (user.Address?.ToLower().Contains(word.ToLower()) ?? false) return true;
 
