@@ -1,7 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using Caliburn.Micro;
 using Nelibur.ObjectMapper;
 using SelviVel;
@@ -10,8 +12,10 @@ using ValnoDor.ApplicationLogic;
 using ValnoDor.ApplicationLogic.Interfaces;
 using ValnoDor.DAL;
 using ValnoDor.Models.Entities;
+using ValnoDor.Models.Helpers;
 using ValnoDor.ViewModels;
 using ValnoDor.ViewModels.Library.Controls;
+using ValnoDor.ViewModels.LoginPage;
 using ValnoDor.ViewModels.Settings;
 using ValnoDor.ViewModels.Shared.Controls;
 using ValnoDor.ViewModels.Shared.Controls.Menu.Quadrant;
@@ -54,7 +58,7 @@ namespace ValnoDor.Tests.ViewModels
             var events = new EventAggregator();
             var launchMonitor = new LaunchMonitor();
             IoC.GetInstance = (type, key) => key == "Session" ? session : key == "__allow__null__" ? null : type == typeof(IEventAggregator) ? events
-                : type == typeof(IUserLogic) ? _userLogic
+                : type == typeof(IUserLogic) ? _userLogic : type == typeof(PhoneCodes) ? new PhoneCodes()
                 : type == typeof(IUserSettingsLogic) ? _settingsLogic : type == typeof(LaunchMonitor) ? (object)launchMonitor : _user;
         }
 
@@ -96,6 +100,52 @@ namespace ValnoDor.Tests.ViewModels
             Assert.Equal(145.5, details.Weight, 1);
             // The edit form converts the client itself, so it gets it as stored.
             Assert.Equal(new[] { 174.0, 66 }, new[] { details.UserDetails.Height, details.UserDetails.Weight });
+        }
+
+        [Fact]
+        public void RegisterForm_KeepsTheBirthdateRulesThroughLaterEdits()
+        {
+            _user = new AuthenticatableUser(null, null);
+            var form = new RegisterViewModel
+            {
+                Login = "register@example.test", Password = "secret", PasswordConfirmation = "secret", FirstName = "Ann", LastName = "Lee",
+                Address = "1 Long Road", Phone = "612345678", SelectedGender = Gender.Female, Height = 170, Weight = 60, ShoeSize = 40,
+                SelectedImpulseLeg = LeftRight.Left, SelectedHand = LeftRight.Right, SelectedGolfLaterality = LeftRight.Right
+            };
+            form.SelectedPhoneCode = form.PhoneCode[1];
+            form.Birthday = DateTime.Today.AddDays(1);
+            Assert.True(SpinWait.SpinUntil(() => form.GetErrors(nameof(form.Birthday))?.Cast<string>().Any() == true, 5000));
+
+            form.FirstName = "Bea";
+            Thread.Sleep(500);
+
+            Assert.Equal(new[] { "Cannot set birthdate in the future" }, form.GetErrors(nameof(form.Birthday)));
+            Assert.False(form.CanRegister);
+        }
+
+        [Fact]
+        public void ClientForm_KeepsTheTakenEmailAndBirthdateErrors()
+        {
+            _userLogic = new UserLogic(new Repository());
+            var owner = new Repository().Insert(new User { Login = "owner@example.test", FirstName = "Ow", LastName = "Ner" });
+            new Repository().Insert(new User { Login = "taken@example.test", FirstName = "Ta", LastName = "Ken", OwnerId = owner.Id });
+            typeof(AuthenticatableUser).GetField("_user", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(_user, owner);
+            typeof(AuthenticatableUser).GetField("_settings", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(_user, new LocalSettings { ProfileUnits = new ProfileUnits() });
+            var form = new AddClientViewModel
+            {
+                FirstName = "Cy", LastName = "Dee", SelectedGender = Gender.Male, Height = 180, Weight = 80, ShoeSize = 44,
+                SelectedImpulseLeg = LeftRight.Left, SelectedHand = LeftRight.Right, SelectedGolfLaterality = LeftRight.Right, Birthday = DateTime.Today.AddDays(1), Login = "taken@example.test"
+            };
+
+            // While the lookup waits, and after it, through a later edit.
+            Thread.Sleep(200);
+            Assert.False(form.CanRegister);
+            Assert.True(SpinWait.SpinUntil(() => form.GetErrors(nameof(form.Login))?.Cast<string>().Any() == true, 5000));
+            form.LastName = "Day";
+            Thread.Sleep(500);
+            Assert.Equal(new[] { "Account or profile with this email already exists" }, form.GetErrors(nameof(form.Login)));
+            Assert.Equal(new[] { "Cannot set birthdate in the future" }, form.GetErrors(nameof(form.Birthday)));
+            Assert.False(form.CanRegister);
         }
 
         [Fact]

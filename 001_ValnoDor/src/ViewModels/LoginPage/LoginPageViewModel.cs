@@ -77,8 +77,8 @@ namespace ValnoDor.ViewModels.LoginPage
         public bool CanLogin
         {
             // The user name needs a non-blank character, but a password of only spaces still
-            // counts.
-            get { return !(string.IsNullOrWhiteSpace(Username) || string.IsNullOrEmpty(Password)); }
+            // counts. No second login starts while one is running.
+            get { return !(string.IsNullOrWhiteSpace(Username) || string.IsNullOrEmpty(Password)) && !AuthenticationInProgress; }
         }
 
         public bool AuthenticationInProgress
@@ -88,6 +88,7 @@ namespace ValnoDor.ViewModels.LoginPage
             {             
                 _authenticationInProgress = value;
                 NotifyOfPropertyChange(() => AuthenticationInProgress);
+                NotifyOfPropertyChange(() => CanLogin);
             }
         }
 
@@ -134,7 +135,7 @@ namespace ValnoDor.ViewModels.LoginPage
                     // Sets the field, not the property, so no change notification is raised and
                     // CanLogin is not re-evaluated in the view.
                     _password = null;
-                    _events.PublishOnCurrentThread("Login");
+                    _events.PublishOnUIThread("Login");
                 }
                 else
                 {

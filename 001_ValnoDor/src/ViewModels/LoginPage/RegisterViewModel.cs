@@ -459,8 +459,9 @@ namespace ValnoDor.ViewModels.LoginPage
 
 					                 foreach( var kv in _errors.ToList() )
 					                 {
-						                 // A key with no result in this pass is dropped entirely.
-						                 if( validationResults.All( r => r.MemberNames.All( m => m != kv.Key ) ) )
+						                 // A key with no result in this pass is dropped entirely, except Birthday: its own
+						                 // pass also holds the date rules that this pass lacks.
+						                 if( kv.Key != nameof( Birthday ) && validationResults.All( r => r.MemberNames.All( m => m != kv.Key ) ) )
 						                 {
 							                 _errors.TryRemove( kv.Key, out _ );
 						                 }
@@ -628,7 +629,7 @@ namespace ValnoDor.ViewModels.LoginPage
 		/// <summary>
 		/// Range skips null values, so Required is the check that catches an empty field.
 		/// </summary>
-		[Range(0.0, double.MaxValue, ErrorMessage = "Height must be greater than 0")]
+		[Range(double.Epsilon, double.MaxValue, ErrorMessage = "Height must be greater than 0")]
 		[Required(AllowEmptyStrings =false, ErrorMessage = "Height is required")]
 		public double? Height
 		{
@@ -641,7 +642,7 @@ namespace ValnoDor.ViewModels.LoginPage
 			}
 		}
 
-		[Range(0.0, double.MaxValue, ErrorMessage = "Weight must be greater than 0")]
+		[Range(double.Epsilon, double.MaxValue, ErrorMessage = "Weight must be greater than 0")]
         [Required(AllowEmptyStrings = false, ErrorMessage = "Weight is required")]
         public double? Weight
 		{
@@ -690,7 +691,7 @@ namespace ValnoDor.ViewModels.LoginPage
 			}
 		}
 
-		[Range(0.0, double.MaxValue, ErrorMessage = "Shoe size must be greater than 0")]
+		[Range(double.Epsilon, double.MaxValue, ErrorMessage = "Shoe size must be greater than 0")]
 		[Required(AllowEmptyStrings =false, ErrorMessage = "Shoe size is required")]
 		public double? ShoeSize
 		{

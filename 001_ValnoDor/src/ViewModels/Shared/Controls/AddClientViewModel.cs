@@ -602,11 +602,13 @@ namespace ValnoDor.ViewModels.Shared.Controls
 				_cancellationTokenSorce.Cancel();
 				_cancellationTokenSorce = new CancellationTokenSource();
 
+				// Counted here, under the caller's lock, so CanRegister stays false while the
+				// lookup waits.
+				ValidationsInProgress++;
 				Task.Run(() =>
 				{
 					Thread.Sleep(400); //Wait before searching again if user entered new value
 
-					ValidationsInProgress++;
 					// Finding the e-mail on the profile being edited (same UserId) is not a
 					// duplicate.
 					var exists = !_cancellationTokenSorce.Token.IsCancellationRequested 
@@ -616,7 +618,7 @@ namespace ValnoDor.ViewModels.Shared.Controls
 						validationResults.Add(new ValidationResult("Account or profile with this email already exists", new[] { propName }));
 						_addErrors(propName, validationResults);
 					}
-					ValidationsInProgress--;
+					lock (_lock) ValidationsInProgress--;
 				});
 			}
 		}
@@ -657,9 +659,15 @@ namespace ValnoDor.ViewModels.Shared.Controls
 					var validationResults = new List<ValidationResult>();
 					Validator.TryValidateObject(this, validationContext, validationResults, true);
 
+					// The birthdate range rules and the duplicate e-mail lookup are no attributes:
+					// the range rules join this pass, and Login keeps what its own pass found.
+					var birthdate = new List<ValidationResult>();
+					_validateBirthdate(nameof(Birthday), birthdate);
+					validationResults.AddRange(birthdate);
+
 					foreach (var kv in _errors.ToList())
 					{
-						if (validationResults.All(r => r.MemberNames.All(m => m != kv.Key)))
+						if (kv.Key != nameof(Login) && validationResults.All(r => r.MemberNames.All(m => m != kv.Key)))
 						{
 							List<string> e;
 							_errors.TryRemove(kv.Key, out e);
