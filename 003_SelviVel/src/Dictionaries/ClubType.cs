@@ -172,7 +172,7 @@ namespace SelviVel.Dictionaries
                 return ClubType.Wedge60;
             }
 
-            return (ClubType)ClubType.Parse(typeof(ClubType), typeof(ClubType).GetMembers().FirstOrDefault(m => m.GetCustomAttributes(true).OfType<DescriptionAttribute>().Any(attr => attr.Description == name)).Name);
+            return (ClubType)ClubType.Parse(typeof(ClubType), typeof(ClubType).GetMembers().FirstOrDefault(m => m.GetCustomAttributes(true).OfType<DescriptionAttribute>().Any(attr => attr.Description == name))?.Name ?? name);
         }
     }
 }

@@ -1450,10 +1450,11 @@ namespace ValnoDor.ViewModels.Replay
             // series toggles within 3 s cause one UpdateSeries call and one settings refresh.
             _cancellationTokenSorce.Cancel();
             _cancellationTokenSorce = new CancellationTokenSource();
+            var token = _cancellationTokenSorce.Token;
             Task.Run(async () => 
             {
-                await Task.Delay(3000, _cancellationTokenSorce.Token);
-                if (!_cancellationTokenSorce.IsCancellationRequested)
+                await Task.Delay(3000, token);
+                if (!token.IsCancellationRequested)
                 {
                     UserSettingsLogic.UpdateSeries(User.Settings);
                     User.RefreshSettings();

@@ -108,10 +108,11 @@ namespace ValnoDor.ViewModels.Replay.Controls
             // at 0 s and 2 s give one UpdateCaptureMarkers call near 5 s, run on a pool thread.
             _tokenSource.Cancel();
             _tokenSource = new CancellationTokenSource();
+            var token = _tokenSource.Token;
             Task.Run(async () =>
             {
-                await Task.Delay(3000, _tokenSource.Token);
-                if (!_tokenSource.IsCancellationRequested)
+                await Task.Delay(3000, token);
+                if (!token.IsCancellationRequested)
                     MarkersLogic.UpdateCaptureMarkers(Markers, CaptureId.Value);
             });
         }

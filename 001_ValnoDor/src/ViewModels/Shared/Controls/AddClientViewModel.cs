@@ -354,7 +354,7 @@ namespace ValnoDor.ViewModels.Shared.Controls
 		/// </summary>
 		public string BirthdateString => Birthday?.ToString(UnitSelection.SelectedDateExample.Key, System.Globalization.CultureInfo.InvariantCulture);
 
-		[Range(0.0, double.MaxValue, ErrorMessage = "Height must be greater than 0")]
+		[Range(double.Epsilon, double.MaxValue, ErrorMessage = "Height must be greater than 0")]
 		[Required(AllowEmptyStrings = false, ErrorMessage = "Height is required")]
 		public double? Height
 		{
@@ -367,7 +367,7 @@ namespace ValnoDor.ViewModels.Shared.Controls
 			}
 		}
 
-		[Range(0.0, double.MaxValue, ErrorMessage = "Weight must be greater than 0")]
+		[Range(double.Epsilon, double.MaxValue, ErrorMessage = "Weight must be greater than 0")]
 		[Required(AllowEmptyStrings = false, ErrorMessage = "Weight is required")]
 		public double? Weight
 		{
@@ -416,7 +416,7 @@ namespace ValnoDor.ViewModels.Shared.Controls
 			}
 		}
 
-		[Range(0.0, double.MaxValue, ErrorMessage = "Shoe size must be greater than 0")]
+		[Range(double.Epsilon, double.MaxValue, ErrorMessage = "Shoe size must be greater than 0")]
 		[Required(AllowEmptyStrings = false, ErrorMessage = "Shoe size is required")]
 		public double? ShoeSize
 		{
@@ -601,6 +601,7 @@ namespace ValnoDor.ViewModels.Shared.Controls
 				// skips the server call.
 				_cancellationTokenSorce.Cancel();
 				_cancellationTokenSorce = new CancellationTokenSource();
+				var token = _cancellationTokenSorce.Token;
 
 				// Counted here, under the caller's lock, so CanRegister stays false while the
 				// lookup waits.
@@ -611,7 +612,7 @@ namespace ValnoDor.ViewModels.Shared.Controls
 
 					// Finding the e-mail on the profile being edited (same UserId) is not a
 					// duplicate.
-					var exists = !_cancellationTokenSorce.Token.IsCancellationRequested 
+					var exists = !token.IsCancellationRequested 
 					             && UserLogic.PlayerExists(Login, User.Current.Id) && UserId != UserLogic.GetPlayer(Login, User.Current.Id).Id;
 					if (exists)
 					{
