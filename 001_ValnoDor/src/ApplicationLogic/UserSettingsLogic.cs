@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
+using ValnoDor.ApplicationLogic.Helpers;
 using ValnoDor.ApplicationLogic.Interfaces;
 using ValnoDor.DAL;
 using System.IO;
@@ -178,7 +179,7 @@ namespace ValnoDor.ApplicationLogic
             else if (settings.ReplayLayout.Charts.Any(x => x.LiveLayoutId != null && x.ReplayLayoutId != null))
             {
                 // Replay-only charts go as well, each chart once.
-                var charts = settings.LiveLayout.Charts.Concat(settings.ReplayLayout.Charts.Where(r => settings.LiveLayout.Charts.All(l => l.Id != r.Id))).ToList();
+                var charts = settings.LiveLayout.Charts.Concat(settings.ReplayLayout.Charts).DistinctBy(x => x.Id).ToList();
 
                 foreach (var x in charts.SelectMany(x => x.ChartSeries))
                 {

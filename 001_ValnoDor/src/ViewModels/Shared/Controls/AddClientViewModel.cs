@@ -660,15 +660,11 @@ namespace ValnoDor.ViewModels.Shared.Controls
 					var validationResults = new List<ValidationResult>();
 					Validator.TryValidateObject(this, validationContext, validationResults, true);
 
-					// The birthdate range rules and the duplicate e-mail lookup are no attributes:
-					// the range rules join this pass, and Login keeps what its own pass found.
-					var birthdate = new List<ValidationResult>();
-					_validateBirthdate(nameof(Birthday), birthdate);
-					validationResults.AddRange(birthdate);
-
 					foreach (var kv in _errors.ToList())
 					{
-						if (kv.Key != nameof(Login) && validationResults.All(r => r.MemberNames.All(m => m != kv.Key)))
+						// Birthday and Login keep what their own passes found: the birthdate range
+						// rules and the duplicate e-mail lookup are no attributes, so this pass lacks them.
+						if (kv.Key != nameof(Birthday) && kv.Key != nameof(Login) && validationResults.All(r => r.MemberNames.All(m => m != kv.Key)))
 						{
 							List<string> e;
 							_errors.TryRemove(kv.Key, out e);
