@@ -39,10 +39,10 @@ namespace ValnoDor.Imaging {
             var res = new byte[ SourceWidth * SourceHeight * BPPTarget / BPPSource ];
 
             _setColorOffsets( format,
-                out var blueRowStart, out var blueColumnStart,
-                out var redRowStart, out var redColumnStart,
-                out var greenRowStart1, out var greenColumnStart1,
-                out var greenRowStart2, out var greenColumnStart2
+                out var blueColumnStart, out var blueRowStart,
+                out var redColumnStart, out var redRowStart,
+                out var greenColumnStart1, out var greenRowStart1,
+                out var greenColumnStart2, out var greenRowStart2
             );
 
             // Accessing bytes as bytes (not as ints) because bitmap actually is in little-endian
@@ -61,8 +61,8 @@ namespace ValnoDor.Imaging {
             // GG        [G]R G R G R G R[G]
 
             // Blue pixels
-            for( var x = blueRowStart + 2; x < SourceWidth - 1; x += 2 ) {
-                for( var y = blueColumnStart + 2; y < SourceHeight - 1; y += 2 ) {
+            for( var x = blueColumnStart + 2; x < SourceWidth - 1; x += 2 ) {
+                for( var y = blueRowStart + 2; y < SourceHeight - 1; y += 2 ) {
                     var i0 = x + ( y     * SourceWidth );
                     var i1 = x + (( y-1 ) * SourceWidth );
                     var i2 = x + (( y+1 ) * SourceWidth );
@@ -75,8 +75,8 @@ namespace ValnoDor.Imaging {
                 } }
 
             // Red pixels
-            for( var x = redRowStart + 2; x < SourceWidth - 1; x += 2 ) {
-                for( var y = redColumnStart + 2; y < SourceHeight - 1; y += 2 ) {
+            for( var x = redColumnStart + 2; x < SourceWidth - 1; x += 2 ) {
+                for( var y = redRowStart + 2; y < SourceHeight - 1; y += 2 ) {
                     var i0 = x + ( y     * SourceWidth );
                     var i1 = x + (( y-1 ) * SourceWidth );
                     var i2 = x + (( y+1 ) * SourceWidth );
@@ -89,8 +89,8 @@ namespace ValnoDor.Imaging {
                 } }
 
             // Green pixels (red pixel in row)
-            for( var x = greenRowStart1 + 1; x < SourceWidth - 1; x += 2 ) {
-                for( var y = greenColumnStart1 + 1; y < SourceHeight - 1; y += 2 ) {
+            for( var x = greenColumnStart1 + 1; x < SourceWidth - 1; x += 2 ) {
+                for( var y = greenRowStart1 + 1; y < SourceHeight - 1; y += 2 ) {
                     var i0 = x + ( y     * SourceWidth );
 
                     var j = 3 * i0;
@@ -101,8 +101,8 @@ namespace ValnoDor.Imaging {
                 } }
 
             // Green pixels (blue pixel in row)
-            for( var x = greenRowStart2 + 1; x < SourceWidth - 1; x += 2 ) {
-                for( var y = greenColumnStart2 + 1; y < SourceHeight - 1; y += 2 ) {
+            for( var x = greenColumnStart2 + 1; x < SourceWidth - 1; x += 2 ) {
+                for( var y = greenRowStart2 + 1; y < SourceHeight - 1; y += 2 ) {
                     var i0 = x + ( y     * SourceWidth );
 
                     var j = 3 * i0;
@@ -223,18 +223,18 @@ namespace ValnoDor.Imaging {
 
             // Determine color offsets based on the type of frame
             _setColorOffsets( format,
-                out var blueRowStart, out var blueColumnStart,
-                out var redRowStart, out var redColumnStart,
-                out var greenRowStart1, out var greenColumnStart1,
-                out var greenRowStart2, out var greenColumnStart2 
+                out var blueColumnStart, out var blueRowStart,
+                out var redColumnStart, out var redRowStart,
+                out var greenColumnStart1, out var greenRowStart1,
+                out var greenColumnStart2, out var greenRowStart2 
             );
 
             fixed( byte* ptrRes = data, ptrInData = rawData ) {
-                _interpolateG_at_RB( redRowStart, redColumnStart, ptrRes, ptrInData );
-                _interpolateG_at_RB( blueRowStart, blueColumnStart, ptrRes, ptrInData );
+                _interpolateG_at_RB( redColumnStart, redRowStart, ptrRes, ptrInData );
+                _interpolateG_at_RB( blueColumnStart, blueRowStart, ptrRes, ptrInData );
                 
-                _interpolateRB_at_BR( blueRowStart, blueColumnStart, ptrRes, ptrInData, 0 ); // red offset
-                _interpolateRB_at_BR( redRowStart, redColumnStart, ptrRes, ptrInData, 2 ); // blue offset
+                _interpolateRB_at_BR( blueColumnStart, blueRowStart, ptrRes, ptrInData, 0 ); // red offset
+                _interpolateRB_at_BR( redColumnStart, redRowStart, ptrRes, ptrInData, 2 ); // blue offset
             }
 
             var xTrim = ( SourceWidth - TargetWidth ) / 2;
@@ -251,63 +251,63 @@ namespace ValnoDor.Imaging {
 
         // #########################################################################################
         private static void _setColorOffsets( PixelDataFormat format,
-            out int blueRowStart,   out int blueColumnStart,
-            out int redRowStart,    out int redColumnStart,
-            out int greenRowStart1, out int greenColumnStart1,
-            out int greenRowStart2, out int greenColumnStart2 ) {
+            out int blueColumnStart,   out int blueRowStart,
+            out int redColumnStart,    out int redRowStart,
+            out int greenColumnStart1, out int greenRowStart1,
+            out int greenColumnStart2, out int greenRowStart2 ) {
             
             if( format == PixelDataFormat.GB ) {
-                blueColumnStart   = 0;
-                blueRowStart      = 1;
+                blueRowStart      = 0;
+                blueColumnStart   = 1;
 
-                redColumnStart    = 1;
-                redRowStart       = 0;
+                redRowStart       = 1;
+                redColumnStart    = 0;
 
-                greenColumnStart1 = 1;
                 greenRowStart1    = 1;
+                greenColumnStart1 = 1;
                 
-                greenRowStart2    = 0;
                 greenColumnStart2 = 0;
+                greenRowStart2    = 0;
             } else if( format == PixelDataFormat.RG ) {
-                redColumnStart    = 0;
                 redRowStart       = 0;
-                
-                greenRowStart1    = 1;
-                greenColumnStart1 = 0;
-                greenRowStart2    = 0;
-                greenColumnStart2 = 1;
-                
-                blueColumnStart   = 1;
-                blueRowStart      = 1;
-            } else if( format == PixelDataFormat.GR ) {
-                blueColumnStart   = 1;
-                blueRowStart      = 0;
-                
                 redColumnStart    = 0;
-                redRowStart       = 1;
                 
-                greenColumnStart1 = 0;
+                greenColumnStart1 = 1;
                 greenRowStart1    = 0;
-                
+                greenColumnStart2 = 0;
                 greenRowStart2    = 1;
-                greenColumnStart2 = 1;
-            } else {
-                blueRowStart      = 0;
+                
+                blueRowStart      = 1;
+                blueColumnStart   = 1;
+            } else if( format == PixelDataFormat.GR ) {
+                blueRowStart      = 1;
                 blueColumnStart   = 0;
                 
-                redRowStart       = 1;
+                redRowStart       = 0;
                 redColumnStart    = 1;
                 
                 greenRowStart1    = 0;
-                greenColumnStart1 = 1;
+                greenColumnStart1 = 0;
                 
+                greenColumnStart2 = 1;
                 greenRowStart2    = 1;
-                greenColumnStart2 = 0;
+            } else {
+                blueColumnStart   = 0;
+                blueRowStart      = 0;
+                
+                redColumnStart    = 1;
+                redRowStart       = 1;
+                
+                greenColumnStart1 = 0;
+                greenRowStart1    = 1;
+                
+                greenColumnStart2 = 1;
+                greenRowStart2    = 0;
             }
         }
 
         // -----------------------------------------------------------------------------------------
-        // Used by slow method. The starts come as _setColorOffsets gives them, the column (x) one first.
+        // Used by slow method.
         private unsafe void _interpolateG_at_RB( int columnStart, int rowStart, byte* res, byte* data ) {
             var greenOffset        = 1;
             var rowSkipWidthPixels = 2 * SourceWidth;
@@ -361,7 +361,7 @@ namespace ValnoDor.Imaging {
         }
 
         // -----------------------------------------------------------------------------------------
-        // Used by slow method. The starts come as _setColorOffsets gives them, the column (x) one first.
+        // Used by slow method.
         private unsafe void _interpolateRB_at_BR( int columnStart, int rowStart, byte* res, byte* data, int colorOffset ) {
             var targetWidth        = SourceWidth;
             var bytePerPixelN      = ( byte ) System.Math.Ceiling( ( double ) BPPTarget / BPPSource );
