@@ -71,7 +71,7 @@ namespace ValnoDor.Imaging {
 
                     res[ j + 0 ] = ( byte )( ( data[ i1 - 1 ] + data[ i1 + 1 ] + data[ i2 - 1 ] + data[ i2 + 1 ] ) / 4);
                     res[ j + 1 ] = ( byte )( ( data[ i1     ] + data[ i2     ] + data[ i0 - 1 ] + data[ i0 + 1 ] ) / 4);
-                    res[ j + 2 ] = ( byte ) ( data[ i0 ] );
+                    res[ j + 2 ] = data[ i0 ];
                 } }
 
             // Red pixels
@@ -83,7 +83,7 @@ namespace ValnoDor.Imaging {
 
                     var j = 3 * i0;
                     
-                    res[ j + 0 ] = ( byte ) ( data[ i0 ] );
+                    res[ j + 0 ] = data[ i0 ];
                     res[ j + 1 ] = ( byte )( ( data[ i1     ] + data[ i2     ] + data[ i0 - 1 ] + data[ i0 + 1 ] ) / 4);
                     res[ j + 2 ] = ( byte )( ( data[ i1 - 1 ] + data[ i1 + 1 ] + data[ i2 - 1 ] + data[ i2 + 1 ] ) / 4);
                 } }
@@ -96,7 +96,7 @@ namespace ValnoDor.Imaging {
                     var j = 3 * i0;
 
                     res[ j + 0 ] = ( byte )(( data[ x + ((y+1) * SourceWidth) ] + data[ x + ((y-1) * SourceWidth) ] ) / 2 );
-                    res[ j + 1 ] = ( byte ) ( data[ i0 ] );
+                    res[ j + 1 ] = data[ i0 ];
                     res[ j + 2 ] = ( byte )(( data[ i0 - 1 ] + data[ i0 + 1 ] ) / 2 );
                 } }
 
@@ -108,7 +108,7 @@ namespace ValnoDor.Imaging {
                     var j = 3 * i0;
 
                     res[ j + 0 ] = ( byte )(( data[ i0 + 1 ] + data[ i0 - 1 ] ) / 2 );
-                    res[ j + 1 ] = ( byte ) ( data[ i0 ] );
+                    res[ j + 1 ] = data[ i0 ];
                     res[ j + 2 ] = ( byte )(( data[ x + ((y+1) * SourceWidth) ] + data[ x + ((y-1) * SourceWidth) ] ) / 2 );
                 } }
 
@@ -146,7 +146,7 @@ namespace ValnoDor.Imaging {
 
                             p[ res0 + 2 ] = ( byte )( ( rawDataP[ index0 - 1 ] + rawDataP[ index0 + 1 ] + rawDataP[ index1 - 1 ] + rawDataP[ index1 + 1 ] ) / 4);
                             p[ res0 + 1 ] = ( byte )( ( rawDataP[ index0     ] + rawDataP[ index1 ]     + rawDataP[ index2 - 1 ] + rawDataP[ index2 + 1 ] ) / 4);
-                            p[ res0 + 0 ] = ( byte ) ( rawDataP[ index2 ] );
+                            p[ res0 + 0 ] = rawDataP[ index2 ];
                         }
                     }
                 }
@@ -165,7 +165,7 @@ namespace ValnoDor.Imaging {
                             var index1 = x + yMul2;
                             var index2 = x + yMul;
 
-                            p[ res0 + 2 ] = ( byte ) ( rawDataP[ index2 ] );
+                            p[ res0 + 2 ] = rawDataP[ index2 ];
                             p[ res0 + 1 ] = ( byte )( ( rawDataP[ index0 ] + rawDataP[ index1 ] + rawDataP[ index2 - 1 ] + rawDataP[ index2 + 1 ] ) / 4);
                             p[ res0 + 0 ] = ( byte )( ( rawDataP[ index0 - 1 ] + rawDataP[ index0 + 1 ] + rawDataP[ index1 - 1 ] + rawDataP[ index1 + 1 ] ) / 4);
                     }   }
@@ -185,7 +185,7 @@ namespace ValnoDor.Imaging {
                             var index2 = x + yMul;
 
                             p[ res0 + 2 ] = ( byte )(( rawDataP[ x + ( yMul2 ) ] + rawDataP[ x + ( yMul1 ) ] ) / 2);
-                            p[ res0 + 1 ] = ( byte ) ( rawDataP[ index2 ] );
+                            p[ res0 + 1 ] = rawDataP[ index2 ];
                             p[ res0 + 0 ] = ( byte )(( rawDataP[ index2 - 1 ] + rawDataP[ index2 + 1 ] ) / 2);
                     }   }
                 }
@@ -363,9 +363,8 @@ namespace ValnoDor.Imaging {
         // -----------------------------------------------------------------------------------------
         // Used by slow method.
         private unsafe void _interpolateRB_at_BR( int columnStart, int rowStart, byte* res, byte* data, int colorOffset ) {
-            var targetWidth        = SourceWidth;
             var bytePerPixelN      = ( byte ) System.Math.Ceiling( ( double ) BPPTarget / BPPSource );
-            var rowSkipWidthPixels = bytePerPixelN * targetWidth;
+            var rowSkipWidthPixels = bytePerPixelN * SourceWidth;
 
             byte columnOffset = 1;
             var sourceWidthMinusTwo = SourceWidth - 2;
