@@ -366,7 +366,7 @@ namespace ValnoDor.Imaging {
             var bytePerPixelN      = ( byte ) System.Math.Ceiling( ( double ) BPPTarget / BPPSource );
             var rowSkipWidthPixels = bytePerPixelN * SourceWidth;
 
-            byte columnOffset = 1;
+            byte greenOffset = 1;
             var sourceWidthMinusTwo = SourceWidth - 2;
 
             for( var y = rowStart + 2; y < SourceHeight - 2; y += 2 ) {
@@ -392,12 +392,12 @@ namespace ValnoDor.Imaging {
                     var rowOffsetBp = resultOffset - rowSkipWidthPixels;
                     var rowOffsetBm = resultOffset + rowSkipWidthPixels;
 
-                    byte q001 = res[ rowOffsetBp - bytePerPixelN + columnOffset ];
-                    byte q011 = res[ rowOffsetBp + bytePerPixelN + columnOffset ];
-                    byte q201 = res[ rowOffsetBm - bytePerPixelN + columnOffset ];
-                    byte q211 = res[ rowOffsetBm + bytePerPixelN + columnOffset ];
+                    byte q001 = res[ rowOffsetBp - bytePerPixelN + greenOffset ];
+                    byte q011 = res[ rowOffsetBp + bytePerPixelN + greenOffset ];
+                    byte q201 = res[ rowOffsetBm - bytePerPixelN + greenOffset ];
+                    byte q211 = res[ rowOffsetBm + bytePerPixelN + greenOffset ];
 
-                    byte q111 = res[ resultOffset + columnOffset ];
+                    byte q111 = res[ resultOffset + greenOffset ];
 
                     res[ rowOffsetBp - bytePerPixelN + colorOffset ] = q00;
 
