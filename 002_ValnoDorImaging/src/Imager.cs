@@ -120,10 +120,10 @@ namespace ValnoDor.Imaging {
             var i = 0;
             if( _frames != null && _frames.Length > 0 ) {
                 foreach( var f in _frames ) {
-                    var j = IsRgb
+                    var bgrFrame = IsRgb
                         ? PixelDataConverter.ConvertBetweenBgrAndRgb( f )
                         : f;
-                    ExportJpeg( directoryName, string.Format( filename, ++i ), j ).Dispose();
+                    ExportJpeg( directoryName, string.Format( filename, ++i ), bgrFrame ).Dispose();
                 }
             } else {
                 if( !Directory.Exists( directoryName ) ) {
