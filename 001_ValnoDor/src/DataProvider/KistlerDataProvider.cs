@@ -110,7 +110,7 @@ namespace ValnoDor.DataProvider
                 // batches near the refresh interval.
                 var sleepInterval = _refreshInterval - (int)sw.ElapsedMilliseconds - 2;
                 if (sleepInterval > 0)
-                    Thread.Sleep((int)sleepInterval);
+                    Thread.Sleep(sleepInterval);
                 sw.Restart();
                 _lastAvailableScan = _daq.LastAvailableScan;
                 int firstScanNo = _lastTakenScan + 1;
