@@ -160,11 +160,11 @@ namespace ValnoDor.DataProvider
 
             // Flip settings are read again here because changes made while the camera was closed
             // were skipped.
-            var settings = IoC.Get<AuthenticatableUser>();
+            var user = IoC.Get<AuthenticatableUser>();
 
             // Set reverse orientation
-            _camera.Parameters[PLGigECamera.ReverseY].SetValue(settings.Settings.ReverseCameraInputVertically);
-            _camera.Parameters[PLGigECamera.ReverseX].SetValue(settings.Settings.ReverseCameraInputHorizontally);
+            _camera.Parameters[PLGigECamera.ReverseY].SetValue(user.Settings.ReverseCameraInputVertically);
+            _camera.Parameters[PLGigECamera.ReverseX].SetValue(user.Settings.ReverseCameraInputHorizontally);
         }
     }
 }
