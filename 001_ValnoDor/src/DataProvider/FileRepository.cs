@@ -111,8 +111,8 @@ namespace ValnoDor.DataProvider
             using (var writer = File.Create(targetName))
             {
                 var bytes = File.ReadAllBytes(sourceName);
-                var enec = EncryptionService.Decrypt(bytes, "ENCRYPTION_KEY_PLACEHOLDER");
-                writer.Write(enec, 0, enec.Length);
+                var dec = EncryptionService.Decrypt(bytes, "ENCRYPTION_KEY_PLACEHOLDER");
+                writer.Write(dec, 0, dec.Length);
             }
         }
         public byte[] DecryptFile(string sourceName)
