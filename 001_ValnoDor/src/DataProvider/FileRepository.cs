@@ -118,8 +118,7 @@ namespace ValnoDor.DataProvider
         public byte[] DecryptFile(string sourceName)
         {
             var bytes = File.ReadAllBytes(sourceName);
-            var dec = EncryptionService.Decrypt(bytes, "ENCRYPTION_KEY_PLACEHOLDER");
-            return dec;
+            return EncryptionService.Decrypt(bytes, "ENCRYPTION_KEY_PLACEHOLDER");
         }
         /// <summary>
         /// Both names share one timestamp so the data file and its video stay paired for
