@@ -13,7 +13,7 @@ namespace ValnoDor.DataProvider
     public class DataBuffer : IBufferable<ReadoutsEntity>
     {
         private ConcurrentQueue<ReadoutsEntity> list;
-        private int currentCapacity;
+        private int count;
 
         public DataBuffer(int Capacity)
         {
@@ -30,12 +30,12 @@ namespace ValnoDor.DataProvider
         public void Add(ReadoutsEntity entity)
         {
             list.Enqueue(entity);
-            currentCapacity++;
+            count++;
             ReadoutsEntity tmp;
-            if (currentCapacity > Capacity)
+            if (count > Capacity)
             {
                 if (list.TryDequeue(out tmp))
-                    currentCapacity--;
+                    count--;
             }
         }
 
