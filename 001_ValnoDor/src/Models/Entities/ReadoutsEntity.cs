@@ -824,15 +824,15 @@ namespace ValnoDor.Models.Entities
 		{
 			// Shifts each plate's x offset outward by half the gap between plates. With the
 			// defaults: -210 - 2.5 = -212.5 and 210 + 2.5 = 212.5.
-			float rightX = SensorX1 - (Distance / 2);
-			float leftX = SensorX2 + (Distance / 2);
+			float xOffset1 = SensorX1 - (Distance / 2);
+			float xOffset2 = SensorX2 + (Distance / 2);
 
 			// Plate 1 is paired with the offset from SensorX1 and plate 2 with the one from
 			// SensorX2, so argument order matters. The last two terms divide by fz1 + fz2. A zero
 			// total vertical force gives infinity or NaN rather than an exception.
-			return (rightX + ax1) * fy1
+			return (xOffset1 + ax1) * fy1
 				 - ay1 * fx1
-				 + (leftX + ax2) * fy2
+				 + (xOffset2 + ax2) * fy2
 				 - ay2 * fx2
 				 - (fy1 + fy2) * (ax1 + ax2) / (fz1 + fz2)
 				 + (fx1 + fx2) * (ay1 + ay2) / (fz1 + fz2);
