@@ -32,7 +32,7 @@ namespace ValnoDor.Models.CALDAVIKApi
         /// </summary>
         public static bool IsPasswordIncorrect(this CALDAVIKApiResult<LoginResult> loginResult)
         {
-            return loginResult?.Message?.Equals("incorrect password", StringComparison.InvariantCultureIgnoreCase) ?? false;
+            return loginResult?.Message?.Equals(Errors.Login_IncorrectPassword, StringComparison.InvariantCultureIgnoreCase) ?? false;
         }
 
         /// <summary>
@@ -40,7 +40,7 @@ namespace ValnoDor.Models.CALDAVIKApi
         /// </summary>
         public static bool UserNotFound(this CALDAVIKApiResult<LoginResult> loginResult)
         {
-            return loginResult?.Message?.Equals("user not found", StringComparison.InvariantCultureIgnoreCase) ?? false;
+            return loginResult?.Message?.Equals(Errors.Login_UserNotFound, StringComparison.InvariantCultureIgnoreCase) ?? false;
         }
     }
 }
