@@ -46,7 +46,7 @@ namespace ValnoDor.DataProvider
         /// returned.
         /// </summary>
         public ReadoutsEntity Take(int numberOfSamples = 800, float sensorSpacingX = 420,
-            float sensorSpacingY = 520, float platesDistance = 05)
+            float sensorSpacingY = 520, float platesDistance = 5)
         {
             // Sensor positions are centred on the plate: a 420 by 520 spacing gives X at -210 and
             // 210, and Y at 260 and -260.

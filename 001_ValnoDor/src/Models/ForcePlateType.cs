@@ -13,7 +13,7 @@ namespace ValnoDor.Models
         Kistler9260AA6,
 
         [DefaultValue("9260AA3")]
-        [ForcePlateSize(SizeX = 500, SizeY = 0298.500, SensorSpacingX = 420, SensorSpacingY = 218.500)]
+        [ForcePlateSize(SizeX = 500, SizeY = 298.500, SensorSpacingX = 420, SensorSpacingY = 218.500)]
         Kistler9260AA3,
 
         /// <summary>
