@@ -111,15 +111,14 @@ namespace ValnoDor.DataProvider
             using (var writer = File.Create(targetName))
             {
                 var bytes = File.ReadAllBytes(sourceName);
-                var enec = EncryptionService.Decrypt(bytes, "ENCRYPTION_KEY_PLACEHOLDER");
-                writer.Write(enec, 0, enec.Length);
+                var dec = EncryptionService.Decrypt(bytes, "ENCRYPTION_KEY_PLACEHOLDER");
+                writer.Write(dec, 0, dec.Length);
             }
         }
         public byte[] DecryptFile(string sourceName)
         {
             var bytes = File.ReadAllBytes(sourceName);
-            var dec = EncryptionService.Decrypt(bytes, "ENCRYPTION_KEY_PLACEHOLDER");
-            return dec;
+            return EncryptionService.Decrypt(bytes, "ENCRYPTION_KEY_PLACEHOLDER");
         }
         /// <summary>
         /// Both names share one timestamp so the data file and its video stay paired for
