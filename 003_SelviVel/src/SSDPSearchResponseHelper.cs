@@ -9,17 +9,17 @@ namespace SelviVel
         {
             var locationRegex = new Regex(@"^LOCATION\:\s*((https?).*)", RegexOptions.Multiline | RegexOptions.CultureInvariant | RegexOptions.IgnoreCase);
 
-            string out1 = null;
+            string location = null;
 
             try
             {
-                out1 = locationRegex.Match(packetResponse).Groups[1].Value.Trim();
+                location = locationRegex.Match(packetResponse).Groups[1].Value.Trim();
             }
             catch (Exception)
             {
 
             }
-            return out1;
+            return location;
         }
 
     }

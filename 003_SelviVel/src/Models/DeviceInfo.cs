@@ -47,7 +47,7 @@ namespace SelviVel.Models
         [XmlElement("UDN")]
         public string UDN { get; set; }
 
-        public Guid ParsedUDN => Guid.TryParse(UDN?.Substring(5), out Guid out1) ? out1 : default(Guid);
+        public Guid ParsedUDN => Guid.TryParse(UDN?.Substring(5), out Guid udn) ? udn : default(Guid);
 
         [XmlElement("presentationURL")]
         public string PresentationURL { get; set; }
