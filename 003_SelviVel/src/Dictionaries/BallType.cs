@@ -28,9 +28,9 @@ namespace SelviVel.Dictionaries
 
     public static class BallTypeExt
     {
-        public static string GetBallName(this BallType clubType)
+        public static string GetBallName(this BallType ballType)
         {
-            var attribute = typeof(BallType).GetMember(BallType.GetName(typeof(BallType), clubType)).First().GetCustomAttributes(true).OfType<DescriptionAttribute>().First();
+            var attribute = typeof(BallType).GetMember(BallType.GetName(typeof(BallType), ballType)).First().GetCustomAttributes(true).OfType<DescriptionAttribute>().First();
 
             return attribute.Description;
         }
