@@ -8,9 +8,9 @@ namespace SelviVel.Dictionaries
     {
         public static LaunchDataDisplayUnit GetSmallerUnit(this LaunchDataDisplayUnit unit)
         {
-            var attributes = typeof(LaunchDataDisplayUnit);
+            var enumType = typeof(LaunchDataDisplayUnit);
 
-            var s = attributes.GetField(attributes.GetEnumName(unit)).GetCustomAttributes(true).OfType<UnitAttribute>().SingleOrDefault()?.SmallerUnit;
+            var s = enumType.GetField(enumType.GetEnumName(unit)).GetCustomAttributes(true).OfType<UnitAttribute>().SingleOrDefault()?.SmallerUnit;
             var smallerUnit = s != null ? (LaunchDataDisplayUnit?)s : null;
 
             if (smallerUnit == null || smallerUnit == LaunchDataDisplayUnit.MetersPerSecond)
@@ -23,30 +23,30 @@ namespace SelviVel.Dictionaries
 
         public static bool IsBaseUnit(this LaunchDataDisplayUnit unit)
         {
-            var attributes = typeof(LaunchDataDisplayUnit);
+            var enumType = typeof(LaunchDataDisplayUnit);
 
-            return attributes.GetField(attributes.GetEnumName(unit)).GetCustomAttributes(true).OfType<UnitAttribute>().SingleOrDefault()?.IsBaseUnit ?? false;
+            return enumType.GetField(enumType.GetEnumName(unit)).GetCustomAttributes(true).OfType<UnitAttribute>().SingleOrDefault()?.IsBaseUnit ?? false;
         }
 
         public static string GetName(this LaunchDataDisplayUnit unit)
         {
-            var attributes = typeof(LaunchDataDisplayUnit);
+            var enumType = typeof(LaunchDataDisplayUnit);
 
-            return attributes.GetField(attributes.GetEnumName(unit)).GetCustomAttributes(true).OfType<UnitAttribute>().SingleOrDefault()?.Name ?? unit.ToString();
+            return enumType.GetField(enumType.GetEnumName(unit)).GetCustomAttributes(true).OfType<UnitAttribute>().SingleOrDefault()?.Name ?? unit.ToString();
         }
 
         public static double GetCoefficient(this LaunchDataDisplayUnit unit)
         {
-            var attributes = typeof(LaunchDataDisplayUnit);
+            var enumType = typeof(LaunchDataDisplayUnit);
 
-            return attributes.GetField(attributes.GetEnumName(unit)).GetCustomAttributes(true).OfType<UnitAttribute>().SingleOrDefault()?.Coefficient ?? 1;
+            return enumType.GetField(enumType.GetEnumName(unit)).GetCustomAttributes(true).OfType<UnitAttribute>().SingleOrDefault()?.Coefficient ?? 1;
         }
 
         public static LaunchDataUnitType GetUnitType(this LaunchDataDisplayUnit unit)
         {
-            var attributes = typeof(LaunchDataDisplayUnit);
+            var enumType = typeof(LaunchDataDisplayUnit);
 
-            return attributes.GetField(attributes.GetEnumName(unit)).GetCustomAttributes(true).OfType<UnitTypeAttribute>().SingleOrDefault()?.UnitType ?? LaunchDataUnitType.Other;
+            return enumType.GetField(enumType.GetEnumName(unit)).GetCustomAttributes(true).OfType<UnitTypeAttribute>().SingleOrDefault()?.UnitType ?? LaunchDataUnitType.Other;
         }
 
         public static bool IsSameUnitType(this LaunchDataDisplayUnit unit1, LaunchDataDisplayUnit unit2)
