@@ -228,7 +228,7 @@ namespace SelviVel.Models.Measurement
             if (displayUnits.Length != displayUnits.Distinct().Count())
                 throw new InvalidOperationException("Cannot use more than one unit for a value");
             var overrides = displayUnits.ToDictionary(key => key.GetUnitType(), value => value);
-            var defaults = ((LaunchDataBaseUnit[])Enum.GetValues(typeof(LaunchDataBaseUnit))).Cast<LaunchDataBaseUnit>().Select(unit => unit.ToDisplayUnit()).ToDictionary(key => key.GetUnitType(), val => val);
+            var defaults = ((LaunchDataBaseUnit[])Enum.GetValues(typeof(LaunchDataBaseUnit))).Select(unit => unit.ToDisplayUnit()).ToDictionary(key => key.GetUnitType(), val => val);
             foreach (var item in overrides)
             {
                 defaults[item.Key] = item.Value;
