@@ -58,13 +58,11 @@ namespace SelviVel.Models.REST
             var metadataPart = parser.ParsedParts.FirstOrDefault(part => part.IsText == true && part.ContentType.Contains("json"))?.ContentText
                 ?? throw new InvalidOperationException($"Snapshot request failed ({(int)response.StatusCode}): no metadata part");
 
-            var tagged = new CameraSnapshotTagged
+            return new CameraSnapshotTagged
             {
                 Metadata = JsonConvert.DeserializeObject<CameraMetadata>(metadataPart),
                 ImageData = imagePart
             };
-
-            return tagged;
         }
     }
 }
