@@ -234,17 +234,17 @@ namespace SelviVel
         #region Login/Logout
         private async Task<bool> Connect(bool ignoreApiVersion = false)
         {
-            bool discoverored = true;
+            bool connected = true;
 
             try
             {
                 if (!IsDeviceDiscovered) await DiscoverAsync();
-                discoverored = _loadInfo();
+                connected = _loadInfo();
 
-                IsConnected = discoverored;
+                IsConnected = connected;
 
-                if (discoverored) _initStatus();
-                return discoverored;
+                if (connected) _initStatus();
+                return connected;
             }
             catch (NotSupportedException)
             {
@@ -273,14 +273,14 @@ namespace SelviVel
             if (IsLoggedIn)
                 throw new InvalidOperationException("You are already logged in");
 
-            var discoverTask = Connect(ignoreApiVersion);
+            var connectTask = Connect(ignoreApiVersion);
 
-            if (!await discoverTask)
+            if (!await connectTask)
                 throw new ConnectionFailedException();
 
-            var notSupportedException = discoverTask.Exception?.InnerExceptions?.FirstOrDefault(exc => exc is NotSupportedException);
+            var notSupportedException = connectTask.Exception?.InnerExceptions?.FirstOrDefault(exc => exc is NotSupportedException);
 
-            if (discoverTask.IsFaulted && !ignoreApiVersion && notSupportedException != null)
+            if (connectTask.IsFaulted && !ignoreApiVersion && notSupportedException != null)
             {
                 throw notSupportedException;
             }
