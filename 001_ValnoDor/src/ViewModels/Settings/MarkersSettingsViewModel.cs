@@ -195,9 +195,9 @@ namespace ValnoDor.ViewModels.Settings
             ViewAttached += (v, c) =>
             {
                 _view = GetView() as MarkersSettingsView;
-                _view.RainbowFooBar.SizeChanged += (_, __) =>
+                _view.RainbowBar.SizeChanged += (_, __) =>
                 {
-                    _barWidth = _view.RainbowFooBar.ActualWidth;
+                    _barWidth = _view.RainbowBar.ActualWidth;
                     Jump();
                 };
             };
@@ -419,7 +419,7 @@ namespace ValnoDor.ViewModels.Settings
 
         private void CalculatePosition(MouseEventArgs e)
         {
-            double pos = e.GetPosition(_view.RainbowFooBar).X;
+            double pos = e.GetPosition(_view.RainbowBar).X;
             // Both ratios are clamped to 0..1 below, so clicks outside the bar pin to its ends.
             _percentage = (pos - 10) / _barWidth;
             _colorPercentage = (pos) / _barWidth;

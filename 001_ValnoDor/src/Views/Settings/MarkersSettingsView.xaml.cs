@@ -3,7 +3,7 @@ using System.Windows.Controls;
 namespace ValnoDor.Views.Settings
 {
     /// <summary>
-    /// MarkersSettingsViewModel reads RainbowFooBar and rectangle to place the colour pickers.
+    /// MarkersSettingsViewModel reads RainbowBar and rectangle to place the colour pickers.
     /// </summary>
     public partial class MarkersSettingsView : UserControl
     {
