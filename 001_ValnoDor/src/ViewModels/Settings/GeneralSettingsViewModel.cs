@@ -195,8 +195,6 @@ namespace ValnoDor.ViewModels.Settings
             SelectedLaterality = Laterality.First(x => x.Key == User.Settings.DefaultLaterality);
             // The setters above all mark the page changed, so it is reset here.
             IsChanged = false;
-
-            IsChanged = false;
         }
 
         public override void Save()
