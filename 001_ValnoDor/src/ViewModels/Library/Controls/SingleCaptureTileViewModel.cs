@@ -185,8 +185,7 @@ namespace ValnoDor.ViewModels.Library.Controls
         }
 
         /// <summary>
-        /// Archives this tile. Tiles are not subscribed to events, and a published "Archive" only
-        /// reached the top menu, which opened the archive page instead.
+        /// Archives this tile.
         /// </summary>
         public void ArchiveSelected()
         {
