@@ -252,13 +252,13 @@ namespace ValnoDor.ApplicationLogic
         /// Exports a capture with the specified capture identifier to a file. The exported file is a file container.
         /// </summary>
         /// <param name="filename">The filename of the container file.</param>
-        /// <param name="capture">The capture identifier.</param>
-        public void ExportCapture(string filename, int capture, bool includePlayerProfile = true)
+        /// <param name="captureId">The capture identifier.</param>
+        public void ExportCapture(string filename, int captureId, bool includePlayerProfile = true)
         {
             // Null, empty and whitespace names are rejected before any file is touched.
             if (string.IsNullOrWhiteSpace(filename)) throw new ArgumentException("filename");
 
-            Capture dbCapture = GetCapture(capture);
+            Capture dbCapture = GetCapture(captureId);
 
             FileRepository fileRepo = IoC.Get<FileRepository>();
             var serializer = IoC.Get<Helpers.JsonSerializer>();

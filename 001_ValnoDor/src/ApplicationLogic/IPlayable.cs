@@ -16,7 +16,7 @@ namespace ValnoDor.ApplicationLogic
         List<byte[]> ByteFrames { get; }
         IEnumerable<T> GetListOfSingulars();
         T GetSingularByTimeStamp(float timeStamp);
-        T GetSingularByIndex(int timeStamp);
+        T GetSingularByIndex(int index);
         /// <summary>
         /// zipName is optional and defaults to null.
         /// </summary>
