@@ -365,13 +365,13 @@ namespace ValnoDor.ApplicationLogic
 
             result.AppendLine();
 
-            foreach(var col in _listOfSingulars)
+            foreach(var row in _listOfSingulars)
             {
                 foreach(var p in propinfo)
                 {
                     if (p != null && !Attribute.IsDefined(p, typeof(ScriptIgnoreAttribute)))
                     {
-                        result.Append(p.GetValue(col).ToString().Replace(',', '.') + ",");
+                        result.Append(p.GetValue(row).ToString().Replace(',', '.') + ",");
                     }
                 }
                 result.AppendLine();
@@ -434,11 +434,11 @@ namespace ValnoDor.ApplicationLogic
                 const int width = 800;
                 // The raw buffer is cut into equal slices of length/800 bytes. For example,
                 // 8,000,000 bytes gives 10,000-byte slices, and sample 3 starts at byte 30,000.
-                var fintLength = _vid.Length / width;
-                var start = index * fintLength;
+                var frameLength = _vid.Length / width;
+                var start = index * frameLength;
 
-                singular.CameraFrame = new byte[fintLength];
-                Array.Copy(_vid, start, singular.CameraFrame, 0, fintLength);
+                singular.CameraFrame = new byte[frameLength];
+                Array.Copy(_vid, start, singular.CameraFrame, 0, frameLength);
             }
             return singular;
         }

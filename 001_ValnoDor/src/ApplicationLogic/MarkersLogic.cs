@@ -134,9 +134,9 @@ namespace ValnoDor.ApplicationLogic
         }
         public void SaveMarkersOrder(IDictionary<string, int> orderedMarkers)
         {
-            foreach (var color in orderedMarkers)
+            foreach (var order in orderedMarkers)
             {
-                SaveMarkerOrder(color.Key, color.Value);
+                SaveMarkerOrder(order.Key, order.Value);
             }
         }
         /// <summary>
@@ -157,13 +157,13 @@ namespace ValnoDor.ApplicationLogic
                 _repository.Update<MarkerType>(new { IsEnabled = toggle.Value, DateUpdated = DateTime.UtcNow, Name = toggle.Key  }, m => m.Id == marker.Id);
             }
 
-            foreach (var toS in toInsert)
+            foreach (var marker in toInsert)
             {
-                _repository.Insert<MarkerType>(new MarkerType() { IsEnabled = toS.Value, Name = toS.Key, IsPredefined = false });
+                _repository.Insert<MarkerType>(new MarkerType() { IsEnabled = marker.Value, Name = marker.Key, IsPredefined = false });
             }
-            foreach (var toO in toDelete)
+            foreach (var marker in toDelete)
             {
-                DeleteMarkerType(toO.Name, true);
+                DeleteMarkerType(marker.Name, true);
             }
 
         }

@@ -142,13 +142,13 @@ namespace ValnoDor.ApplicationLogic
                                                                     !user.OwnerId.HasValue && user.Id>0).Select(x => x.Id);
 
             var date = DateTime.UtcNow;
-            foreach (var account in playersNotAssigned)
+            foreach (var playerId in playersNotAssigned)
             {
                 _repository.Update<User>(new
                 {
                     OwnerId = accountId, 
                     LastEdit = date
-                }, profile => profile.Id == account);
+                }, profile => profile.Id == playerId);
             }
         }
 
@@ -403,9 +403,9 @@ namespace ValnoDor.ApplicationLogic
                     _repository.Delete<Video>(video.Id);
                 }
 
-                foreach (var range in capture.Markers)
+                foreach (var marker in capture.Markers)
                 {
-                    _repository.Delete<Marker>(range.Id);
+                    _repository.Delete<Marker>(marker.Id);
                 }
 
                 _repository.Delete<Capture>(capture.Id);
