@@ -36,9 +36,9 @@ namespace ValnoDor.ApplicationLogic
                 this.Start();
                 while (this.IsRunning)
                 {
-                    var Elapsed = (int)this.ElapsedMilliseconds;
+                    var elapsed = (int)this.ElapsedMilliseconds;
                     // we call the method up to 2ms before the period has passed
-                    if (Elapsed >= Period - 2)
+                    if (elapsed >= Period - 2)
                     {
 
                         _task = Task.Run(() =>
@@ -54,7 +54,7 @@ namespace ValnoDor.ApplicationLogic
                     }
                     else
                     {
-                        Thread.Sleep(this.Period - Elapsed);
+                        Thread.Sleep(this.Period - elapsed);
                     }
                 };
             }).Start();

@@ -445,8 +445,8 @@ namespace ValnoDor.ApplicationLogic
 
             var filePath = "._TEMP_.tmp";
             filePath = Path.Combine(dirPath, filePath);
-            var rndData = new byte[] { 0x53, 0x32, 0x4D, 0x46, 0x50, 0x33, 0x44, 0x5F, 0x4A, 0x4D, 0x52 };
-            File.WriteAllBytes(filePath, rndData);
+            var probeBytes = new byte[] { 0x53, 0x32, 0x4D, 0x46, 0x50, 0x33, 0x44, 0x5F, 0x4A, 0x4D, 0x52 };
+            File.WriteAllBytes(filePath, probeBytes);
             File.Delete(filePath);
         }
 
