@@ -103,17 +103,17 @@ namespace ValnoDor.ApplicationLogic.Mapping
                 // Only the Value of the selected phone code is copied into PhoneCode.
                 cfg.Bind(src => src.SelectedPhoneCode.Value, target => target.PhoneCode);
             });
-            TinyMapper.Bind<User, UserDetailsViewModel>(user =>
+            TinyMapper.Bind<User, UserDetailsViewModel>(cfg =>
             {
-                user.Bind(source => source.Login, target => target.Email);
+                cfg.Bind(source => source.Login, target => target.Email);
             }
             );
-            TinyMapper.Bind<UserDetailsViewModel, User>(user =>
+            TinyMapper.Bind<UserDetailsViewModel, User>(cfg =>
             {
-                user.Bind(source => source.Email, target => target.Login);
+                cfg.Bind(source => source.Email, target => target.Login);
             }
             );
-            TinyMapper.Bind<User, ArchivedUserDetailsViewModel>(user => user.Bind(source => source.Login, target => target.Email));
+            TinyMapper.Bind<User, ArchivedUserDetailsViewModel>(cfg => cfg.Bind(source => source.Login, target => target.Email));
             TinyMapper.Bind<User, ViewModels.Settings.LocalAccountModel>();
             #endregion
 
@@ -132,21 +132,21 @@ namespace ValnoDor.ApplicationLogic.Mapping
 
             #endregion
 
-            TinyMapper.Bind<User, PlayerAddOrUpdateRequest>(user =>
+            TinyMapper.Bind<User, PlayerAddOrUpdateRequest>(cfg =>
             {
-                user.Bind(source => source.Login, target => target.Email);
-                user.Bind(source => source.Birthday, target => target.BirthDate);
+                cfg.Bind(source => source.Login, target => target.Email);
+                cfg.Bind(source => source.Birthday, target => target.BirthDate);
                 // The request's UserId carries the service player id, not the local User.Id. The
                 // reverse binding puts it back into CALDAVIKApiPlayerId.
-                user.Bind(source => source.CALDAVIKApiPlayerId, target => target.UserId);
+                cfg.Bind(source => source.CALDAVIKApiPlayerId, target => target.UserId);
             }
             );
 
-            TinyMapper.Bind<PlayerAddOrUpdateRequest, User>(user =>
+            TinyMapper.Bind<PlayerAddOrUpdateRequest, User>(cfg =>
             {
-                user.Bind(source => source.Email, target => target.Login);
-                user.Bind(source => source.BirthDate, target => target.Birthday);
-                user.Bind(source => source.UserId, target => target.CALDAVIKApiPlayerId);
+                cfg.Bind(source => source.Email, target => target.Login);
+                cfg.Bind(source => source.BirthDate, target => target.Birthday);
+                cfg.Bind(source => source.UserId, target => target.CALDAVIKApiPlayerId);
             }
         );
             // Archive copies rely on matching property names only, with no renames or ignores.
