@@ -119,7 +119,7 @@ namespace ValnoDor.ApplicationLogic
             // With Frequency 1000 and FPS 60: 1 frame per ms, 1 ms per frame, and about 16.7
             // frames between callbacks.
             var currentFrameCoefficient = Capture.Frequency / 1000d;
-            var newFrameTimeCoefficient = 1000 / (double)Capture.Frequency;
+            var newFrameTimeCoefficient = 1000 / Capture.Frequency;
             var frameJump = Capture.Frequency / FPS;
 
 
