@@ -146,8 +146,6 @@ namespace ValnoDor.ApplicationLogic
             _captureLogic.ExportCapture(exportFileName, activeCaptureId);
             var activeCapture = _captureLogic.GetCapture(activeCaptureId);
 
-            var t = activeCapture.Thumbnail;
-
             using (var db = new LiteDatabase(DbPath))
             {
                 var newThumbGuid = $"{Guid.NewGuid().ToString()}";
@@ -277,8 +275,7 @@ namespace ValnoDor.ApplicationLogic
             using (var db = new LiteDatabase(DbPath))
             {
                 // ToLookup materializes the results before the database is disposed.
-                var groups = db.GetCollection<ArchivedUser>().FindAll().ToLookup(x => x, x => x.Id, new UserComparer());
-                return groups;
+                return db.GetCollection<ArchivedUser>().FindAll().ToLookup(x => x, x => x.Id, new UserComparer());
             }
         }
 

@@ -168,8 +168,7 @@ namespace ValnoDor.ApplicationLogic
                         }
 
                         var readouts = new JavaScriptSerializer().Deserialize<ReadoutsEntity>(readoutsJson);
-                        Video video = null;
-                        video = (new Video() { Height = 400, Width = 800, LocalPath = localPath + ".vid", CameraSerialNumber = null });
+                        Video video = new Video() { Height = 400, Width = 800, LocalPath = localPath + ".vid", CameraSerialNumber = null };
                         result = (new Capture()
                         {
                             UserId = userId,

@@ -29,11 +29,8 @@ namespace ValnoDor.ApplicationLogic
             _copXRight = sample.RightCoPXCoordinate.Average();
             _copYRight = sample.RightCoPYCoordinate.Average();
 
-            var filteredLeftCoP = sample.LeftCoP;
-            var filteredRightCoP = sample.RightCoP;
-
-            var lSortedlCoP = filteredLeftCoP.OrderBy(x => x.Y);
-            var rSortedlCoP = filteredRightCoP.OrderBy(x => x.Y);
+            var lSortedlCoP = sample.LeftCoP.OrderBy(x => x.Y);
+            var rSortedlCoP = sample.RightCoP.OrderBy(x => x.Y);
 
             // Each foot is split at half its own count. With 10 points, front is the 5 highest Y
             // and back the 5 lowest. With fewer than two points the halves are empty and Average

@@ -257,14 +257,12 @@ namespace ValnoDor.ApplicationLogic
         public CALDAVIKApiResult<SignUpResult> ServerRegister(User user)
         {
             var requestModel = ExtendedMapper.Map<User, SignUpRequest>(user);
-            var res = requestModel.Execute<SignUpResult>(Method.POST);
-            return res;
+            return requestModel.Execute<SignUpResult>(Method.POST);
         }
 
         public CALDAVIKApiResult<SignUpResult> ServerRegister(SignUpRequest requestModel)
         {
-            var res = requestModel.Execute<SignUpResult>(Method.POST);
-            return res;
+            return requestModel.Execute<SignUpResult>(Method.POST);
         }
 
         public CALDAVIKApiResult<SignUpResult> ServerRegister(string localExistingLogin, string password)
@@ -278,8 +276,7 @@ namespace ValnoDor.ApplicationLogic
             profile.Salt = null;
 
             var requestModel = ExtendedMapper.Map<User, SignUpRequest>(profile);
-            var res = requestModel.Execute<SignUpResult>(Method.POST);
-            return res;
+            return requestModel.Execute<SignUpResult>(Method.POST);
         }
 
         public void UpdateUserOnServer(string login)
@@ -291,7 +288,7 @@ namespace ValnoDor.ApplicationLogic
                 throw new Exception("user not found");
 
             var requestModel = ExtendedMapper.Map<User, UpdateAccountRequest>(profile);
-            var res = requestModel.Execute<object>(Method.POST);
+            requestModel.Execute<object>(Method.POST);
             profile.LastCloudUpload = DateTime.UtcNow;
 
             UpdateAccount(profile);

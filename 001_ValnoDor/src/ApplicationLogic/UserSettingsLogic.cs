@@ -383,11 +383,10 @@ namespace ValnoDor.ApplicationLogic
             // GetRegistryKey opens the last key writable, which SetValue needs.
             GetRegistryKey().SetValue(KeyName, dir);
             MoveCaptureFiles(dir);
-            string CaptureDataFolder = dir;
             // This must stay after MoveCaptureFiles, which reads this setting as the folder to
             // move from. Setting it first would make the old and new folders equal, so nothing
             // would move.
-            Helpers.Extensions.SetAppSetting(KeyName, CaptureDataFolder);
+            Helpers.Extensions.SetAppSetting(KeyName, dir);
         }
         /// <summary>
         /// Moves only files whose parent folder matches the current one, ignoring case. Files in

@@ -76,8 +76,7 @@ namespace ValnoDor.ApplicationLogic.Helpers
 
                     _serializer.Serialize(jsonTextWriter, obj);
 
-                    var result = stringWriter.ToString();
-                    return result;
+                    return stringWriter.ToString();
                 }
             }
         }
