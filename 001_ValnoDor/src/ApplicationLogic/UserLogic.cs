@@ -142,13 +142,13 @@ namespace ValnoDor.ApplicationLogic
                                                                     !user.OwnerId.HasValue && user.Id>0).Select(x => x.Id);
 
             var date = DateTime.UtcNow;
-            foreach (var account in playersNotAssigned)
+            foreach (var playerId in playersNotAssigned)
             {
                 _repository.Update<User>(new
                 {
                     OwnerId = accountId, 
                     LastEdit = date
-                }, profile => profile.Id == account);
+                }, profile => profile.Id == playerId);
             }
         }
 
@@ -257,14 +257,12 @@ namespace ValnoDor.ApplicationLogic
         public CALDAVIKApiResult<SignUpResult> ServerRegister(User user)
         {
             var requestModel = ExtendedMapper.Map<User, SignUpRequest>(user);
-            var res = requestModel.Execute<SignUpResult>(Method.POST);
-            return res;
+            return requestModel.Execute<SignUpResult>(Method.POST);
         }
 
         public CALDAVIKApiResult<SignUpResult> ServerRegister(SignUpRequest requestModel)
         {
-            var res = requestModel.Execute<SignUpResult>(Method.POST);
-            return res;
+            return requestModel.Execute<SignUpResult>(Method.POST);
         }
 
         public CALDAVIKApiResult<SignUpResult> ServerRegister(string localExistingLogin, string password)
@@ -278,8 +276,7 @@ namespace ValnoDor.ApplicationLogic
             profile.Salt = null;
 
             var requestModel = ExtendedMapper.Map<User, SignUpRequest>(profile);
-            var res = requestModel.Execute<SignUpResult>(Method.POST);
-            return res;
+            return requestModel.Execute<SignUpResult>(Method.POST);
         }
 
         public void UpdateUserOnServer(string login)
@@ -291,7 +288,7 @@ namespace ValnoDor.ApplicationLogic
                 throw new Exception("user not found");
 
             var requestModel = ExtendedMapper.Map<User, UpdateAccountRequest>(profile);
-            var res = requestModel.Execute<object>(Method.POST);
+            requestModel.Execute<object>(Method.POST);
             profile.LastCloudUpload = DateTime.UtcNow;
 
             UpdateAccount(profile);
@@ -403,9 +400,9 @@ namespace ValnoDor.ApplicationLogic
                     _repository.Delete<Video>(video.Id);
                 }
 
-                foreach (var range in capture.Markers)
+                foreach (var marker in capture.Markers)
                 {
-                    _repository.Delete<Marker>(range.Id);
+                    _repository.Delete<Marker>(marker.Id);
                 }
 
                 _repository.Delete<Capture>(capture.Id);

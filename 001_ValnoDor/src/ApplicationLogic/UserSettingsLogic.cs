@@ -383,11 +383,10 @@ namespace ValnoDor.ApplicationLogic
             // GetRegistryKey opens the last key writable, which SetValue needs.
             GetRegistryKey().SetValue(KeyName, dir);
             MoveCaptureFiles(dir);
-            string CaptureDataFolder = dir;
             // This must stay after MoveCaptureFiles, which reads this setting as the folder to
             // move from. Setting it first would make the old and new folders equal, so nothing
             // would move.
-            Helpers.Extensions.SetAppSetting(KeyName, CaptureDataFolder);
+            Helpers.Extensions.SetAppSetting(KeyName, dir);
         }
         /// <summary>
         /// Moves only files whose parent folder matches the current one, ignoring case. Files in
@@ -445,8 +444,8 @@ namespace ValnoDor.ApplicationLogic
 
             var filePath = "._TEMP_.tmp";
             filePath = Path.Combine(dirPath, filePath);
-            var rndData = new byte[] { 0x53, 0x32, 0x4D, 0x46, 0x50, 0x33, 0x44, 0x5F, 0x4A, 0x4D, 0x52 };
-            File.WriteAllBytes(filePath, rndData);
+            var probeBytes = new byte[] { 0x53, 0x32, 0x4D, 0x46, 0x50, 0x33, 0x44, 0x5F, 0x4A, 0x4D, 0x52 };
+            File.WriteAllBytes(filePath, probeBytes);
             File.Delete(filePath);
         }
 
