@@ -121,8 +121,8 @@ namespace ValnoDor.ViewModels.Replay
                 var leftY = frame.LeftCoPYCoordinate;
                 var rightX = frame.RightCoPXCoordinate;
                 var rightY = frame.RightCoPYCoordinate;
-                var corFx1 = frame.Tz1 * _torqueCoefficient;
-                var corFx2 = frame.Tz2 * _torqueCoefficient;
+                var tz1 = frame.Tz1 * _torqueCoefficient;
+                var tz2 = frame.Tz2 * _torqueCoefficient;
 
                 foreach (var quadrant in QuadrantTypes[Models.Chart.Enums.QuadrantTypes.FeetPosition])
                 {
@@ -139,8 +139,8 @@ namespace ValnoDor.ViewModels.Replay
                 foreach (var quadrant in QuadrantTypes[Models.Chart.Enums.QuadrantTypes.Overview3D])
                 {
                     var forceChart3dViewModel = quadrant.Content.ForceChart3d;
-                    forceChart3dViewModel.SetLeft(SwapXY3d ? -fy1 : fx1, SwapXY3d ? fx1 : fy1, fz1 * _zCoefficient, corFx1, SwapXY3d ? -leftY : leftX, SwapXY3d ? leftX : leftY);
-                    forceChart3dViewModel.SetRight(SwapXY3d ? -fy2 : fx2, SwapXY3d ? fx2 : fy2, fz2 * _zCoefficient, corFx2, SwapXY3d ? -rightY : rightX, SwapXY3d ? rightX : rightY);
+                    forceChart3dViewModel.SetLeft(SwapXY3d ? -fy1 : fx1, SwapXY3d ? fx1 : fy1, fz1 * _zCoefficient, tz1, SwapXY3d ? -leftY : leftX, SwapXY3d ? leftX : leftY);
+                    forceChart3dViewModel.SetRight(SwapXY3d ? -fy2 : fx2, SwapXY3d ? fx2 : fy2, fz2 * _zCoefficient, tz2, SwapXY3d ? -rightY : rightX, SwapXY3d ? rightX : rightY);
                     forceChart3dViewModel.UpdateTotalVector((float) _totalTorque[index] * 3);
                 }
 
