@@ -306,7 +306,7 @@ namespace ValnoDor.ViewModels.Replay
             }
             // Each plate's Tz is scaled by 0.001, e.g. 1500 becomes 1.5. The total series is the
             // precomputed _totalTorque.
-            AddValues(Singulars.Select(x => (double) (x.Tz1 * 0.001f)), Singulars.Select(x => (double) (x.Tz2 * 0.001f)), _totalTorque, AllTypes.Tz);
+            AddValues(Singulars.Select(x => (double) (x.Tz1 * _torqueCoefficient)), Singulars.Select(x => (double) (x.Tz2 * _torqueCoefficient)), _totalTorque, AllTypes.Tz);
         }
 
         private void CheckReversal(SingleScanReadouts firstFrame)
