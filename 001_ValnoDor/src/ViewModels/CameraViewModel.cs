@@ -45,7 +45,7 @@ namespace ValnoDor.ViewModels
 
         public SolidColorBrush ColorEllipse { get; set; }
 
-        public string _colorEllipseString
+        public string ColorEllipseString
         {
             get { return _colorEllipse; }
             set
@@ -203,7 +203,7 @@ namespace ValnoDor.ViewModels
 
         public void SetMarker(string label, bool show = true)
         {
-            _colorEllipseString = MarkersLogic.GetMarkerColor(label);
+            ColorEllipseString = MarkersLogic.GetMarkerColor(label);
             MarkerLabel = label;
             IsMarkerLabelVisible = show;
         }
