@@ -648,26 +648,26 @@ namespace ValnoDor.ViewModels
                         coefficient = UnitCoefficientDictionary.ForceUnitCoefficient[fuC];
                         strForceUnit = UnitCoefficientDictionary.GetUnitShortName(fuC);
                     }
-                    List<StackPanel> a = new List<StackPanel>();
+                    List<StackPanel> panels = new List<StackPanel>();
                     if (type == AllTypes.Tz)
                     {
                         for (int i = 0; i < 3; i++)
                         {
-                            StackPanel x = new StackPanel() { Margin = new System.Windows.Thickness(0, -2, 0, -2), Orientation = System.Windows.Controls.Orientation.Vertical };
-                            a.Add(x);
+                            StackPanel panel = new StackPanel() { Margin = new System.Windows.Thickness(0, -2, 0, -2), Orientation = System.Windows.Controls.Orientation.Vertical };
+                            panels.Add(panel);
                             if (fuC == ForceUnit.Percents)
                             {
-                                x.Children.Add(new TextBlock() { Text = "Nm", TextDecorations = TextDecorations.Underline, FontSize = 10 });
+                                panel.Children.Add(new TextBlock() { Text = "Nm", TextDecorations = TextDecorations.Underline, FontSize = 10 });
 
-                                x.Children.Add(new TextBlock() { Text = "kg", Background = new SolidColorBrush(Colors.Transparent), Margin = new System.Windows.Thickness(0, -3, 6, 0), FontSize = 10 });
+                                panel.Children.Add(new TextBlock() { Text = "kg", Background = new SolidColorBrush(Colors.Transparent), Margin = new System.Windows.Thickness(0, -3, 6, 0), FontSize = 10 });
                                 // Uses the PlayerWeight known at this moment. MeasureMass later
                                 // overwrites these coefficients with the measured weight.
                                 coefficient = 100 / PlayerWeight / UnitCoefficientDictionary.ForceUnitCoefficient[ForceUnit.Kilograms];
                             }
                             else
                             {
-                                x.Margin = new System.Windows.Thickness(0, 3, 0, 0);
-                                x.Children.Add(new TextBlock() { Text = "Nm", FontSize = 10 });
+                                panel.Margin = new System.Windows.Thickness(0, 3, 0, 0);
+                                panel.Children.Add(new TextBlock() { Text = "Nm", FontSize = 10 });
                             }
                         }
                     }
@@ -679,16 +679,16 @@ namespace ValnoDor.ViewModels
                     }
                     if (value.TryGetValue(type, out Dictionary<Series, SeriesModel> shown))
                     {
-                        shown[Series.Left].SetUnit(coefficient, strForceUnit, a?.TryGetAt(0));
-                        shown[Series.Right].SetUnit(coefficient, strForceUnit, a?.TryGetAt(1));
-                        shown[Series.Total].SetUnit(coefficient, strForceUnit, a?.TryGetAt(2));
+                        shown[Series.Left].SetUnit(coefficient, strForceUnit, panels?.TryGetAt(0));
+                        shown[Series.Right].SetUnit(coefficient, strForceUnit, panels?.TryGetAt(1));
+                        shown[Series.Total].SetUnit(coefficient, strForceUnit, panels?.TryGetAt(2));
                         continue;
                     }
                     value.Add(type, new Dictionary<Series, SeriesModel>
                     {
-                        { Series.Left, new SeriesModel(type, Series.Left, coefficient, strForceUnit, a?.TryGetAt(0)) { MaxPoints = 100 } },
-                        { Series.Right, new SeriesModel(type, Series.Right, coefficient, strForceUnit, a?.TryGetAt(1)) { MaxPoints = 100 } },
-                        { Series.Total, new SeriesModel(type, Series.Total, coefficient, strForceUnit, a?.TryGetAt(2)) { MaxPoints = 100 } }
+                        { Series.Left, new SeriesModel(type, Series.Left, coefficient, strForceUnit, panels?.TryGetAt(0)) { MaxPoints = 100 } },
+                        { Series.Right, new SeriesModel(type, Series.Right, coefficient, strForceUnit, panels?.TryGetAt(1)) { MaxPoints = 100 } },
+                        { Series.Total, new SeriesModel(type, Series.Total, coefficient, strForceUnit, panels?.TryGetAt(2)) { MaxPoints = 100 } }
                     });
                 }
             }
