@@ -569,16 +569,16 @@ namespace ValnoDor.ViewModels
                         if (!QuadrantTypes[Models.Chart.Enums.QuadrantTypes.Camera].Contains(quadrant))
                         {
                             QuadrantTypes[Models.Chart.Enums.QuadrantTypes.Camera].Add(quadrant);
-                            Timer<byte[], CameraViewModel> a = quadrant.Content.CameraScreen?.Synchronizer;
+                            Timer<byte[], CameraViewModel> synchronizer = quadrant.Content.CameraScreen?.Synchronizer;
                             // The synchronizer is started only the first time. Later switches back
                             // to Camera reuse the running timer.
-                            if (a != null && !a.IsRunning)
+                            if (synchronizer != null && !synchronizer.IsRunning)
                             {
-                                a.Callback = (pixels, owner) =>
+                                synchronizer.Callback = (pixels, owner) =>
                                 {
                                     owner.SetRawPixels(pixels);
                                 };
-                                a.StartTimer();
+                                synchronizer.StartTimer();
                             }
                         }
                     }
