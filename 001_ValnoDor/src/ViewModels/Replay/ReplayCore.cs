@@ -1471,11 +1471,11 @@ namespace ValnoDor.ViewModels.Replay
         {
             // chart is the position in ReplayLayout.Charts. No matching series means nothing is
             // saved.
-            var charts = User.Settings.ReplayLayout.Charts[chart];
-            var seriesEntity = charts.ChartSeries.FirstOrDefault(x => x.Type == type && x.Series == series);
+            var layoutChart = User.Settings.ReplayLayout.Charts[chart];
+            var seriesEntity = layoutChart.ChartSeries.FirstOrDefault(x => x.Type == type && x.Series == series);
             if (seriesEntity != null)
             {
-                charts.ChartSeries.Remove(seriesEntity);
+                layoutChart.ChartSeries.Remove(seriesEntity);
                 _updateSettings();
             }
         }
@@ -1487,10 +1487,10 @@ namespace ValnoDor.ViewModels.Replay
         /// <param name="chart">Chart.</param>
         void _addChartSeries(AllTypes type, Series series, int chart)
         {
-            var charts = User.Settings.ReplayLayout.Charts[chart];
-            charts.ChartSeries.Add(new ChartSeries()
+            var layoutChart = User.Settings.ReplayLayout.Charts[chart];
+            layoutChart.ChartSeries.Add(new ChartSeries()
             {
-                ChartId = charts.Id,
+                ChartId = layoutChart.Id,
                 Series = series,
                 Type = type
             });
