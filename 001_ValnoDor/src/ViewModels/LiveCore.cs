@@ -906,10 +906,10 @@ namespace ValnoDor.ViewModels
         {
             Models.Entities.Chart c = User.Settings.LiveLayout.Charts[chart];
             // Removes only the first entry that matches type and series.
-            ChartSeries query = c.ChartSeries.FirstOrDefault(x => (x.Type == type) && (x.Series == series));
-            if (query != null)
+            ChartSeries seriesEntity = c.ChartSeries.FirstOrDefault(x => (x.Type == type) && (x.Series == series));
+            if (seriesEntity != null)
             {
-                c.ChartSeries.Remove(query);
+                c.ChartSeries.Remove(seriesEntity);
                 _updateSettings();
             }
         }
