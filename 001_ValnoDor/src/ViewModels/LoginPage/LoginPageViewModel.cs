@@ -24,21 +24,19 @@ namespace ValnoDor.ViewModels.LoginPage
             var registryUser = string.Empty;
             var registryPassword = string.Empty;
             CredentialsLogic.TryGetCredentials(out registryUser, out registryPassword);
-            string localUser = registryUser;
-            string localPassword = registryPassword;
 
-            if (!string.IsNullOrWhiteSpace(localUser))
+            if (!string.IsNullOrWhiteSpace(registryUser))
             {
-                Username = localUser;
+                Username = registryUser;
                 RememberLogin = true;
             }
 
             if (allowAutoLogin)
             {
                 //If they can remember password, then log in using it
-                if (!string.IsNullOrWhiteSpace(localPassword))
+                if (!string.IsNullOrWhiteSpace(registryPassword))
                 {
-                    Password = localPassword;
+                    Password = registryPassword;
                     AutoLogin = true;
                     // A login can start from the constructor, before the view is attached.
                     Login();
@@ -48,7 +46,7 @@ namespace ValnoDor.ViewModels.LoginPage
             {
                 // Without auto-login the saved password is dropped and auto-login turned off, but
                 // the user name is kept.
-                CredentialsLogic.TrySaveCredentials(localUser, null, rememberUser, false);
+                CredentialsLogic.TrySaveCredentials(registryUser, null, rememberUser, false);
             }
 
             ViewAttached += AttachKeyCapture;
