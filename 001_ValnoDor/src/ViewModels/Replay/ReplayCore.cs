@@ -1087,14 +1087,14 @@ namespace ValnoDor.ViewModels.Replay
 
             PopupViewModel<EditCommentViewModel> contentSavingPopup = new PopupViewModel<EditCommentViewModel>(title, showSaveConfirmation,
                 new EditCommentViewModel(comment));
-            contentSavingPopup.Content.SaveComment += comment1 =>
+            contentSavingPopup.Content.SaveComment += editedComment =>
             {
-            CaptureComment = comment1;
+            CaptureComment = editedComment;
             // For an unsaved capture, the comment stays in CaptureComment, which SaveCapture
             // stores.
             if (IsSaved)
                 {
-                CaptureLogic.UpdateComment(Capture.CaptureId ?? _savedCaptureId ?? 0, comment1);
+                CaptureLogic.UpdateComment(Capture.CaptureId ?? _savedCaptureId ?? 0, editedComment);
                 }
             };
 
