@@ -307,7 +307,7 @@ namespace ValnoDor.ViewModels
 
         #region Localization
 
-        protected readonly CultureInfo pl = new CultureInfo("en-US");
+        protected readonly CultureInfo enUs = new CultureInfo("en-US");
        
 
         #endregion
