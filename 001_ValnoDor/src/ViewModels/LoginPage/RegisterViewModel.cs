@@ -407,7 +407,7 @@ namespace ValnoDor.ViewModels.LoginPage
 			if( propName == nameof( Password ) )
 			{
 				PasswordHasError = validationResults.Count > 0;
-				PasswordError = validationResults.FirstOrDefault()?.ErrorMessage ?? null;
+				PasswordError = validationResults.FirstOrDefault()?.ErrorMessage;
 				if( go )
 				{
 					ValidatePropertyAsync( nameof( PasswordConfirmation ), false );
@@ -417,7 +417,7 @@ namespace ValnoDor.ViewModels.LoginPage
 			if( propName == nameof( PasswordConfirmation ) )
 			{
 				PasswordConfirmationHasError = validationResults.Count > 0;
-				PasswordConfirmationError = validationResults.FirstOrDefault()?.ErrorMessage ?? null;
+				PasswordConfirmationError = validationResults.FirstOrDefault()?.ErrorMessage;
 				if( go )
 				{
 					ValidatePropertyAsync( nameof( Password ), false );
