@@ -115,7 +115,7 @@ namespace ValnoDor.ViewModels.Replay
             // Distance is taken from the live readouts first, then from the saved readouts entity,
             // then from the user setting. It must be set before quadrants are built, because each
             // QuadrantViewModel receives it.
-            Distance = (float?)(capture as CaptureHandler)?.Readouts?.Distance
+            Distance = (capture as CaptureHandler)?.Readouts?.Distance
                        ?? capture?.SavedCapture?.ReadoutsEntity?.Distance ?? User.Settings.PlatesDistance;
 
             // Capture is assigned before SetupTopMenu, which reads Capture.SavedCapture for the
