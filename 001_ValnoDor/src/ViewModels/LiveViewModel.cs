@@ -68,11 +68,11 @@ namespace ValnoDor.ViewModels
 
             // Every series type is added to every chart up front. The saved layout below only
             // switches visibility.
-            Charts.ForEach(series =>
+            Charts.ForEach(chart =>
             {
                 foreach (AllTypes type in Enum.GetValues(typeof(AllTypes)))
                 {
-                    series.Content.AddSeries(_allSeries[series.Id][type].Values);
+                    chart.Content.AddSeries(_allSeries[chart.Id][type].Values);
                 }
             });
 
