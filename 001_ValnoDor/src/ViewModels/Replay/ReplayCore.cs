@@ -115,7 +115,7 @@ namespace ValnoDor.ViewModels.Replay
             // Distance is taken from the live readouts first, then from the saved readouts entity,
             // then from the user setting. It must be set before quadrants are built, because each
             // QuadrantViewModel receives it.
-            Distance = (float?)(capture as CaptureHandler)?.Readouts?.Distance
+            Distance = (capture as CaptureHandler)?.Readouts?.Distance
                        ?? capture?.SavedCapture?.ReadoutsEntity?.Distance ?? User.Settings.PlatesDistance;
 
             // Capture is assigned before SetupTopMenu, which reads Capture.SavedCapture for the
@@ -1087,14 +1087,14 @@ namespace ValnoDor.ViewModels.Replay
 
             PopupViewModel<EditCommentViewModel> contentSavingPopup = new PopupViewModel<EditCommentViewModel>(title, showSaveConfirmation,
                 new EditCommentViewModel(comment));
-            contentSavingPopup.Content.SaveComment += comment1 =>
+            contentSavingPopup.Content.SaveComment += editedComment =>
             {
-            CaptureComment = comment1;
+            CaptureComment = editedComment;
             // For an unsaved capture, the comment stays in CaptureComment, which SaveCapture
             // stores.
             if (IsSaved)
                 {
-                CaptureLogic.UpdateComment(Capture.CaptureId ?? _savedCaptureId ?? 0, comment1);
+                CaptureLogic.UpdateComment(Capture.CaptureId ?? _savedCaptureId ?? 0, editedComment);
                 }
             };
 
@@ -1471,11 +1471,11 @@ namespace ValnoDor.ViewModels.Replay
         {
             // chart is the position in ReplayLayout.Charts. No matching series means nothing is
             // saved.
-            var charts = User.Settings.ReplayLayout.Charts[chart];
-            var seriesEntity = charts.ChartSeries.FirstOrDefault(x => x.Type == type && x.Series == series);
+            var layoutChart = User.Settings.ReplayLayout.Charts[chart];
+            var seriesEntity = layoutChart.ChartSeries.FirstOrDefault(x => x.Type == type && x.Series == series);
             if (seriesEntity != null)
             {
-                charts.ChartSeries.Remove(seriesEntity);
+                layoutChart.ChartSeries.Remove(seriesEntity);
                 _updateSettings();
             }
         }
@@ -1487,10 +1487,10 @@ namespace ValnoDor.ViewModels.Replay
         /// <param name="chart">Chart.</param>
         void _addChartSeries(AllTypes type, Series series, int chart)
         {
-            var charts = User.Settings.ReplayLayout.Charts[chart];
-            charts.ChartSeries.Add(new ChartSeries()
+            var layoutChart = User.Settings.ReplayLayout.Charts[chart];
+            layoutChart.ChartSeries.Add(new ChartSeries()
             {
-                ChartId = charts.Id,
+                ChartId = layoutChart.Id,
                 Series = series,
                 Type = type
             });
