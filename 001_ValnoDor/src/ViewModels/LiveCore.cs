@@ -169,9 +169,9 @@ namespace ValnoDor.ViewModels
             SetupTopMenu();
             ViewAttached += (s, e) => { _view = GetView() as DependencyObject; _viewAttached.Cancel(); };
 
-            ForcePlateTypeHelper.GetSize(User.Settings.ForcePlateType, out double a, out double b, out double distance, out double h);
+            ForcePlateTypeHelper.GetSize(User.Settings.ForcePlateType, out double sizeX, out double sizeY, out double spacingX, out double spacingY);
             Distance = User.Settings.PlatesDistance;
-            _dp = new KistlerDataProvider((float)h, (float)distance, (float)Distance, ReversePlates)
+            _dp = new KistlerDataProvider((float)spacingY, (float)spacingX, (float)Distance, ReversePlates)
             {
                 RefreshRate = 50
             };
@@ -375,10 +375,10 @@ namespace ValnoDor.ViewModels
                     ReadoutsEntity dataBuff = null;
                     List<byte[]> frames = new List<byte[]>();
 
-                    ForcePlateTypeHelper.GetSize(User.Settings.ForcePlateType, out double a, out double b, out double distance, out double h);
+                    ForcePlateTypeHelper.GetSize(User.Settings.ForcePlateType, out double sizeX, out double sizeY, out double spacingX, out double spacingY);
                     // Foot positions and angles fall back to 0 when SynchronizeFeet has not
                     // completed.
-                    dataBuff = _dataBuffer.Take(400 + 400, (float)distance, (float)h, (float)Distance);
+                    dataBuff = _dataBuffer.Take(400 + 400, (float)spacingX, (float)spacingY, (float)Distance);
                     dataBuff.Foot1PosX = _feetSynchronizer?.CopXLeft ?? 0;
                     dataBuff.Foot1PosY = _feetSynchronizer?.CopYLeft ?? 0;
                     dataBuff.Foot2PosX = _feetSynchronizer?.CopXRight ?? 0;
@@ -418,8 +418,8 @@ namespace ValnoDor.ViewModels
             {
                 ReadoutsEntity dataBuff = null;
                 Thread.Sleep(1000);
-                ForcePlateTypeHelper.GetSize(User.Settings.ForcePlateType, out double a, out double b, out double distance, out double h);
-                dataBuff = _dataBuffer.Take(200, (float)distance, (float)h, (float)Distance);
+                ForcePlateTypeHelper.GetSize(User.Settings.ForcePlateType, out double sizeX, out double sizeY, out double spacingX, out double spacingY);
+                dataBuff = _dataBuffer.Take(200, (float)spacingX, (float)spacingY, (float)Distance);
                 List<float> final = (dataBuff.Fz1.Zip(dataBuff.Fz2, (z1, z2) => z1 + z2)).ToList();
                 PlayerWeight = final.Count > 0 ? final.Average() : 1;
                 foreach (KeyValuePair<int, Dictionary<AllTypes, Dictionary<Series, SeriesModel>>> x in _allSeries)
@@ -454,8 +454,8 @@ namespace ValnoDor.ViewModels
             Task.Run(() =>
             {
                 Thread.Sleep(3000);
-                ForcePlateTypeHelper.GetSize(User.Settings.ForcePlateType, out double a, out double b, out double distance, out double h);
-                ReadoutsEntity dataBuff = _dataBuffer.Take(600, (float)distance, (float)h, (float)Distance);
+                ForcePlateTypeHelper.GetSize(User.Settings.ForcePlateType, out double sizeX, out double sizeY, out double spacingX, out double spacingY);
+                ReadoutsEntity dataBuff = _dataBuffer.Take(600, (float)spacingX, (float)spacingY, (float)Distance);
                 _feetSynchronizer = new FeetSynchronizer(dataBuff);
                 InitFootPos();
                 Init3d();
