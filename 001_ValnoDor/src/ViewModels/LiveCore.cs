@@ -643,7 +643,7 @@ namespace ValnoDor.ViewModels
                 {
                     double coefficient = 1.0;
                     string strForceUnit = null;
-                    if (UnitCoefficientDictionary.FUCApplies(type))
+                    if (UnitCoefficientDictionary.ForceUnitCoefficientApplies(type))
                     {
                         coefficient = UnitCoefficientDictionary.ForceUnitCoefficient[fuC];
                         strForceUnit = UnitCoefficientDictionary.GetUnitShortName(fuC);

@@ -33,7 +33,7 @@ namespace ValnoDor.Models.Helpers
         /// <summary>
         /// True only for Fx, Fy and Fz.
         /// </summary>
-        public static bool FUCApplies(Enums.AllTypes type)
+        public static bool ForceUnitCoefficientApplies(Enums.AllTypes type)
         {
             return type == Enums.AllTypes.Fx || type == Enums.AllTypes.Fy || type == Enums.AllTypes.Fz;
         }

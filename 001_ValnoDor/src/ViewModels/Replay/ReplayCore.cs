@@ -647,7 +647,7 @@ namespace ValnoDor.ViewModels.Replay
                     // the two must compute the same factors.
                     double Unit = 1;
                     string unitSymbol = null;
-                    if (UnitCoefficientDictionary.FUCApplies(seriesSubType))
+                    if (UnitCoefficientDictionary.ForceUnitCoefficientApplies(seriesSubType))
                         {
                         Unit = UnitCoefficientDictionary.ForceUnitCoefficient[unit];
                         if (User.Settings.ChartsUnits.ForceUnit == ForceUnit.Percents)
@@ -753,7 +753,7 @@ namespace ValnoDor.ViewModels.Replay
                     string unitSymbol = null;
                     // Force types get the coefficient of the chosen unit, or 100 / weight in
                     // Percents. ChangeChartUnit repeats this math and must stay in step with it.
-                    if (UnitCoefficientDictionary.FUCApplies(seriesSubType))
+                    if (UnitCoefficientDictionary.ForceUnitCoefficientApplies(seriesSubType))
                         {
                         Unit = UnitCoefficientDictionary.ForceUnitCoefficient[unit];
                         if (unit == ForceUnit.Percents)
