@@ -162,11 +162,9 @@ namespace ValnoDor.ViewModels.Shared
 
         public void Rescale()
         {
-            // The local names are swapped, but ScaleToFit still receives ActualWidth as width and
-            // ActualHeight as height.
-            var height = (GetView() as SingleFoot2dView).ActualWidth;
-            var width = (GetView() as SingleFoot2dView).ActualHeight;
-            ScaleToFit(height, width);
+            var width = (GetView() as SingleFoot2dView).ActualWidth;
+            var height = (GetView() as SingleFoot2dView).ActualHeight;
+            ScaleToFit(width, height);
         }
 
         public void Rescale(double width)
