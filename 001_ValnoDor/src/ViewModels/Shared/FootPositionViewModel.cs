@@ -40,14 +40,14 @@ namespace ValnoDor.ViewModels.Shared
             // collection needs two slots before any data arrives. This replaces the empty field
             // initialiser, which runs before the constructor body.
             LineValues = new PointCollection(new Point[2]);
-            var strLeft = System.Windows.Media.Color.FromRgb(132, 163, 191);
-            var strRight = System.Windows.Media.Color.FromRgb(48, 130, 189);
-            var fillLeft = System.Windows.Media.Color.FromRgb(184, 121, 120);
-            var fillRight = System.Windows.Media.Color.FromRgb(179, 72, 72);
-            LeftFoot = new SingleFoot2dViewModel(strLeft, true, _reversePlates);
-            LeftFoot.Pressure.Color = new SolidColorBrush(strRight);
-            RightFoot = new SingleFoot2dViewModel(fillLeft, false, _reversePlates);
-            RightFoot.Pressure.Color = new SolidColorBrush(fillRight);
+            var leftFootColor = System.Windows.Media.Color.FromRgb(132, 163, 191);
+            var leftPressureColor = System.Windows.Media.Color.FromRgb(48, 130, 189);
+            var rightFootColor = System.Windows.Media.Color.FromRgb(184, 121, 120);
+            var rightPressureColor = System.Windows.Media.Color.FromRgb(179, 72, 72);
+            LeftFoot = new SingleFoot2dViewModel(leftFootColor, true, _reversePlates);
+            LeftFoot.Pressure.Color = new SolidColorBrush(leftPressureColor);
+            RightFoot = new SingleFoot2dViewModel(rightFootColor, false, _reversePlates);
+            RightFoot.Pressure.Color = new SolidColorBrush(rightPressureColor);
 
             // Only the left foot drives Height, and _getTotalY depends on it.
             LeftFoot.OnHeightChange += height =>
