@@ -139,8 +139,8 @@ namespace ValnoDor.ViewModels.Shared
             });
         }
 
-        private SolidColorBrush _solidColorBrush = new SolidColorBrush(Color.FromRgb(6, 150, 58));
-        private DoubleCollection _doubleCollection = new DoubleCollection(new[] { 4.0, 2.0 });
+        private SolidColorBrush _copLineBrush = new SolidColorBrush(Color.FromRgb(6, 150, 58));
+        private DoubleCollection _copLineDashArray = new DoubleCollection(new[] { 4.0, 2.0 });
 
         public void UpdateTotal()
         {
@@ -167,9 +167,9 @@ namespace ValnoDor.ViewModels.Shared
             {
                 _copLine = new Polyline()
                 {
-                    Stroke = _solidColorBrush,
+                    Stroke = _copLineBrush,
                     StrokeThickness = 2,
-                    StrokeDashArray = _doubleCollection,
+                    StrokeDashArray = _copLineDashArray,
                     Points = LineValues,
                 };
                 _canvas.Children.Add(_copLine);
