@@ -144,8 +144,6 @@ namespace ValnoDor.ViewModels.Shared
 
         public void UpdateTotal()
         {
-            var x = LeftPressure.Percentage;
-            var y = RightPressure.Percentage;
             // A stored left Y of exactly 0 is read as "no left dot yet", so a left sample lying
             // exactly on y = 0 is not re-projected here. When it passes, both dots are
             // re-projected from their raw coordinates so they follow the latest Width, Height and

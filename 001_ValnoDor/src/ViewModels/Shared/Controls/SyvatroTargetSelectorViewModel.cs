@@ -173,7 +173,6 @@ namespace ValnoDor.ViewModels.Shared.Controls
                     SetOptimalTeeArea();
                 };
 
-                var canvasTrace = view.Selector;
                 var canvas = view.Canvas;
 
                 canvas.MouseLeftButtonDown += ImageClicked;
