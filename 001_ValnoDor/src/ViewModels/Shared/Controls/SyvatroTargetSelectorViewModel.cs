@@ -44,8 +44,8 @@ namespace ValnoDor.ViewModels.Shared.Controls
         private Window _fullScreenWindow;
         private ContentControl _originalParent;
         private int _currentDisplay;
-        private CancellationTokenSource _cts = new CancellationTokenSource();
-        private CancellationTokenSource _cts2 = new CancellationTokenSource();
+        private CancellationTokenSource _targetCts = new CancellationTokenSource();
+        private CancellationTokenSource _modeCts = new CancellationTokenSource();
         private bool _errorOccurred;
         private double _camWidth = 1280;
         private double _camHeight = 960;
@@ -279,9 +279,9 @@ namespace ValnoDor.ViewModels.Shared.Controls
             ApplyingInProgress = true;
             // Target and mode use separate token sources, so a new target request never cancels a
             // pending mode change and vice versa.
-            _cts.Cancel();
-            _cts = new CancellationTokenSource();
-            TryApply(_cts, async () =>
+            _targetCts.Cancel();
+            _targetCts = new CancellationTokenSource();
+            TryApply(_targetCts, async () =>
             {
                 // The distance is 100 outdoors and 5 for indoor and putting. The flags are read
                 // when the attempt runs, after the debounce, not when it was requested.
@@ -305,9 +305,9 @@ namespace ValnoDor.ViewModels.Shared.Controls
         private void ApplyMode()
         {
             ApplyingInProgress = true;
-            _cts2.Cancel();
-            _cts2 = new CancellationTokenSource();
-            TryApply(_cts2, async () =>
+            _modeCts.Cancel();
+            _modeCts = new CancellationTokenSource();
+            TryApply(_modeCts, async () =>
             {
                 if (!await LaunchMonitor.SetMode(IsIndoor ? SelviVel.Dictionaries.MeasurementMode.Indoor : IsPutting ? SelviVel.Dictionaries.MeasurementMode.PerformancePutting : SelviVel.Dictionaries.MeasurementMode.Outdoor))
                 {
