@@ -32,8 +32,8 @@ namespace ValnoDor.ViewModels.Shared
             // Both deactivation paths stop the refresh loop and unsubscribe every handler, so the
             // manager stops calling into a closed panel and no longer keeps it alive through its
             // events.
-            Deactivated += (s, e) => { cts.Cancel(); LaunchMonitorManager.TrackIdle -= LaunchMonitorManager_TrackStarted; LaunchMonitorManager.TrackAborted -= LaunchMonitorManager_TrackAborted; LaunchMonitorManager.TrackCompleted -= LaunchMonitorManager_TrackCompleted; LaunchMonitorManager.MeasurementUpdated -= LaunchMonitorManager_MeasurementUpdated; };
-            AttemptingDeactivation += (s, e) => { cts.Cancel(); LaunchMonitorManager.TrackIdle -= LaunchMonitorManager_TrackStarted; LaunchMonitorManager.TrackAborted -= LaunchMonitorManager_TrackAborted; LaunchMonitorManager.TrackCompleted -= LaunchMonitorManager_TrackCompleted; LaunchMonitorManager.MeasurementUpdated -= LaunchMonitorManager_MeasurementUpdated; };
+            Deactivated += (s, e) => { cts.Cancel(); LaunchMonitorManager.TrackIdle -= LaunchMonitorManager_TrackIdle; LaunchMonitorManager.TrackAborted -= LaunchMonitorManager_TrackAborted; LaunchMonitorManager.TrackCompleted -= LaunchMonitorManager_TrackCompleted; LaunchMonitorManager.MeasurementUpdated -= LaunchMonitorManager_MeasurementUpdated; };
+            AttemptingDeactivation += (s, e) => { cts.Cancel(); LaunchMonitorManager.TrackIdle -= LaunchMonitorManager_TrackIdle; LaunchMonitorManager.TrackAborted -= LaunchMonitorManager_TrackAborted; LaunchMonitorManager.TrackCompleted -= LaunchMonitorManager_TrackCompleted; LaunchMonitorManager.MeasurementUpdated -= LaunchMonitorManager_MeasurementUpdated; };
             // Raises LaunchMonitor every 500 ms so bound status text follows device changes. The
             // delay ignores the token, so one more notification can follow a cancel.
             Task.Run(async () =>
@@ -55,7 +55,7 @@ namespace ValnoDor.ViewModels.Shared
             YCoord = LaunchMonitor.SetupStatus.StartPosition.Y ?? 0;
             ZCoord = LaunchMonitor.SetupStatus.StartPosition.Z ?? 0;
             // TrackIdle is what adopts a new track id.
-            LaunchMonitorManager.TrackIdle += LaunchMonitorManager_TrackStarted;
+            LaunchMonitorManager.TrackIdle += LaunchMonitorManager_TrackIdle;
             LaunchMonitorManager.TrackAborted += LaunchMonitorManager_TrackAborted;
             LaunchMonitorManager.TrackCompleted += LaunchMonitorManager_TrackCompleted;
             LaunchMonitorManager.MeasurementUpdated += LaunchMonitorManager_MeasurementUpdated;
@@ -65,7 +65,7 @@ namespace ValnoDor.ViewModels.Shared
         /// A new id is taken only while no completed measurement is held. After completion, later
         /// tracks are ignored until ClearMeasurement resets HasMeasurement.
         /// </summary>
-        private void LaunchMonitorManager_TrackStarted(object sender, Guid id)
+        private void LaunchMonitorManager_TrackIdle(object sender, Guid id)
         {
             if (!HasMeasurement)
             {
