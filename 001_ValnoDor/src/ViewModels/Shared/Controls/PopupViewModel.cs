@@ -26,7 +26,7 @@ namespace ValnoDor.ViewModels.Shared.Controls
         /// </summary>
         public void TryClose()
         {
-            ((ICloseStrategy<object>)CloseStrategy).Execute((object)new T[] { _content } as IEnumerable<object>, rc);
+            CloseStrategy.Execute((object)new T[] { _content } as IEnumerable<object>, rc);
         }
 
         public void KeyDown(object sender, KeyEventArgs e)
