@@ -21,12 +21,12 @@ namespace ValnoDor.ViewModels.Shared.Controls
         private Window _window;
 
         /// <summary>
-        /// The close strategy decides whether the content may close, and rc closes the window only
-        /// when the answer is yes.
+        /// The close strategy decides whether the content may close, and CloseIfAllowed closes the
+        /// window only when the answer is yes.
         /// </summary>
         public void TryClose()
         {
-            CloseStrategy.Execute((object)new T[] { _content } as IEnumerable<object>, rc);
+            CloseStrategy.Execute((object)new T[] { _content } as IEnumerable<object>, CloseIfAllowed);
         }
 
         public void KeyDown(object sender, KeyEventArgs e)
@@ -151,9 +151,9 @@ namespace ValnoDor.ViewModels.Shared.Controls
             _window.Top = (mainWindowHeight - eventArgs.NewSize.Height) / 2 + mainWindowTop;
         }
 
-        private void rc(bool x, IEnumerable<object> y)
+        private void CloseIfAllowed(bool canClose, IEnumerable<object> closable)
         {
-            if (x)
+            if (canClose)
             {
                 base.TryClose();
                 _window.Close();
