@@ -151,7 +151,7 @@ namespace ValnoDor.ViewModels.Shared
             // Markers without a frame (-1) keep the pixel position they were added at.
             foreach (var marker in ChapterMarkers.Where(x => x.Frame > 0))
             {
-                marker.Position = ((int)marker.Frame * _barWidth / 800);
+                marker.Position = (marker.Frame * _barWidth / 800);
             }
         }
 
