@@ -664,11 +664,11 @@ namespace ValnoDor.ViewModels.Shared.Controls.Chart
         /// </summary>
         private double _getTick(double range, double tickNumber)
         {
-            var range2 = range / (tickNumber - 1);
-            if (range2 == 0) { range2 = 1; }
-            var num2 = Math.Ceiling(Math.Log10(range2) - 1);
-            var num3 = Math.Pow(10.0, num2);
-            var num4 = Math.Ceiling(range2 / num3) * num3;
+            var rawStep = range / (tickNumber - 1);
+            if (rawStep == 0) { rawStep = 1; }
+            var exponent = Math.Ceiling(Math.Log10(rawStep) - 1);
+            var powerOfTen = Math.Pow(10.0, exponent);
+            var num4 = Math.Ceiling(rawStep / powerOfTen) * powerOfTen;
             return num4;
         }
 
