@@ -668,8 +668,7 @@ namespace ValnoDor.ViewModels.Shared.Controls.Chart
             if (rawStep == 0) { rawStep = 1; }
             var exponent = Math.Ceiling(Math.Log10(rawStep) - 1);
             var powerOfTen = Math.Pow(10.0, exponent);
-            var num4 = Math.Ceiling(rawStep / powerOfTen) * powerOfTen;
-            return num4;
+            return Math.Ceiling(rawStep / powerOfTen) * powerOfTen;
         }
 
         /// <summary>
