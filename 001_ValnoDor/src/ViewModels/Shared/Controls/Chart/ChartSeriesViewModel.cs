@@ -600,10 +600,10 @@ namespace ValnoDor.ViewModels.Shared.Controls.Chart
             // above range. Positions are stored bottom-up, and the first is the AxisMin line at
             // _drawingHeight + _verticalMargin.
             double yTop = range * 1.005;
-            double range2;
-            for (range2 = 0.0; range2 <= yTop; range2 += tick)
+            double offset;
+            for (offset = 0.0; offset <= yTop; offset += tick)
             {
-                _gridLinesYPosition.Add(_drawingHeight - (range2 * _drawingHeight) / range + _verticalMargin);
+                _gridLinesYPosition.Add(_drawingHeight - (offset * _drawingHeight) / range + _verticalMargin);
             }
 
             _yAxisLabels.Children.Clear();
@@ -626,10 +626,10 @@ namespace ValnoDor.ViewModels.Shared.Controls.Chart
                 // The line whose label is closest to zero counts as the zero line only within
                 // 0.001, otherwise it is null. An empty label list makes First throw, which also
                 // leaves null.
-                var a = labels.OrderBy(x => Math.Abs(x)).First();
-                var index = labels.IndexOf(a);
+                var nearest = labels.OrderBy(x => Math.Abs(x)).First();
+                var index = labels.IndexOf(nearest);
                 zeroLinePosition = _gridLinesYPosition[_gridLinesYPosition.Count - index - 1];
-                if (Math.Abs(a) > 0.001)
+                if (Math.Abs(nearest) > 0.001)
                 {
                     zeroLinePosition = null;
                 }
@@ -641,10 +641,10 @@ namespace ValnoDor.ViewModels.Shared.Controls.Chart
             try
             {
                 // Same lookup for the 100 line.
-                var a = labels.OrderBy(x => Math.Abs(100 - x)).First();
-                var index = labels.IndexOf(a);
+                var nearest = labels.OrderBy(x => Math.Abs(100 - x)).First();
+                var index = labels.IndexOf(nearest);
                 oneHundredLinePosition = _gridLinesYPosition[_gridLinesYPosition.Count - index - 1];
-                if (Math.Abs(100 - a) > 0.001)
+                if (Math.Abs(100 - nearest) > 0.001)
                 {
                     oneHundredLinePosition = null;
                 }
