@@ -329,9 +329,9 @@ namespace ValnoDor.ViewModels.Shared.Controls.Chart
             {
                 // A Line is swapped on the canvas only when its values changed or the call is
                 // forced. Otherwise the Line already on the canvas stays.
-                var en = series.AreValuesUpdated || force;
+                var swapLine = series.AreValuesUpdated || force;
 
-                if (en)
+                if (swapLine)
                     MainCanvas.Children.Remove(series.Line);
 
                 if (series.IsVisible)
@@ -339,9 +339,9 @@ namespace ValnoDor.ViewModels.Shared.Controls.Chart
                     if (index != null)
                         series.MarkedPointIndex = index.Value;
 
-                    series.Update(_width, _drawingHeight, _verticalMargin, AxisMin, AxisMax, en, forceRedraw);
+                    series.Update(_width, _drawingHeight, _verticalMargin, AxisMin, AxisMax, swapLine, forceRedraw);
 
-                    if (en)
+                    if (swapLine)
                         MainCanvas.Children.Add(series.Line);
                 }
             }
