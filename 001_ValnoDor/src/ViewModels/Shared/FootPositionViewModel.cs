@@ -40,14 +40,14 @@ namespace ValnoDor.ViewModels.Shared
             // collection needs two slots before any data arrives. This replaces the empty field
             // initialiser, which runs before the constructor body.
             LineValues = new PointCollection(new Point[2]);
-            var strLeft = System.Windows.Media.Color.FromRgb(132, 163, 191);
-            var strRight = System.Windows.Media.Color.FromRgb(48, 130, 189);
-            var fillLeft = System.Windows.Media.Color.FromRgb(184, 121, 120);
-            var fillRight = System.Windows.Media.Color.FromRgb(179, 72, 72);
-            LeftFoot = new SingleFoot2dViewModel(strLeft, true, _reversePlates);
-            LeftFoot.Pressure.Color = new SolidColorBrush(strRight);
-            RightFoot = new SingleFoot2dViewModel(fillLeft, false, _reversePlates);
-            RightFoot.Pressure.Color = new SolidColorBrush(fillRight);
+            var leftFootColor = System.Windows.Media.Color.FromRgb(132, 163, 191);
+            var leftPressureColor = System.Windows.Media.Color.FromRgb(48, 130, 189);
+            var rightFootColor = System.Windows.Media.Color.FromRgb(184, 121, 120);
+            var rightPressureColor = System.Windows.Media.Color.FromRgb(179, 72, 72);
+            LeftFoot = new SingleFoot2dViewModel(leftFootColor, true, _reversePlates);
+            LeftFoot.Pressure.Color = new SolidColorBrush(leftPressureColor);
+            RightFoot = new SingleFoot2dViewModel(rightFootColor, false, _reversePlates);
+            RightFoot.Pressure.Color = new SolidColorBrush(rightPressureColor);
 
             // Only the left foot drives Height, and _getTotalY depends on it.
             LeftFoot.OnHeightChange += height =>
@@ -139,13 +139,11 @@ namespace ValnoDor.ViewModels.Shared
             });
         }
 
-        private SolidColorBrush _solidColorBrush = new SolidColorBrush(Color.FromRgb(6, 150, 58));
-        private DoubleCollection _doubleCollection = new DoubleCollection(new[] { 4.0, 2.0 });
+        private SolidColorBrush _copLineBrush = new SolidColorBrush(Color.FromRgb(6, 150, 58));
+        private DoubleCollection _copLineDashArray = new DoubleCollection(new[] { 4.0, 2.0 });
 
         public void UpdateTotal()
         {
-            var x = LeftPressure.Percentage;
-            var y = RightPressure.Percentage;
             // A stored left Y of exactly 0 is read as "no left dot yet", so a left sample lying
             // exactly on y = 0 is not re-projected here. When it passes, both dots are
             // re-projected from their raw coordinates so they follow the latest Width, Height and
@@ -167,9 +165,9 @@ namespace ValnoDor.ViewModels.Shared
             {
                 _copLine = new Polyline()
                 {
-                    Stroke = _solidColorBrush,
+                    Stroke = _copLineBrush,
                     StrokeThickness = 2,
-                    StrokeDashArray = _doubleCollection,
+                    StrokeDashArray = _copLineDashArray,
                     Points = LineValues,
                 };
                 _canvas.Children.Add(_copLine);

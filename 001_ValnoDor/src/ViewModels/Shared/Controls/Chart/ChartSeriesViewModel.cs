@@ -329,9 +329,9 @@ namespace ValnoDor.ViewModels.Shared.Controls.Chart
             {
                 // A Line is swapped on the canvas only when its values changed or the call is
                 // forced. Otherwise the Line already on the canvas stays.
-                var en = series.AreValuesUpdated || force;
+                var swapLine = series.AreValuesUpdated || force;
 
-                if (en)
+                if (swapLine)
                     MainCanvas.Children.Remove(series.Line);
 
                 if (series.IsVisible)
@@ -339,9 +339,9 @@ namespace ValnoDor.ViewModels.Shared.Controls.Chart
                     if (index != null)
                         series.MarkedPointIndex = index.Value;
 
-                    series.Update(_width, _drawingHeight, _verticalMargin, AxisMin, AxisMax, en, forceRedraw);
+                    series.Update(_width, _drawingHeight, _verticalMargin, AxisMin, AxisMax, swapLine, forceRedraw);
 
-                    if (en)
+                    if (swapLine)
                         MainCanvas.Children.Add(series.Line);
                 }
             }
@@ -600,10 +600,10 @@ namespace ValnoDor.ViewModels.Shared.Controls.Chart
             // above range. Positions are stored bottom-up, and the first is the AxisMin line at
             // _drawingHeight + _verticalMargin.
             double yTop = range * 1.005;
-            double range2;
-            for (range2 = 0.0; range2 <= yTop; range2 += tick)
+            double offset;
+            for (offset = 0.0; offset <= yTop; offset += tick)
             {
-                _gridLinesYPosition.Add(_drawingHeight - (range2 * _drawingHeight) / range + _verticalMargin);
+                _gridLinesYPosition.Add(_drawingHeight - (offset * _drawingHeight) / range + _verticalMargin);
             }
 
             _yAxisLabels.Children.Clear();
@@ -626,10 +626,10 @@ namespace ValnoDor.ViewModels.Shared.Controls.Chart
                 // The line whose label is closest to zero counts as the zero line only within
                 // 0.001, otherwise it is null. An empty label list makes First throw, which also
                 // leaves null.
-                var a = labels.OrderBy(x => Math.Abs(x)).First();
-                var index = labels.IndexOf(a);
+                var nearest = labels.OrderBy(x => Math.Abs(x)).First();
+                var index = labels.IndexOf(nearest);
                 zeroLinePosition = _gridLinesYPosition[_gridLinesYPosition.Count - index - 1];
-                if (Math.Abs(a) > 0.001)
+                if (Math.Abs(nearest) > 0.001)
                 {
                     zeroLinePosition = null;
                 }
@@ -641,10 +641,10 @@ namespace ValnoDor.ViewModels.Shared.Controls.Chart
             try
             {
                 // Same lookup for the 100 line.
-                var a = labels.OrderBy(x => Math.Abs(100 - x)).First();
-                var index = labels.IndexOf(a);
+                var nearest = labels.OrderBy(x => Math.Abs(100 - x)).First();
+                var index = labels.IndexOf(nearest);
                 oneHundredLinePosition = _gridLinesYPosition[_gridLinesYPosition.Count - index - 1];
-                if (Math.Abs(100 - a) > 0.001)
+                if (Math.Abs(100 - nearest) > 0.001)
                 {
                     oneHundredLinePosition = null;
                 }
@@ -664,12 +664,11 @@ namespace ValnoDor.ViewModels.Shared.Controls.Chart
         /// </summary>
         private double _getTick(double range, double tickNumber)
         {
-            var range2 = range / (tickNumber - 1);
-            if (range2 == 0) { range2 = 1; }
-            var num2 = Math.Ceiling(Math.Log10(range2) - 1);
-            var num3 = Math.Pow(10.0, num2);
-            var num4 = Math.Ceiling(range2 / num3) * num3;
-            return num4;
+            var rawStep = range / (tickNumber - 1);
+            if (rawStep == 0) { rawStep = 1; }
+            var exponent = Math.Ceiling(Math.Log10(rawStep) - 1);
+            var powerOfTen = Math.Pow(10.0, exponent);
+            return Math.Ceiling(rawStep / powerOfTen) * powerOfTen;
         }
 
         /// <summary>
